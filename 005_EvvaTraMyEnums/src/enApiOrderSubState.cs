@@ -1,0 +1,13 @@
+namespace EvvaTra.MyEnums
+{
+    /// <summary>
+    /// Zero is Pending, so a record left at its default value counts as pending.
+    /// </summary>
+    public enum enApiOrderSubState
+    {
+        Pending = 0,
+        Received = 1,
+        TicketCreated = 2,
+        HandedOverToDeliveryBoy = 3,
+    }
+}

@@ -1,0 +1,12 @@
+namespace EvvaTra.MyEnums
+{
+    /// <summary>
+    /// All is zero and works as a filter value, not as a real client kind.
+    /// </summary>
+    public enum enClientType
+    {
+        All = 0,
+        Customer = 1,
+        Vendor = 2
+    }
+}

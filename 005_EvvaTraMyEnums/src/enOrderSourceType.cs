@@ -1,0 +1,17 @@
+namespace EvvaTra.MyEnums
+{
+    /// <summary>
+    /// Others uses 999 to stay clear of the source numbers listed before it.
+    /// </summary>
+    public enum enOrderSourceType
+    {
+        Cashier = 0,
+
+        CallCenter = 1,
+        Jahez = 2,
+        Deliverect = 3,
+
+        Others = 999
+    }
+
+}

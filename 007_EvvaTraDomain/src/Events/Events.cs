@@ -1,0 +1,9 @@
+namespace EvvaTra.Domain.Events
+{
+    public class Events
+    {
+        public Events()
+        {
+        }
+    }
+}
