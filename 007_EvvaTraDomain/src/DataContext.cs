@@ -24,7 +24,7 @@ namespace EvvaTra.Domain
     /// [Table] attribute or from the class name, never from these property names, so renaming a
     /// DbSet does not rename its table.
     /// </summary>
-    public class DataContext : DbContext
+    public partial class DataContext : DbContext
     {
         /// <summary>
         /// The "name=" form requires an entry named SqlServerConStr in the application config file;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using EvvaTra.Domain.Models.CompsPromo;
-using EvvaTra.Domain.Models.Discount;
 using EvvaTra.MyEnums;
 
 namespace EvvaTra.Domain.Models.Menu

@@ -1,5 +1,3 @@
-using EvvaTra.Domain.Helpers;
-using EvvaTra.Domain.Models.Kitchen;
 using EvvaTra.MyEnums;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using EvvaTra.Domain.Models.Employees;
 using EvvaTra.Domain.Models.Settings;
 using EvvaTra.Domain.Models.Clients;
 using EvvaTra.Domain.Models.Accounts;
-using EvvaTra.Domain.Models.Invoicing;
 namespace EvvaTra.Domain.Models.Ticket
 {
     /// <summary>
