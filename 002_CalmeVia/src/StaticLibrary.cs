@@ -31,19 +31,19 @@ namespace CalmeVia
             taxObject.TaxType = TaxType;
             taxObject.TaxRate = TaxTemplateEntity.TaxRate;
 
-            if (TaxType == enTaxType.Non_Taxable)
+            if (TaxType == enTaxType.NoTax)
             {
                 taxObject.AmountBeforeTax = Amount;
                 taxObject.AmountAfterTax = Amount;
                 taxObject.TaxAmount = 0;
             }
-            else if (TaxType == enTaxType.Taxable_Exclusive)
+            else if (TaxType == enTaxType.Exclusive)
             {
                 taxObject.AmountBeforeTax = Amount;
                 taxObject.TaxAmount = (Amount * taxObject.TaxRate) / 100;
                 taxObject.AmountAfterTax = Amount + taxObject.TaxAmount;
             }
-            else if (TaxType == enTaxType.Taxable_Inclusive)
+            else if (TaxType == enTaxType.Inclusive)
             {
                 taxObject.AmountAfterTax = Amount;
                 // Tax is taken out of a gross amount as gross × rate / (100 + rate).

@@ -72,9 +72,9 @@ namespace EvvaTra.Printing
             {
                 try
                 {
-                    // Only orders in the Completed sub-state are printed. If filtering throws,
+                    // Only orders in the Normal sub-state are printed. If filtering throws,
                     // orders becomes null and PrintOrders then adds no lines.
-                    orders = OrdersToPrint.Where(x => x.OrderSubStates == enOrderSubState.Completed).ToList();
+                    orders = OrdersToPrint.Where(x => x.OrderSubStates == enOrderSubState.Normal).ToList();
                 }
                 catch
                 {
@@ -369,14 +369,14 @@ namespace EvvaTra.Printing
                                 }
                             }
                         }
-                        // Unknown means no filter for that state. Both filters run on the list
+                        // All means no filter for that state. Both filters run on the list
                         // from the eligibility step, or on the list from an earlier mapping when
                         // this mapping has no group.
-                        if (pjm.OrderState != enOrderState.Unknown)
+                        if (pjm.OrderState != enOrderState.All)
                         {
                             ordersToBePrint = ordersToBePrint.Where(x => x.PreOrderStates == pjm.OrderState).ToList();
                         }
-                        if (pjm.OrderSubState != enOrderSubState.Unknown)
+                        if (pjm.OrderSubState != enOrderSubState.All)
                         {
                             ordersToBePrint = ordersToBePrint.Where(x => x.PreOrderSubStates == pjm.OrderSubState).ToList();
                         }
@@ -435,10 +435,10 @@ namespace EvvaTra.Printing
             {
                 switch (printer.PrinterType)
                 {
-                    case enPrinterType.Text:
+                    case enPrinterType.Normal:
                         PrintFromBuffer2NormalPrinter();
                         break;
-                    case enPrinterType.COM:
+                    case enPrinterType.Port:
                         PrintFromBuffer2PortPrinter();
                         break;
                 }
@@ -916,7 +916,7 @@ namespace EvvaTra.Printing
                         }
 
                         // The pre-order sub-state decides whether the [CANCELLED] mark is added.
-                        if (order.PreOrderSubStates == enOrderSubState.Cancelled)
+                        if (order.PreOrderSubStates == enOrderSubState.Void)
                         {
                             ln2 = ln2.Trim().Replace("{VOID_MARK}", " [CANCELLED]");
                         }

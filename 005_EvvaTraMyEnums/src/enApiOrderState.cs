@@ -11,6 +11,10 @@ namespace EvvaTra.MyEnums
         Delivered = 3,
         Canceled = 4,
         Rejected = 5,
-        TimedOut = 6
+        TimedOut = 6,
+        /// <summary>
+        /// The order was refunded (Jahez status "T").
+        /// </summary>
+        Refunded = 7
     }
 }

@@ -2,6 +2,7 @@ namespace EvvaTra.MyEnums
 {
     /// <summary>
     /// Zero is Pending, so a record left at its default value counts as pending.
+    /// A new API order is Pending; it becomes TicketCreated when its ticket is saved.
     /// </summary>
     public enum enApiOrderSubState
     {

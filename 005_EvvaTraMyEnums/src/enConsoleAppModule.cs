@@ -15,6 +15,10 @@ namespace EvvaTra.MyEnums
         OrderSource = 8,
         InventoryMasters = 9,
         InventoryTransactions = 10,
+        Accounts = 11,
+        Purchases = 12,
+        PointOfSales = 13,
+        Ledgers = 14,
         Reports = 999,
     }
 }

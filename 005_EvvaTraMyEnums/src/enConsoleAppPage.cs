@@ -61,7 +61,28 @@ namespace EvvaTra.MyEnums
         InventoryUsage,
         InventoryWaste,
         InventoryReceive,
-        InventoryProduction
+        InventoryProduction,
+
+        //Console pages added after InventoryProduction (41), so they run from 42 (Allowances) to
+        //59 (SalesReports)
+        Allowances,
+        Quantity,
+        Price,
+        Area,
+        PaymentTerms,
+        Account,
+        AccountCategory,
+        AccountStatement,
+        PurchaseInvoice,
+        Firm,
+        POSInvoice,
+        NonFiscalRetail,
+        NonFiscalCredit,
+        POSCashMovement,
+        Ledger,
+        Ledger_Reconcile,
+        POSReports,
+        SalesReports
     }
 
 }

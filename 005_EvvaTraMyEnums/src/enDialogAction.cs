@@ -2,6 +2,8 @@ namespace EvvaTra.MyEnums
 {
     /// <summary>
     /// Zero is None, so a default value means no action was chosen.
+    /// SaveAndPrint is both the "Save &amp; Print" choice and the automatic receipt print; under None
+    /// nothing is printed.
     /// </summary>
     public enum enDialogAction
     {

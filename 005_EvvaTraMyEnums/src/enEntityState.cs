@@ -2,6 +2,8 @@ namespace EvvaTra.MyEnums
 {
     /// <summary>
     /// Zero is Available, so a default value shows the entity as free.
+    /// Occupied while a ticket on the entity is open, Available when none is. Locked shows a table
+    /// as busy even with no ticket.
     /// </summary>
     public enum enEntityState
     {

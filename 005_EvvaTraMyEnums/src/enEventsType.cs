@@ -18,7 +18,9 @@ namespace EvvaTra.MyEnums
         OrderAdded = 7,
         OrderVoid = 8,
         ChangeAmountUpdated = 9,
-        PaymentProcessed = 10
+        PaymentProcessed = 10,
+
+        OnButtonClick = 11
     }
 
 }

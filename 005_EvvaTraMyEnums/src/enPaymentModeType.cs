@@ -10,6 +10,10 @@ namespace EvvaTra.MyEnums
         DebitCard = 2,
         CreditCard = 3,
         BankTransfer = 4,
-        Others = 5
+        Others = 5,
+        /// <summary>
+        /// A phone wallet.
+        /// </summary>
+        Wallet = 6
     }
 }

@@ -2,6 +2,8 @@ namespace EvvaTra.MyEnums
 {
     /// <summary>
     /// Zero is UnPaid, so a default value reads as unpaid.
+    /// Worked out from the payments: none paid is UnPaid, part of the total is PartiallyPaid, the
+    /// whole total is FullyPaid.
     /// </summary>
     public enum enTicketPaymentState
     {

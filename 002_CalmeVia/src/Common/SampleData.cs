@@ -52,7 +52,7 @@ namespace CalmeVia.Common
                     taxTemplate = new TaxTemplate
                     {
                         Name = "VAT@15%",
-                        TaxType = enTaxType.KSA_VAT_15,
+                        TaxType = enTaxType.Inclusive,
                         TaxRate = 15
                     };
                     db.TaxTemplatesList.Add(taxTemplate);
@@ -229,7 +229,7 @@ namespace CalmeVia.Common
                     AlternateName = "Table" + tableNumber,
                     Number = tableNumber,
                     NumberOfSeats = seats[i],
-                    TableStyle = i % 2 == 0 ? enDineInTableStyle.OutLine : enDineInTableStyle.Normal,
+                    TableStyle = i % 2 == 0 ? enDineInTableStyle.Round : enDineInTableStyle.Square,
                     FontSize = 10,
                     ForeColor = "Blue"
                 });

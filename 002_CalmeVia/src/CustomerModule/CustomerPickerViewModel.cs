@@ -155,7 +155,7 @@ namespace CalmeVia.CustomerModule
         {
             using (var ctx = new DataContext())
             {
-                _all = ctx.ClientsList.AsNoTracking().Where(x => x.ClientType == enClientType.Corporate).OrderBy(x => x.Name).ToList();
+                _all = ctx.ClientsList.AsNoTracking().Where(x => x.ClientType == enClientType.Customer).OrderBy(x => x.Name).ToList();
             }
 
             Customers = new ObservableCollection<Client>(_all);
@@ -214,7 +214,7 @@ namespace CalmeVia.CustomerModule
 
             Editing = new Client
             {
-                ClientType = enClientType.Corporate,
+                ClientType = enClientType.Customer,
                 Name = startsWithDigit ? "" : text,
                 ContactNumber = startsWithDigit ? text : "",
             };
@@ -275,7 +275,7 @@ namespace CalmeVia.CustomerModule
                         return false;
                     }
 
-                    target.ClientType = enClientType.Corporate;
+                    target.ClientType = enClientType.Customer;
                     target.Name = c.Name;
                     target.ContactNumber = c.ContactNumber;
                     target.Address = c.Address;
@@ -364,7 +364,7 @@ namespace CalmeVia.CustomerModule
                 TRN = c.TRN,
                 Identity = c.Identity,
                 CreditLimit = c.CreditLimit,
-                ClientType = enClientType.Corporate,
+                ClientType = enClientType.Customer,
             };
             Message = "";
         }

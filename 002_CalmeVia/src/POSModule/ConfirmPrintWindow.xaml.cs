@@ -33,7 +33,7 @@ namespace CalmeVia.POSModule
 
         private void BtnSavePrintClick(object sender, RoutedEventArgs e)
         {
-            DialogAction = enDialogAction.SavePrint;
+            DialogAction = enDialogAction.SaveAndPrint;
             DialogResult = true;
             this.Close();
         }

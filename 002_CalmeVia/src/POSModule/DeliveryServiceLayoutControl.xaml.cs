@@ -45,7 +45,7 @@ namespace CalmeVia.POSModule
             _LayoutWindowOnCloseReportingEndPoint = LayoutWindowOnCloseReportingEndPoint;
             Title = _entityLayout.Name;
             // A layout is tied to one delivery entity. That entity sets the default order source,
-            // and when it has none the first POS order source is used.
+            // and when it has none the first Cashier order source is used.
             if (_entityLayout.DeliveryEntityId.HasValue)
             {
                 _DeliveryEntity = db.EntityList.FirstOrDefault(x =>
@@ -59,7 +59,7 @@ namespace CalmeVia.POSModule
             else
             {
                 DefaultorderSource =
-                    db.OrderSourcesList.FirstOrDefault(x => x.Type == enOrderSourceType.POS);
+                    db.OrderSourcesList.FirstOrDefault(x => x.Type == enOrderSourceType.Cashier);
             }
             // Without an order source the screen cannot work, so the whole application is shut
             // down, not just this control.
@@ -81,7 +81,7 @@ namespace CalmeVia.POSModule
         }
         /// <summary>
         /// Each tick updates every row's elapsed-time text and moves orders that have waited at
-        /// least DURATION_MIN_TO_AUTO_READY minutes in WaitingToPrepare to Ready. The timer is
+        /// least DURATION_MIN_TO_AUTO_READY minutes in New to ReadyToPickup. The timer is
         /// stopped for the whole tick so that a slow pass cannot overlap the next one.
         /// </summary>
         private void RefreshDataTimer_Tick(object sender, EventArgs e)
@@ -96,7 +96,7 @@ namespace CalmeVia.POSModule
                     // With the threshold of 14, a ticket opened at 12:00:00 is picked up by the
                     // first tick at or after 12:14:00.
                     if (item.DurationMinute >= DURATION_MIN_TO_AUTO_READY &&
-                        item.TicketDeliveryState == enTicketDeliveryState.WaitingToPrepare)
+                        item.TicketDeliveryState == enTicketDeliveryState.New)
                     {
                         // SetTicketStatus_Ready reassigns ticketList while this loop walks the old
                         // collection. The enumeration stays valid because the field now points to
@@ -105,9 +105,9 @@ namespace CalmeVia.POSModule
                     }
                 }
                 // The grid is reloaded from the database only when the default order source is not
-                // the POS type. For POS-only screens, new rows arrive through the button actions
+                // the Cashier type. For Cashier-only screens, new rows arrive through the button actions
                 // that reassign ticketList.
-                if (DefaultorderSource.Type != enOrderSourceType.POS)
+                if (DefaultorderSource.Type != enOrderSourceType.Cashier)
                 {
                     UpdateDatGrid();
                 }
@@ -451,9 +451,9 @@ namespace CalmeVia.POSModule
                                                 : " Customer: " + SelectedTicket.Client.Name)) == System.Windows.Forms.DialogResult.Yes)
                 {
                     tkt.DriverId = SelectedDriver.Id;
-                    // Assigning a driver also moves the order to Assigned, whatever state it had
+                    // Assigning a driver also moves the order to AssignedToDriver, whatever state it had
                     // before.
-                    tkt.TicketDeliveryState = enTicketDeliveryState.Assigned;
+                    tkt.TicketDeliveryState = enTicketDeliveryState.AssignedToDriver;
                     db.SaveChanges();
                     // The selected row is updated at once, so the grid shows the driver even
                     // before the list is reloaded.
@@ -525,7 +525,7 @@ namespace CalmeVia.POSModule
                 }
 
                 // The ticket state and the matching API order row are changed in one transaction.
-                // The external status flag is then committed only together with the Ready state.
+                // The external status flag is then committed only together with the ReadyToPickup state.
                 using (var transaction = db.Database.BeginTransaction())
                 {
                     try
@@ -538,7 +538,7 @@ namespace CalmeVia.POSModule
                                     "WHERE Id={1}";
                             // Raw SQL is used here, so tracked Ticket entities in db keep their
                             // old TicketDeliveryState until they are reloaded.
-                            db.Database.ExecuteSqlCommand(query, (int)enTicketDeliveryState.Ready, ticket.Id);
+                            db.Database.ExecuteSqlCommand(query, (int)enTicketDeliveryState.ReadyToPickup, ticket.Id);
                         
                         #endregion
                         #region update apiorder

@@ -73,9 +73,9 @@ namespace CalmeVia.POSModule
             if (Tbl == null) { return; }
 
             var Tickets = AttachedTickets ?? new List<Ticket>();
-            // && binds tighter than ||, so a Held table counts as busy even with no tickets, while
-            // any other non-Empty table needs at least one ticket.
-            bool TableBusy = Tbl.EntityState != enEntityState.Empty && Tickets.Count > 0 || Tbl.EntityState == enEntityState.Held;
+            // && binds tighter than ||, so a Locked table counts as busy even with no tickets, while
+            // any other non-Available table needs at least one ticket.
+            bool TableBusy = Tbl.EntityState != enEntityState.Available && Tickets.Count > 0 || Tbl.EntityState == enEntityState.Locked;
             if (!TableBusy)
             {
                 State = TableTileState.Available;
@@ -99,9 +99,9 @@ namespace CalmeVia.POSModule
             }
             FreeVisibility = TableBusy ? Visibility.Collapsed : Visibility.Visible;
             BusyVisibility = TableBusy ? Visibility.Visible : Visibility.Collapsed;
-            LockVisibility = Tbl.EntitySubState == enEntitySubState.Reserved ? Visibility.Visible : Visibility.Collapsed;
+            LockVisibility = Tbl.EntitySubState == enEntitySubState.Locked ? Visibility.Visible : Visibility.Collapsed;
 
-            // A Held table with no tickets is busy but has nothing to total, so it takes the blank
+            // A Locked table with no tickets is busy but has nothing to total, so it takes the blank
             // branch below.
             if (TableBusy && Tickets.Count > 0)
             {
@@ -146,7 +146,7 @@ namespace CalmeVia.POSModule
         {
             // Round tiles get a margin of 15% of the shorter side so the text stays inside the
             // curve; square tiles use a fixed 6.
-            bool round = _TableEntity?.TableStyle == enDineInTableStyle.Circle;
+            bool round = _TableEntity?.TableStyle == enDineInTableStyle.Round;
             Corners = FloorStyle.TableCorners(round, ActualWidth, ActualHeight);
             double Inset = round ? Math.Min(ActualWidth, ActualHeight) * 0.15 : 6;
             ContentMargin = new Thickness(Inset);

@@ -215,15 +215,15 @@ ORDER BY T.VchNo ASC;";
                 tabItem.SetResourceReference(TabItem.StyleProperty, "TabItemHeaderStyle");
                 EntityLayoutTab.Items.Add(tabItem);
 
-                if (Layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.TableLayout)
+                if (Layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.TableService)
                 {
                     GenerateTableServiceLayout(Layout, tabItem);
                 }
-                else if (Layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.QuickServiceLayout)
+                else if (Layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.QuickService)
                 {
                     GenerateQuickServiceLayout(Layout, tabItem);
                 }
-                else if (Layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.DeliveryLayout)
+                else if (Layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.Delivery)
                 {
                     GenerateDeliveryLayout(Layout, tabItem);
                 }
@@ -414,7 +414,7 @@ ORDER BY T.VchNo ASC;";
                     // Only quick-service and delivery tabs with an entity Id get a count. Table
                     // layouts keep the header built in LoadEntityLayouts.
                     EvvaTra.Domain.Models.Settings.EntityLayout layout = tabItem.Tag as EvvaTra.Domain.Models.Settings.EntityLayout;
-                    if (layout != null && layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.QuickServiceLayout)
+                    if (layout != null && layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.QuickService)
                     {
                         if (layout.QsEntityId != null)
                         {
@@ -429,7 +429,7 @@ ORDER BY T.VchNo ASC;";
                             };
                         }
                     }
-                    if (layout != null && layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.DeliveryLayout)
+                    if (layout != null && layout.EntityLayoutType == EvvaTra.MyEnums.enEntityLayoutType.Delivery)
                     {
                         if (layout.DeliveryEntityId != null)
                         {

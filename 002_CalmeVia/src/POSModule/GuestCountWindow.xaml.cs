@@ -61,7 +61,7 @@ namespace CalmeVia.POSModule
                 // Only the first layout item for the table is used; with no item the prompt is
                 // skipped.
                 EntityLayout entLayout = db.EntityLayoutItemsList.Include("EntityLayout").FirstOrDefault(x => x.EntityId == table.Id)?.EntityLayout;
-                if (entLayout == null || entLayout.EntityLayoutType != enEntityLayoutType.Tile || entLayout.CollectGuestCount == false) return true;
+                if (entLayout == null || entLayout.EntityLayoutType != enEntityLayoutType.TableService || entLayout.CollectGuestCount == false) return true;
             }
 
             // The owner is needed for CenterOwner placement and modal blocking of the shell.

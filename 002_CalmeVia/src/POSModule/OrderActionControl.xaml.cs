@@ -58,9 +58,9 @@ namespace CalmeVia.POSModule
 					return;
 				}
 
-				// Orders still Ordered/New are unsent; opening another ticket first would leave
+				// Orders still New/Normal are unsent; opening another ticket first would leave
 				// them on a ticket the screen moves away from.
-				if (ViewModel.TicketModel.Orders.Count(x => x.OrderStates == enOrderState.Ordered && x.OrderSubStates == enOrderSubState.New) > 0)
+				if (ViewModel.TicketModel.Orders.Count(x => x.OrderStates == enOrderState.New && x.OrderSubStates == enOrderSubState.Normal) > 0)
 				{
 					MyMessageBox.MyStopMessage("Submit new orders before add new ticket.");
 					return;
@@ -108,7 +108,7 @@ namespace CalmeVia.POSModule
 					return;
 				}
 
-				if (ViewModel.TicketModel.Orders.Count(x => x.OrderStates == enOrderState.Ordered && x.OrderSubStates == enOrderSubState.New) > 0)
+				if (ViewModel.TicketModel.Orders.Count(x => x.OrderStates == enOrderState.New && x.OrderSubStates == enOrderSubState.Normal) > 0)
 				{
 					MyMessageBox.MyStopMessage("Submit new orders before change table.");
 					return;
@@ -166,9 +166,9 @@ namespace CalmeVia.POSModule
 				return;
 			}
 
-			// Every selected order must be Submitted with sub-state New; one other order blocks
+			// Every selected order must be Submitted with sub-state Normal; one other order blocks
 			// the whole move.
-			if (ViewModel.SelectedOrdersList1.Count(x => x.OrderStates != enOrderState.Submitted || x.OrderSubStates != enOrderSubState.New) > 0)
+			if (ViewModel.SelectedOrdersList1.Count(x => x.OrderStates != enOrderState.Submitted || x.OrderSubStates != enOrderSubState.Normal) > 0)
 			{
 				MyMessageBox.MyStopMessage("Only submitted orders can move to another table!\nSelect only submitted orders to move...");
 				return;

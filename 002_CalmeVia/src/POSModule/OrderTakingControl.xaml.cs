@@ -478,7 +478,7 @@ namespace CalmeVia.POSModule
                     EntityLayout layout = db.EntityLayoutsList.FirstOrDefault(x => x.Id == layoutItem.EntityLayoutId);
                     if (layout != null)
                     {
-                        if (layout.EntityLayoutType == enEntityLayoutType.Shop && layout.CollectGuestCount == true)
+                        if (layout.EntityLayoutType == enEntityLayoutType.TableService && layout.CollectGuestCount == true)
                         {
                             GuestCountWindow s = new GuestCountWindow();
                             s.ShowDialog();
@@ -494,7 +494,7 @@ namespace CalmeVia.POSModule
             }
             // create new ticket
             Ticket t = new Ticket();
-            t.TicketStates = enTicketState.Open;
+            t.TicketStates = enTicketState.New;
             t.Entity = dineInTable;
             t.GuestCount = GuestCount;
             t.BranchId = CalmeVia.Global.Settings.ThisBranch.Id;
@@ -521,9 +521,9 @@ namespace CalmeVia.POSModule
         }
 
         /// <summary>
-        /// Builds an unsaved ticket in the Open state and locked. The guest count prompt only
+        /// Builds an unsaved ticket in the New state and locked. The guest count prompt only
         /// appears when the entity has no open ticket, the caller passed no count, and the entity's
-        /// layout is a Shop layout that collects guest counts.
+        /// layout is a TableService layout that collects guest counts.
         /// </summary>
         private Ticket NewTicketBase(Entity dineInTable, int GuestCount)
         {
@@ -542,7 +542,7 @@ namespace CalmeVia.POSModule
                     if (layoutItem?.EntityLayout != null)
                     {
                         var layout = layoutItem.EntityLayout;
-                        if (layout.EntityLayoutType == enEntityLayoutType.Shop && layout.CollectGuestCount)
+                        if (layout.EntityLayoutType == enEntityLayoutType.TableService && layout.CollectGuestCount)
                         {
                             GuestCountWindow s = new GuestCountWindow();
                             s.ShowDialog();
@@ -565,7 +565,7 @@ namespace CalmeVia.POSModule
 
                 var t = new Ticket
                 {
-                    TicketStates = enTicketState.Open,
+                    TicketStates = enTicketState.New,
                     EntityId = dineInTable.Id,
                     GuestCount = GuestCount,
                     BranchId = CalmeVia.Global.Settings.ThisBranch.Id,
@@ -1090,7 +1090,7 @@ namespace CalmeVia.POSModule
             br.IncreaseInventory = false;
             br.Locked = false;
             br.OrderStates = enOrderState.New;
-            br.OrderSubStates = enOrderSubState.OrderTaken;
+            br.OrderSubStates = enOrderSubState.Normal;
             br.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
 
             // Portions are loaded on demand. Items found by search arrive with an empty list,
@@ -1210,9 +1210,9 @@ namespace CalmeVia.POSModule
 
             TicketViewModel.SelectedOrder1 = br;
 
-            // Adding any order moves the ticket from Open to UnSettled. HandleCloseTicket treats
-            // an Open ticket as having nothing to save.
-            TicketViewModel.TicketModel.TicketStates = enTicketState.UnSettled;
+            // Adding any order moves the ticket from New to NewOrders. HandleCloseTicket treats
+            // a New ticket as having nothing to save.
+            TicketViewModel.TicketModel.TicketStates = enTicketState.NewOrders;
             TicketViewModel.TicketModel.LastOrderDate = DateTime.Now;
             TicketViewModel.RefreshScreen();
         }
@@ -1261,7 +1261,7 @@ namespace CalmeVia.POSModule
             br.IncreaseInventory = false;
             br.Locked = false;
             br.OrderStates = enOrderState.New;
-            br.OrderSubStates = enOrderSubState.OrderTaken;
+            br.OrderSubStates = enOrderSubState.Normal;
             br.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
 
 
@@ -1345,7 +1345,7 @@ namespace CalmeVia.POSModule
 
             TicketViewModel.SelectedOrder1 = br;
 
-            TicketViewModel.TicketModel.TicketStates = enTicketState.UnSettled;
+            TicketViewModel.TicketModel.TicketStates = enTicketState.NewOrders;
             TicketViewModel.TicketModel.LastOrderDate = DateTime.Now;
 
             TicketViewModel.RefreshScreen();
@@ -1644,7 +1644,7 @@ namespace CalmeVia.POSModule
                 }
             }
 
-            if (TicketViewModel.TicketModel.TicketDeliveryState == enTicketDeliveryState.Cancel && TicketViewModel.TicketModel.TotalAmount > 0)
+            if (TicketViewModel.TicketModel.TicketDeliveryState == enTicketDeliveryState.Canceled && TicketViewModel.TicketModel.TotalAmount > 0)
             {
                 CalmeVia.Common.MyMessageBox.MyStopMessage("Viod all orders before settle!!!\nNot allowed to settle cancelled ticket with value!", "");
                 return;

@@ -40,10 +40,10 @@ namespace CalmeVia.POSModule
                 }
             }
 
-            // With no orders, or while still Open, the entity is released and the caller is told
+            // With no orders, or while still New, the entity is released and the caller is told
             // nothing was saved. TicketModel.Orders is read before the null check, so a null
             // TicketModel throws before that check is reached.
-            if (TicketViewModel.TicketModel.Orders.Count < 1 || TicketViewModel.TicketModel == null || TicketViewModel.TicketModel.TicketStates == enTicketState.Open)
+            if (TicketViewModel.TicketModel.Orders.Count < 1 || TicketViewModel.TicketModel == null || TicketViewModel.TicketModel.TicketStates == enTicketState.New)
             {
                 actionTickets.ReleaseEntityFromTicket(TicketViewModel.TicketModel);
                 _OnCloseTicketAction(false, TicketViewModel.TicketModel, this.QuickServiceOrderTab);
@@ -145,21 +145,21 @@ namespace CalmeVia.POSModule
             }
 
             // Recomputed after saving from the payments. For example, a TotalWithTax of 100 with
-            // payments of 60 gives a remaining amount of 40, which is PartialyPaid. Payments of 0
-            // give UnPaid, and exactly 100 gives Paid.
+            // payments of 60 gives a remaining amount of 40, which is PartiallyPaid. Payments of 0
+            // give UnPaid, and exactly 100 gives FullyPaid.
             TicketViewModel.TicketModel.TotalPaid = TicketViewModel.TicketModel.Payments.Sum(x => x.Amount);
             TicketViewModel.TicketModel.RemainingAmount = TicketViewModel.TicketModel.TotalWithTax - TicketViewModel.TicketModel.TotalPaid;
 
             if (TicketViewModel.TicketModel.TotalPaid == 0)
                 TicketViewModel.TicketModel.TicketPaymentStates = enTicketPaymentState.UnPaid;
             else if (TicketViewModel.TicketModel.TotalWithTax == TicketViewModel.TicketModel.TotalPaid)
-                TicketViewModel.TicketModel.TicketPaymentStates = enTicketPaymentState.Paid;
-            else TicketViewModel.TicketModel.TicketPaymentStates = enTicketPaymentState.PartialyPaid;
+                TicketViewModel.TicketModel.TicketPaymentStates = enTicketPaymentState.FullyPaid;
+            else TicketViewModel.TicketModel.TicketPaymentStates = enTicketPaymentState.PartiallyPaid;
 
             FinalizeOrdersToPrint(Orders2Print);
-            if (CreateOrder && TicketViewModel.TicketModel.TicketPaymentStates == enTicketPaymentState.Paid)
+            if (CreateOrder && TicketViewModel.TicketModel.TicketPaymentStates == enTicketPaymentState.FullyPaid)
             {
-                enDialogAction ActionToDo = enDialogAction.Print;
+                enDialogAction ActionToDo = enDialogAction.None;
 
                 // IsPrinted is read straight from the database, so a receipt printed at another
                 // terminal counts.
@@ -168,17 +168,17 @@ namespace CalmeVia.POSModule
                     TicketViewModel.TicketModel.IsPrinted = db.Database.SqlQuery<bool>("SELECT IsPrinted FROM TblTickets WHERE Id={0}", TicketViewModel.TicketModel.Id).Single();
                 }
 
-                ActionToDo = enDialogAction.Print;
+                ActionToDo = enDialogAction.None;
                 if (TicketViewModel.TicketModel.IsPrinted == true)
                 {
-                    ActionToDo = enDialogAction.Print;
+                    ActionToDo = enDialogAction.None;
                 }
                 else
                 {
                     // A receipt that has not been printed before either asks the user when
-                    // confirmation is configured, or prints automatically. Only the AutoPrint
+                    // confirmation is configured, or prints automatically. Only the SaveAndPrint
                     // result prints here. Cancelling the confirm window leaves ActionToDo as
-                    // Print, and nothing is printed.
+                    // None, and nothing is printed.
                     if (CalmeVia.Global.Settings.ConfirmPrintReceiptOnFullySettled == true)
                     {
                         ConfirmPrintWindow winCnfPrint = new ConfirmPrintWindow();
@@ -190,10 +190,10 @@ namespace CalmeVia.POSModule
                             ActionToDo = winCnfPrint.DialogAction;
                     }
                     else
-                        ActionToDo = enDialogAction.AutoPrint;
+                        ActionToDo = enDialogAction.SaveAndPrint;
                 }
 
-                if (ActionToDo == enDialogAction.AutoPrint)
+                if (ActionToDo == enDialogAction.SaveAndPrint)
                 {
                     // The receipt is printed off the UI thread. The close waits for it before the
                     // print job runs.

@@ -56,7 +56,7 @@ namespace CalmeVia.POSModule
             if (_QsEntity != null && _QsEntity.OrderSourceId.HasValue)
                 DefaultorderSource = db.OrderSourcesList.FirstOrDefault(x => x.Id == _QsEntity.OrderSourceId);
             else
-               DefaultorderSource = db.OrderSourcesList.FirstOrDefault(x => x.Type == enOrderSourceType.Restaurant);
+               DefaultorderSource = db.OrderSourcesList.FirstOrDefault(x => x.Type == enOrderSourceType.Cashier);
             // Without an order source the application stops here, before any timer starts or tabs
             // load.
             if (DefaultorderSource == null)
@@ -67,7 +67,7 @@ namespace CalmeVia.POSModule
             }
 
             // Polling for incoming orders only runs when the order source is not a restaurant one.
-            if (DefaultorderSource.Type != enOrderSourceType.Restaurant)
+            if (DefaultorderSource.Type != enOrderSourceType.Cashier)
             {
                 System.Windows.Threading.DispatcherTimer ApiOrderCheckTimer = new System.Windows.Threading.DispatcherTimer();
                 ApiOrderCheckTimer.Tick += new EventHandler(ApiOrderCheckTimer_Tick);

@@ -71,7 +71,7 @@ namespace CalmeVia.POSModule
             // Only active employees of the driver type are listed, loaded without tracking since
             // they are only shown and handed to the callback.
             DriverList = new ObservableCollection<EvvaTra.Domain.Models.Employees.Employee>(
-                db.EmployeesList.Where(x => x.EmployeeType == EvvaTra.MyEnums.EmployeeType.Driver && x.IsActive).AsNoTracking().ToList());
+                db.EmployeesList.Where(x => x.EmployeeType == EvvaTra.MyEnums.enEmployeeType.Driver && x.IsActive).AsNoTracking().ToList());
         }
 
         private void MainTitleBar_MouseDown(object sender, MouseButtonEventArgs e)

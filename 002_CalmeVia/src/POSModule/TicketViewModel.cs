@@ -155,7 +155,7 @@ namespace CalmeVia.POSModule
 
             if (entityLayout != null)
             {
-                if (entityLayout.EntityLayoutType == enEntityLayoutType.Ticket)
+                if (entityLayout.EntityLayoutType == enEntityLayoutType.TableService)
                 {
                     _ActionButtonChangeTableVisibility = Visibility.Visible;
                     _ActionButtonAddTicketVisibility = Visibility.Visible;
@@ -460,11 +460,11 @@ namespace CalmeVia.POSModule
                     break;
 
                 case "PrintBill":
-                    // Printing requires at least one order and a ticket in the Paid state;
+                    // Printing requires at least one order and a ticket in the Submitted state;
                     // otherwise the bill is not printed.
                     if (TicketModel != null && TicketModel.Orders.Count > 0)
                     {
-                        if (TicketModel.TicketStates != enTicketState.Paid)
+                        if (TicketModel.TicketStates != enTicketState.Submitted)
                         {
                             MyMessageBox.MyStopMessage("Ticket is not submitted!\nClose/Submit the ticket before print bill...", "");
                             break;

@@ -207,10 +207,10 @@ namespace CalmeVia.POSModule
                 var TblEntity = (sender as DineInTableControl).TableEntity;
                 if (TblEntity != null)
                 {
-                    // A table in the StopTakingOrder sub-state opens only on the terminal that
+                    // A table in the Locked sub-state opens only on the terminal that
                     // holds it, or when no terminal id is recorded (null or 0), unless the
                     // AllowAccessLockedTicketInWriteMode setting allows access.
-                    if (TblEntity.EntitySubState == enEntitySubState.StopTakingOrder && !Settings.AllowAccessLockedTicketInWriteMode)
+                    if (TblEntity.EntitySubState == enEntitySubState.Locked && !Settings.AllowAccessLockedTicketInWriteMode)
                     {
                         var locked_terminal_id = TblEntity.OpenedTermId;
                         if (locked_terminal_id == null || locked_terminal_id == 0 || locked_terminal_id == Settings.ThisTerminal.Id)

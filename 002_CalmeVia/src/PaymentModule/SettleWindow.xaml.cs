@@ -87,8 +87,8 @@ namespace CalmeVia.PaymentModule
             {
                 enPaymentModeType.Cash => PackIconKind.Cash,
                 enPaymentModeType.Wallet => PackIconKind.Cellphone,
-                enPaymentModeType.Card or enPaymentModeType.CreditCard => PackIconKind.CreditCard,
-                enPaymentModeType.NetBanking => PackIconKind.Bank,
+                enPaymentModeType.CreditCard or enPaymentModeType.CreditCard => PackIconKind.CreditCard,
+                enPaymentModeType.BankTransfer => PackIconKind.Bank,
                 _ => PackIconKind.Wallet
             };
             var panel = new StackPanel();
@@ -148,7 +148,7 @@ namespace CalmeVia.PaymentModule
                     PaymentModeId = paymentMode.Id,
                     UserId = Settings.ThisUser.Id,
                     TerminalId = Settings.ThisTerminal.Id,
-                    PaymentType = enPaymentType.Sale,
+                    PaymentType = enPaymentType.Receipt,
                     Date = DateTime.Now
                 };
 

@@ -150,13 +150,13 @@ namespace CalmeVia.ReportModule
                         }).ToList();
 
                         //Card and Debit Payments
-                        var DebitNRBCardPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.Card || x.PaymentMode.paymentModeType == enPaymentModeType.CardNRB || x.PaymentMode.paymentModeType == enPaymentModeType.Debit || x.PaymentMode.paymentModeType == enPaymentModeType.DebitNRB);
+                        var DebitNRBCardPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.CreditCard || x.PaymentMode.paymentModeType == enPaymentModeType.CreditCard || x.PaymentMode.paymentModeType == enPaymentModeType.DebitCard || x.PaymentMode.paymentModeType == enPaymentModeType.DebitCard);
 
                         //Cash Payment
                         var CashPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.Cash);
 
                         //Other Payments
-                        var OtherPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.Other);
+                        var OtherPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.Others);
 
                         // Each data source name must match a dataset name inside
                         // RVDailyReport.rdlc, or the report fails to render.

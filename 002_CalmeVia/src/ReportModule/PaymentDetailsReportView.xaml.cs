@@ -125,11 +125,11 @@ namespace CalmeVia.ReportModule
                         // The role's report level picks the filter. Every branch is limited to
                         // this branch and the date range, then narrowed by user or terminal as
                         // written below. Any other level gets the whole branch.
-                        if (reportLevel == enReportLevel.BranchWide)
+                        if (reportLevel == enReportLevel.User)
                         {
                             payments = this.db.PaymentsList.Where(item => item.BranchId == Settings.ThisBranch.Id && item.DOB >= FromDate && item.DOB <= ToDate && item.UserId == Settings.ThisUser.Id).AsNoTracking().ToList();
                         }
-                        else if (reportLevel == enReportLevel.TerminalWide)
+                        else if (reportLevel == enReportLevel.Terminal)
                         {
                             payments = this.db.PaymentsList.Where(item => item.BranchId == Settings.ThisBranch.Id && item.DOB >= FromDate && item.DOB <= ToDate && item.TerminalId == Settings.ThisTerminal.Id).AsNoTracking().ToList();
                         }

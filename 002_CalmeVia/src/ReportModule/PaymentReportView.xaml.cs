@@ -122,11 +122,11 @@ namespace CalmeVia.ReportModule
                         List<Payment> payments = null;
                         // The report level decides the narrowing. All paths filter by this branch
                         // and the date range, and any unlisted level gets the whole branch.
-                        if (reportLevel == enReportLevel.BranchWide)
+                        if (reportLevel == enReportLevel.User)
                         {
                             payments = this.db.PaymentsList.Where(item => item.BranchId == Settings.ThisBranch.Id && item.DOB >= FromDate && item.DOB <= ToDate && item.UserId == Settings.ThisUser.Id).AsNoTracking().ToList();
                         }
-                        else if (reportLevel == enReportLevel.TerminalWide)
+                        else if (reportLevel == enReportLevel.Terminal)
                         {
                             payments = this.db.PaymentsList.Where(item => item.BranchId == Settings.ThisBranch.Id && item.DOB >= FromDate && item.DOB <= ToDate && item.TerminalId == Settings.ThisTerminal.Id).AsNoTracking().ToList();
                         }

@@ -124,7 +124,7 @@ namespace CalmeVia.ReportModule
 
                         // The role's report level decides the scope. User means orders this user
                         // created. Terminal means orders from this terminal. Anything else means
-                        // the whole branch. Every level is limited to this branch and to Active
+                        // the whole branch. Every level is limited to this branch and to Normal
                         // orders.
                         enReportLevel ReportLevel = Settings.ThisUser.UserRole.ReportLevel;
 
@@ -134,21 +134,21 @@ namespace CalmeVia.ReportModule
                         {
                             ordersList = db.OrdersList.Where(o => o.BranchId == Settings.ThisBranch.Id
                                     && o.DOB >= FromDate && o.DOB <= ToDate
-                                    && o.CreatingUserName == Settings.CurrentUserName && o.OrderSubStates == enOrderSubStates.Active).AsNoTracking().ToList();
+                                    && o.CreatingUserName == Settings.CurrentUserName && o.OrderSubStates == enOrderSubState.Normal).AsNoTracking().ToList();
                         }
                         else if (ReportLevel == enReportLevel.Terminal)
                         {
                             ordersList = db.OrdersList.Where(o => o.BranchId == Settings.ThisBranch.Id
                                     && o.DOB >= FromDate && o.DOB <= ToDate
                                     && o.TerminalId == Settings.ThisTerminal.Id
-                                     && o.OrderSubStates == enOrderSubStates.Active).AsNoTracking().ToList();
+                                     && o.OrderSubStates == enOrderSubState.Normal).AsNoTracking().ToList();
                         }
                         else
                         {
 
                             ordersList = db.OrdersList.Where(o => o.BranchId == Settings.ThisBranch.Id
                                     && o.DOB >= FromDate && o.DOB <= ToDate
-                                     && o.OrderSubStates == enOrderSubStates.Active).AsNoTracking().ToList();
+                                     && o.OrderSubStates == enOrderSubState.Normal).AsNoTracking().ToList();
                         }
 
 

@@ -158,7 +158,7 @@ namespace CalmeVia.SetupModule
                 MaximumQtyInTicket = 99999,                  // No practical per-ticket cap.
                 NeedManagerApproval = true,                  // Safer default: manager must approve.
                 EligibleItemGroupId = (EligibleGroups.FirstOrDefault(x => x.Name == "AllItems") ?? EligibleGroups.FirstOrDefault())?.Id ?? 0,
-                ButtonStyle = enFlatStyle.Default,
+                ButtonStyle = enFlatStyle.Standard,
                 ButtonBackColor = "MediumPurple",
                 ButtonForeColor = "White",
                 FontSize = 16
@@ -229,9 +229,9 @@ namespace CalmeVia.SetupModule
 
         public List<EligibleItemGroup> EligibleGroups { get; private set; }
         /// <summary>
-        /// NoDiscount is left out of the choices, matching Validate, which rejects it.
+        /// None is left out of the choices, matching Validate, which rejects it.
         /// </summary>
-        public Array DiscountTypes { get; } = Enum.GetValues(typeof(enBxGxDiscountType)).Cast<enBxGxDiscountType>().Where(x => x != enBxGxDiscountType.NoDiscount).ToArray();
+        public Array DiscountTypes { get; } = Enum.GetValues(typeof(enBxGxDiscountType)).Cast<enBxGxDiscountType>().Where(x => x != enBxGxDiscountType.None).ToArray();
         public Array PricingMethods { get; } = Enum.GetValues(typeof(enBxGxPricingMethod));
 
         /// <summary>The pricing method of the promotion's BxGx row.</summary>
@@ -288,7 +288,7 @@ namespace CalmeVia.SetupModule
                 IsActive = true,
                 MaximumAmount = 99999m,                                   // No practical caps unless the operator changes them.
                 MaximumQtyInTicket = 99999,
-                ButtonStyle = enFlatStyle.Default,
+                ButtonStyle = enFlatStyle.Standard,
                 ButtonBackColor = "Orange",
                 ButtonForeColor = "Black",
                 FontSize = 16,
@@ -298,7 +298,7 @@ namespace CalmeVia.SetupModule
                     GetQty = 1,
                     BuyEligibleItemGroupId = defGroup,
                     GetEligibleItemGroupId = defGroup,
-                    DiscountType = enBxGxDiscountType.CheapestItem,
+                    DiscountType = enBxGxDiscountType.EqualOrLower,
                     PricingMethod = enBxGxPricingMethod.Free
                 }
             };
@@ -311,7 +311,7 @@ namespace CalmeVia.SetupModule
             // These defaults leave both eligible-group ids at 0, so Validate makes the operator
             // choose groups before saving.
             if (item != null && item.PromotionBxGx == null)
-                item.PromotionBxGx = new PromotionBxGx { BuyQty = 1, GetQty = 1, DiscountType = enBxGxDiscountType.CheapestItem, PricingMethod = enBxGxPricingMethod.Free };
+                item.PromotionBxGx = new PromotionBxGx { BuyQty = 1, GetQty = 1, DiscountType = enBxGxDiscountType.EqualOrLower, PricingMethod = enBxGxPricingMethod.Free };
             OnPropertyChanged(nameof(SelectedPricingMethod));
             OnPropertyChanged(nameof(NeedsPricingValue));
         }
@@ -331,7 +331,7 @@ namespace CalmeVia.SetupModule
             if (bx.GetQty < 1) return "Get quantity must be at least 1.";
             if (bx.BuyEligibleItemGroupId < 1) return "Select the items to buy (eligible group).";
             if (bx.GetEligibleItemGroupId < 1) return "Select the items customers get (eligible group).";
-            if (bx.DiscountType == enBxGxDiscountType.NoDiscount) return "Select which item is discounted.";
+            if (bx.DiscountType == enBxGxDiscountType.None) return "Select which item is discounted.";
             // Any method other than Free needs a positive value. Only Percentage is also capped at
             // 100.
             if (bx.PricingMethod != enBxGxPricingMethod.Free && bx.PricingValue <= 0) return "Enter the price or percentage for the free items.";
@@ -376,7 +376,7 @@ namespace CalmeVia.SetupModule
         protected override void LoadLookups(DataContext db)
         {
             // The list starts with a "(none)" choice, so a print job can be left unset while the
-            // type is not PrintsJob.
+            // type is not ExecutePrintJob.
             PrintJobs = Choice.WithNone(
                 db.PrintJobsList.OrderBy(x => x.Name).ToList(),
                 x => x.Id, x => x.Name, "(none)");
@@ -402,7 +402,7 @@ namespace CalmeVia.SetupModule
         {
             return new AppAction
             {
-                Type = enActionType.PrintsJob,
+                Type = enActionType.ExecutePrintJob,
                 NoOfCopies = 1,
                 IsActive = true
             };
@@ -414,9 +414,9 @@ namespace CalmeVia.SetupModule
             var name = item.Name.Trim();
             if (Db.AppActionsList.Any(x => x.Id != item.Id && x.Name == name)) return "Another action already uses this name.";
 
-            // A print job and a copy count of at least 1 are required only for PrintsJob. A null
+            // A print job and a copy count of at least 1 are required only for ExecutePrintJob. A null
             // NoOfCopies counts as 0.
-            if (item.Type == enActionType.PrintsJob)
+            if (item.Type == enActionType.ExecutePrintJob)
             {
                 if (!item.PrintJobId.HasValue) return "Select the print job to run.";
                 if (item.NoOfCopies.GetValueOrDefault() < 1) return "Copies must be at least 1.";
@@ -427,9 +427,9 @@ namespace CalmeVia.SetupModule
         protected override void BeforeSave(AppAction item, bool isNew)
         {
             item.Name = item.Name.Trim();
-            // A print job link left over from an earlier PrintsJob type is dropped when the type
+            // A print job link left over from an earlier ExecutePrintJob type is dropped when the type
             // changes.
-            if (item.Type != enActionType.PrintsJob) item.PrintJobId = null;
+            if (item.Type != enActionType.ExecutePrintJob) item.PrintJobId = null;
         }
 
         protected override void BeforeDelete(AppAction item)

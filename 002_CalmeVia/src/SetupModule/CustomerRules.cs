@@ -22,13 +22,13 @@ namespace CalmeVia.SetupModule
             var id = item.Id;
 
             // Names only need to be unique among customers; other client types may share one.
-            if (db.ClientsList.Any(x => x.Id != id && x.ClientType == enClientType.Customers && x.Name == name))
+            if (db.ClientsList.Any(x => x.Id != id && x.ClientType == enClientType.Customer && x.Name == name))
                 return "Another customer already uses this name.";
 
             // The clashing customer's name is fetched so the message can say who already has the
             // number.
             var clash = db.ClientsList
-                .Where(x => x.Id != id && x.ClientType == enClientType.Customers && x.ContactNumber == phone)
+                .Where(x => x.Id != id && x.ClientType == enClientType.Customer && x.ContactNumber == phone)
                 .Select(x => x.Name).FirstOrDefault();
             if (clash != null) return $"Phone {phone} already belongs to '{clash}'.";
 
@@ -45,7 +45,7 @@ namespace CalmeVia.SetupModule
         {
             // The type is forced so the customer-only uniqueness checks cover this record next
             // time.
-            item.ClientType = enClientType.Customers;
+            item.ClientType = enClientType.Customer;
             item.Name = item.Name.Trim();
             item.ContactNumber = item.ContactNumber.Trim();
             // Optional fields are stored as empty strings, never null.

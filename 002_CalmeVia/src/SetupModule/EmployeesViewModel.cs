@@ -85,7 +85,7 @@ namespace CalmeVia.SetupModule
                 Code = nextCode.ToString(),
                 IsActive = true,
                 IsUser = true,
-                EmployeeType = enEmployeeType.Normal,
+                EmployeeType = enEmployeeType.Default,
                 UserRoleId = Roles.FirstOrDefault() == null ? 0 : Roles.FirstOrDefault().Id
             };
         }

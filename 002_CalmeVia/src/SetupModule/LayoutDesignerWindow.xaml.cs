@@ -119,7 +119,7 @@ namespace CalmeVia.SetupModule
                 OnPropertyChanged("FloorBrush");
 
                 List<Enty> tables = db.EntityList
-                                      .Where(x => x.RevenueCenterId == layout.RevenueCenterId && x.EntityType == enDineInTableType.Table)
+                                      .Where(x => x.RevenueCenterId == layout.RevenueCenterId && x.EntityType == enEntityType.Table)
                                       .OrderBy(x => x.Number)
                                       .ToList();
 

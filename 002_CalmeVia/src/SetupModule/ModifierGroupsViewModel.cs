@@ -121,7 +121,7 @@ namespace CalmeVia.SetupModule
             {
                 Number = next.ToString(),
                 Min = 0, Max = 1, ColumnCount = 4,
-                ButtonStyle = MyEnums.enFlatStyle.Bordered,
+                ButtonStyle = MyEnums.enFlatStyle.Flat,
                 ButtonBackColor = "WhiteSmoke", ButtonForeColor = "Black", ButtonHeight = 60, FontSize = 13,
             };
         }

@@ -112,10 +112,10 @@ namespace CalmeVia.SetupModule
             var map = new PrintJobMaping
             {
                 EligibilityGroupId = (EligibleGroups.FirstOrDefault(x => x.Name == "AllItems") ?? EligibleGroups[0]).Id,
-                PrinterId = (Printers.FirstOrDefault(x => x.PrinterType != enPrinterType.QRCodeFile ) ?? Printers[0]).Id,
+                PrinterId = (Printers.FirstOrDefault(x => x.PrinterType != enPrinterType.File ) ?? Printers[0]).Id,
                 PrintTemplateId = Templates[0].Id,
-                OrderState = enOrderState.Progress,
-                OrderSubState = enOrderSubState.Cooking
+                OrderState = enOrderState.New,
+                OrderSubState = enOrderSubState.Normal
             };
 
             // The line is added to both the entity's collection (what gets saved) and the grid

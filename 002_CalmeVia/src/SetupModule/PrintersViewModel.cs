@@ -71,13 +71,13 @@ namespace CalmeVia.SetupModule
 
         public bool IsPortPrinter
         {
-            get { return SelectedItem != null && SelectedItem.PrinterType == enPrinterType.COM_Port; }
+            get { return SelectedItem != null && SelectedItem.PrinterType == enPrinterType.Port; }
         }
         public bool IsWindowsPrinter
         {
-            // Every type other than COM_Port counts as Windows, so a new enum value gets the
+            // Every type other than Port counts as Windows, so a new enum value gets the
             // share-name settings.
-            get { return SelectedItem != null && SelectedItem.PrinterType != enPrinterType.COM_Port; }
+            get { return SelectedItem != null && SelectedItem.PrinterType != enPrinterType.Port; }
         }
 
         /// <summary>
@@ -86,14 +86,14 @@ namespace CalmeVia.SetupModule
         /// </summary>
         public enPrinterType SelectedPrinterType
         {
-            get { return SelectedItem != null ? SelectedItem.PrinterType : enPrinterType.Windows; }
+            get { return SelectedItem != null ? SelectedItem.PrinterType : enPrinterType.Normal; }
             set
             {
                 if (SelectedItem == null) return;
                 SelectedItem.PrinterType = value;
                 // Defaults fill only empty values, so switching back and forth keeps the serial
                 // settings already entered.
-                if (value == enPrinterType.COM_Port) ApplyPortDefaults(SelectedItem);
+                if (value == enPrinterType.Port) ApplyPortDefaults(SelectedItem);
                 RaiseTypeChanged();
             }
         }
@@ -123,7 +123,7 @@ namespace CalmeVia.SetupModule
         {
             return new Printer
             {
-                PrinterType = enPrinterType.Windows,
+                PrinterType = enPrinterType.Normal,
                 FontName = "Segoe UI",
                 PageWidth = 280, // 1/100 inch → an 80 mm roll
                 TopMargin = 2, LeftMargin = 2, RightMargin = 2,
@@ -181,7 +181,7 @@ namespace CalmeVia.SetupModule
             if (Db.PrintersList.Any(x => x.Id != item.Id && x.Name == name))
                 return "Another printer already uses this name.";
 
-            if (item.PrinterType == enPrinterType.COM_Port)
+            if (item.PrinterType == enPrinterType.Port)
             {
                 if (string.IsNullOrWhiteSpace(item.PortName)) return "Enter the COM port (e.g. COM1).";
                 if (item.PortBaudRate <= 0) return "Select a baud rate.";
@@ -216,9 +216,9 @@ namespace CalmeVia.SetupModule
             item.Name = item.Name.Trim();
             item.ShareName = item.ShareName != null ? item.ShareName.Trim() : item.ShareName;
             item.FontName = SetupRules.OrDefault(item.FontName, "Segoe UI");
-            // Fills serial defaults again in case the type was loaded as COM_Port without passing
+            // Fills serial defaults again in case the type was loaded as Port without passing
             // through the type setter.
-            if (item.PrinterType == enPrinterType.COM_Port) ApplyPortDefaults(item);
+            if (item.PrinterType == enPrinterType.Port) ApplyPortDefaults(item);
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace CalmeVia.SetupModule
             string val = Validate(p);
             // A duplicate-name error (the only one starting "Another") must not block a port test,
             // and Windows printers skip validation here because only port fields are used.
-            if (val != null && !val.StartsWith("Another") && p.PrinterType == enPrinterType.COM_Port)
+            if (val != null && !val.StartsWith("Another") && p.PrinterType == enPrinterType.Port)
             {
                 MyMessageBox.MyWarning(val, "Test port");
                 return;

@@ -13,7 +13,7 @@ namespace CalmeVia.SetupModule
     {
         public override string Title => "Rooms";
         protected override string ItemTypeName => "room";
-        protected override enEntityType EntityKind => enEntityType.dHotelRoom;
+        protected override enEntityType EntityKind => enEntityType.Room;
 
         public List<RoomType> RoomTypes { get; private set; }
 
@@ -31,7 +31,7 @@ namespace CalmeVia.SetupModule
             int n = NextNumber(rc);
             return new Entity
             {
-                EntityType = enEntityType.dHotelRoom,
+                EntityType = enEntityType.Room,
                 RevenueCenterId = rc,
                 Number = n,
                 Name = "Room" + n,

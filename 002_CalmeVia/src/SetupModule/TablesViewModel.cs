@@ -14,7 +14,7 @@ namespace CalmeVia.SetupModule
     {
         public override string Title => "Tables";
         protected override string ItemTypeName => "table";
-        protected override enEntityType EntityKind => enEntityType.dInTable;
+        protected override enEntityType EntityKind => enEntityType.Table;
 
         public Array TableStyles { get; } = Enum.GetValues(typeof(enDineInTableStyle));
 
@@ -39,12 +39,12 @@ namespace CalmeVia.SetupModule
             int n = NextNumber(rc);
             return new Entity
             {
-                EntityType = enEntityType.dInTable,
+                EntityType = enEntityType.Table,
                 RevenueCenterId = rc,
                 Number = n,
                 Name = "Table" + n,
                 NumberOfSeats = 4,
-                TableStyle = enDineInTableStyle.dRectangle,
+                TableStyle = enDineInTableStyle.Square,
                 FontSize = 10,
                 ForeColor = "Blue"
             };
@@ -63,9 +63,9 @@ namespace CalmeVia.SetupModule
             if (item.OrderSourceId.HasValue)
             {
                 // The source row decides the rule: an id whose row is missing, or whose type is
-                // dNone, may be shared by any number of entities.
+                // Cashier, may be shared by any number of entities.
                 OrderSource src = Db.OrderSourcesList.FirstOrDefault(x => x.Id == item.OrderSourceId);
-                if (src != null && src.Type != enOrderSourceType.dNone)
+                if (src != null && src.Type != enOrderSourceType.Cashier)
                 {
                     // Searches every entity, not just tables, so a room holding the source also
                     // blocks it here.

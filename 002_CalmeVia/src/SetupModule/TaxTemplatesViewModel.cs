@@ -29,9 +29,9 @@ namespace CalmeVia.SetupModule
 
 		protected override TaxTemplate CreateNew()
 		{
-			// A new template starts as a percentage tax at 15, so a save with no changes stores
+			// A new template starts as an inclusive tax at 15, so a save with no changes stores
 			// rate 15.
-			return new TaxTemplate { TaxType = enTaxType.Percentage, TaxRate = 15 };
+			return new TaxTemplate { TaxType = enTaxType.Inclusive, TaxRate = 15 };
 		}
 
 		protected override string Validate(TaxTemplate item)
@@ -53,7 +53,7 @@ namespace CalmeVia.SetupModule
 			// Validate has already rejected a blank name, so Trim here never runs on null.
 			item.Name = item.Name.Trim();
 			// an untaxed template keeps a zero rate
-			if (item.TaxType == enTaxType.None)
+			if (item.TaxType == enTaxType.NoTax)
 				item.TaxRate = 0;
 		}
 	}

@@ -96,7 +96,7 @@ namespace CalmeVia.SetupModule
 
         protected override UserRole CreateNew()
         {
-            return new UserRole { IsActive = true, ReportLevel = enReportLevel.None };
+            return new UserRole { IsActive = true, ReportLevel = enReportLevel.System };
         }
 
         protected override void OnSelectedItemChanged()

@@ -242,7 +242,7 @@ namespace CalmeVia.UserModule
                     // decimal.Parse throws on text such as "" or "1.2.3"; the catch below shows
                     // the message and the window stays open.
                     decimal amt = decimal.Parse(this.TxtAmount.Text);
-                    EvvaTra.Domain.Models.Settings.PaymentMode fmod = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentMode.Cash).FirstOrDefault();
+                    EvvaTra.Domain.Models.Settings.PaymentMode fmod = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentModeType.Cash).FirstOrDefault();
 
                     // A zero amount writes nothing and keeps the window open.
                     if (amt != 0)
@@ -309,7 +309,7 @@ namespace CalmeVia.UserModule
         /// </summary>
         private void Deposit(decimal Amount)
         {
-            EvvaTra.Domain.Models.Settings.PaymentMode fmod = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentMode.Cash).FirstOrDefault();
+            EvvaTra.Domain.Models.Settings.PaymentMode fmod = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentModeType.Cash).FirstOrDefault();
             CashBook cash = new CashBook();
             cash.CashFlow = enCashFlow.CashOut;
             cash.IsOpeningBank = false;

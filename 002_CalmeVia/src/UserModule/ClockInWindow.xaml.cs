@@ -45,7 +45,7 @@ namespace CalmeVia.UserModule
                 DialogResult = true;
                 return;
             }
-            var cash = db.PaymentModesList.Where(x => x.paymentModeType == EvvaTra.MyEnums.enPaymentMode.Cash).FirstOrDefault();
+            var cash = db.PaymentModesList.Where(x => x.paymentModeType == EvvaTra.MyEnums.enPaymentModeType.Cash).FirstOrDefault();
             int nextshift;
             // Counts only closed shifts on this business date; the new shift number is one more
             // than the highest of them, starting at 1.

@@ -215,7 +215,7 @@ namespace CalmeVia.UserModule
                 {
                     Id = emp?.UserRoleId ?? 0,
                     Name = "Master",
-                    ReportLevel = EvvaTra.MyEnums.enReportLevel.None,
+                    ReportLevel = EvvaTra.MyEnums.enReportLevel.System,
                     IsActive = true
                 }
             };

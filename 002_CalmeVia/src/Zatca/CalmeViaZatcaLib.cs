@@ -99,7 +99,7 @@ namespace CalmeVia.Zatca
 
                 endPoint = "Invoice/ReportInvoiceSingle";
                 InvoiceHeader.InvoiceType = ZatcaInvoiceType.Invoice;
-                InvoiceHeader.InvoiceTypeCode = ZatcaInvoiceTypeCode.Simplified;
+                InvoiceHeader.InvoiceTypeCode = ZatcaInvoiceTypeCode.SimplifiedTaxDocument;
 
                 HttpClientHandler clientHandler = new HttpClientHandler();
 
@@ -195,7 +195,7 @@ namespace CalmeVia.Zatca
                         // fails, the database row remains and the exception surfaces.
                         db.SaveChanges();
 
-                        if (response.ZatcaInvoiceType == ZatcaInvoiceTypeCode.Standard)
+                        if (response.ZatcaInvoiceType == ZatcaInvoiceTypeCode.GeneralTaxDocument)
                         {
                             response.ClearedXMLFileNameShortPath = FileSavingPath;
                             if (!Directory.Exists(response.ClearedXMLFileNameShortPath))
@@ -317,11 +317,11 @@ namespace CalmeVia.Zatca
                     TaxTemplate tax = taxTemplateList.FirstOrDefault(x => x.Id == mi.TaxTemplateId);
                     if (tax == null) { throw new Exception("Invalid Tax Template"); }
 
-                    if (tax.TaxType == enTaxType.ZeroTax) { throw new Exception("Zero Tax Invoice is not supported"); }
-                    if (tax.TaxType == enTaxType.VatExcluded) { ExcludeVat = true; } else { ExcludeVat = false; }
+                    if (tax.TaxType == enTaxType.NoTax) { throw new Exception("Zero Tax Invoice is not supported"); }
+                    if (tax.TaxType == enTaxType.Exclusive) { ExcludeVat = true; } else { ExcludeVat = false; }
 
                     // all orders of the ticket cancelled
-                    if (pOSTicket.Orders.Count == pOSTicket.Orders.Where(x => x.OrderSubStates == enOrderSubState.MakeLineVoid).Count())
+                    if (pOSTicket.Orders.Count == pOSTicket.Orders.Where(x => x.OrderSubStates == enOrderSubState.Void).Count())
                     {
                         zatcaTicket.invoiceDtls.Add(new EGSInvoiceDtl
                         {
@@ -368,11 +368,11 @@ namespace CalmeVia.Zatca
 
                     if (pm.paymentModeType == enPaymentModeType.Cash)
                     {
-                        zatcaTicket.PaymentCode = ZatcaPaymentCode.Cash;
+                        zatcaTicket.PaymentCode = ZatcaPaymentCode.InCash;
                     }
                     else
                     {
-                        zatcaTicket.PaymentCode = ZatcaPaymentCode.Card;
+                        zatcaTicket.PaymentCode = ZatcaPaymentCode.BankCard;
                     }
                 }
                 else
@@ -393,7 +393,7 @@ namespace CalmeVia.Zatca
                         zatcaTicket.invoicePayments.Add(new EGSInvoicePayment
                         {
                             Amount = pmt.Amount,
-                            PaymentCode = ZatcaPaymentCode.Cash
+                            PaymentCode = ZatcaPaymentCode.InCash
                         });
                     }
                     else
@@ -401,7 +401,7 @@ namespace CalmeVia.Zatca
                         zatcaTicket.invoicePayments.Add(new EGSInvoicePayment
                         {
                             Amount = pmt.Amount,
-                            PaymentCode = ZatcaPaymentCode.Card
+                            PaymentCode = ZatcaPaymentCode.BankCard
                         });
                     }
                 }

@@ -184,8 +184,8 @@ namespace EvvaTra.Domain.Actions
                 OrderReceivedDate = null,
                 OrderDeliveredDate = null,
                 DOB = DateTime.Now,
-                OrderState = enApiOrderState.Created,
-                OrderSubState = enApiOrderSubState.Created,
+                OrderState = enApiOrderState.New,
+                OrderSubState = enApiOrderSubState.Pending,
                 OrderSourceId = osDefault.Id,
                 PaymentMethod=order.payment_method,
                 BranchId=Convert.ToInt16( order.branch_id),
@@ -239,25 +239,25 @@ namespace EvvaTra.Domain.Actions
                 {
                    
                     case "N":
-                        api.OrderState = enApiOrderState.Created;
+                        api.OrderState = enApiOrderState.New;
                         break;
                     case "A":
                         api.OrderState = enApiOrderState.Accepted;
                         break;
                     case "R":
-                        api.OrderState = enApiOrderState.Reject;
+                        api.OrderState = enApiOrderState.Rejected;
                         break;
                     case "D":
                         api.OrderState = enApiOrderState.Delivered;
                         break;
                     case "C":
-                        api.OrderState = enApiOrderState.Cancelled;
+                        api.OrderState = enApiOrderState.Canceled;
                         break;
                     case "T":
                         api.OrderState = enApiOrderState.Refunded;
                         break;
                     case "O":
-                        api.OrderState = enApiOrderState.Dispatch;
+                        api.OrderState = enApiOrderState.OutForDelivery;
                         break;
                 }
 
@@ -276,7 +276,7 @@ namespace EvvaTra.Domain.Actions
             {
                 // The Deliverect source is created on first use. It is then read back so the saved
                 // row's Id is assigned.
-                if (apiOrder.onlineOrderAgent == OnlineOrderAgent.deliverect)
+                if (apiOrder.onlineOrderAgent == OnlineOrderAgent.Deliverect)
                 {
                     EvvaTra.Domain.Models.Settings.OrderSource os = db.OrderSourcesList.FirstOrDefault(x => x.Type == enOrderSourceType.Deliverect);
 

@@ -81,7 +81,7 @@ namespace EvvaTra.Domain.Actions
             // The ticket's source name is "Cashier" unless the order came through Deliverect,
             // which uses the channel name, or Jahez.
             string orderSourceName = "Cashier";
-            if (apiOrder.onlineOrderAgent == MyEnums.OnlineOrderAgent.Delverect)
+            if (apiOrder.onlineOrderAgent == MyEnums.OnlineOrderAgent.Deliverect)
                 orderSourceName = apiOrder.DeliverectChannel.ToString();
             else if (apiOrder.onlineOrderAgent == MyEnums.OnlineOrderAgent.Jahez)
                 orderSourceName = "Jahez";
@@ -147,8 +147,8 @@ namespace EvvaTra.Domain.Actions
                     PortionAltName = item.PortionLocalName,
                     PortionName = item.PortionName,
                     MenuItemPortionId = item.MenuItemPortionId,
-                    OrderStates = MyEnums.enOrderState.Active,
-                    OrderSubStates = MyEnums.enOrderSubState.Active,
+                    OrderStates = MyEnums.enOrderState.New,
+                    OrderSubStates = MyEnums.enOrderSubState.Normal,
                     OrderPrice = item.OrderPrice,
                     Quantity = item.Quantity,
                     Price = item.Price,
@@ -221,7 +221,7 @@ namespace EvvaTra.Domain.Actions
         }
 
         /// <summary>
-        /// Prepares an incoming Active/Active line for insertion. It resets Id, copies names from
+        /// Prepares an incoming New/Normal line for insertion. It resets Id, copies names from
         /// the menu portion (Single throws if the portion is missing) and scales every modifier
         /// quantity by the order quantity. It must run only once per order, because a second call
         /// multiplies the quantities again. Example: a modifier with quantity 2 on an order of
@@ -230,7 +230,7 @@ namespace EvvaTra.Domain.Actions
         private void OptimizeNewOrder(Ticket ticket, Order newOrder)
         {
             // This method is to Optimize new orders for adding in the previous order
-            if (newOrder.OrderStates == MyEnums.enOrderState.Active && newOrder.OrderSubStates == MyEnums.enOrderSubState.Active)
+            if (newOrder.OrderStates == MyEnums.enOrderState.New && newOrder.OrderSubStates == MyEnums.enOrderSubState.Normal)
             {
                 newOrder.Id = 0;
                 newOrder.BranchId = ticket.BranchId;
@@ -299,7 +299,7 @@ namespace EvvaTra.Domain.Actions
 
         /// <summary>
         /// Handles an incoming void that points at a saved line through SplitFromOrderId. It does
-        /// nothing when that line is missing or no longer Active. Voiding the full quantity or more
+        /// nothing when that line is missing or no longer Normal. Voiding the full quantity or more
         /// voids the saved line in place. A smaller quantity is split off as a new Void line.
         /// Example: saved quantity 3, void 1 leaves the parent at 2 active plus a new line of 1
         /// void.
@@ -308,7 +308,7 @@ namespace EvvaTra.Domain.Actions
                                        DateTime modifyDateTime, ref int nextLocalId)
         {
             Order parent = savedTicket.Orders.FirstOrDefault(x => x.Id == voidLine.SplitFromOrderId);
-            if (parent == null || parent.OrderSubStates != MyEnums.enOrderSubState.Active)
+            if (parent == null || parent.OrderSubStates != MyEnums.enOrderSubState.Normal)
                 return;
 
 
@@ -324,7 +324,7 @@ namespace EvvaTra.Domain.Actions
             // The parent's money fields are not reduced here. ModifyTicket's later CalculateTotals
             // recomputes them from the smaller quantity and skips the void line.
             Order void_line = SplitOrder(parent, voidLine.Quantity);
-            void_line.OrderStates = MyEnums.enOrderState.AfterPayment;
+            void_line.OrderStates = MyEnums.enOrderState.Submitted;
             void_line.OrderSubStates = MyEnums.enOrderSubState.Void;
             // nextLocalId is passed by ref so that later new lines in the same ModifyTicket call
             // do not reuse this LocalId.
@@ -587,7 +587,7 @@ namespace EvvaTra.Domain.Actions
                         db.Entry(toMove).State = EntityState.Modified;
                     }
                     destinationTicket.IsClosed = false;
-                    destinationTicket.TicketPaymentStates = MyEnums.enTicketPaymentState.NoPayment;
+                    destinationTicket.TicketPaymentStates = MyEnums.enTicketPaymentState.UnPaid;
 
                     db.SaveChanges();
                     return true;
@@ -637,8 +637,8 @@ namespace EvvaTra.Domain.Actions
                     Note = sourceTicket.Note,
 
                     IsClosed = false,
-                    TicketStates = MyEnums.enTicketState.Active,
-                    TicketPaymentStates = MyEnums.enTicketPaymentState.NoPayment,
+                    TicketStates = MyEnums.enTicketState.Submitted,
+                    TicketPaymentStates = MyEnums.enTicketPaymentState.UnPaid,
                     TransactionDate = DateTime.Now,
                     DOB =  sourceTicket.DOB, 
                     LastOrderDate = DateTime.Now,
@@ -704,7 +704,7 @@ namespace EvvaTra.Domain.Actions
                 TicketEntity.BranchId = BranchId;
                 TicketEntity.TerminalId = TerminalId;
                 TicketEntity.DOB = DOB;
-                TicketEntity.TicketStates = MyEnums.enTicketState.Active;
+                TicketEntity.TicketStates = MyEnums.enTicketState.Submitted;
                 TicketEntity.IsLocked = false;
                 if (!ValidateTicket(TicketEntity))
                     throw new Exception("Invalid Ticket");
@@ -725,8 +725,8 @@ namespace EvvaTra.Domain.Actions
 
                     OptimizeNewOrder(TicketEntity, order);
                     order.OrderNumber = orderLocalNumber;
-                    order.OrderStates = MyEnums.enOrderState.AfterPayment;
-                    order.OrderSubStates = MyEnums.enOrderSubState.Active;
+                    order.OrderStates = MyEnums.enOrderState.Submitted;
+                    order.OrderSubStates = MyEnums.enOrderSubState.Normal;
                 }
 
                 CalculateTotals(TicketEntity);
@@ -744,16 +744,16 @@ namespace EvvaTra.Domain.Actions
                 if (TicketEntity.RemainingAmount == 0)
                 {
                     TicketEntity.IsClosed = true;
-                    TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.PaidInFull;
+                    TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
                 else if (TicketEntity.TotalWithTax != TicketEntity.TotalPaid)
                 {
-                    TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.SomePaid;
+                    TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     TicketEntity.IsClosed = false;
                 }
                 else
                 {
-                    TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.NoPayment;
+                    TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.UnPaid;
                     TicketEntity.IsClosed = false;
                 }
 
@@ -792,7 +792,7 @@ namespace EvvaTra.Domain.Actions
                     ApiOrder apiOrder = db.ApiOrdersList.FirstOrDefault(x => x.Id == ApiOrderId);
                     if (apiOrder != null)
                     {
-                        apiOrder.OrderSubState = MyEnums.enApiOrderSubState.Complete;
+                        apiOrder.OrderSubState = MyEnums.enApiOrderSubState.TicketCreated;
                         db.Entry(apiOrder).State = EntityState.Modified;
                     }
                 }
@@ -826,9 +826,9 @@ namespace EvvaTra.Domain.Actions
                         TicketTable.Opened = false;
                         TicketTable.OpenedTermId = 0;
                         if (db.TicketsList.Where(x => x.EntityId == TicketTable.Id && x.IsClosed == false).ToList().Count > 0)
-                            TicketTable.EntityState = MyEnums.enEntityState.Opened;
+                            TicketTable.EntityState = MyEnums.enEntityState.Occupied;
                         else
-                            TicketTable.EntityState = MyEnums.enEntityState.Closed;
+                            TicketTable.EntityState = MyEnums.enEntityState.Available;
                         db.Entry(TicketTable).State = EntityState.Modified;
                         db.SaveChanges();
 
@@ -874,7 +874,7 @@ namespace EvvaTra.Domain.Actions
 
                 ticket.BranchId = branchId;
                 ticket.TerminalId = terminalId;
-                ticket.TicketStates = MyEnums.enTicketState.Active;
+                ticket.TicketStates = MyEnums.enTicketState.Submitted;
                 ticket.IsLocked = false;
 
                 if (!ValidateTicket(ticket))
@@ -888,17 +888,17 @@ namespace EvvaTra.Domain.Actions
                 {
                     string err = "";
                     // The minimum check runs before OptimizeNewOrder and before the state becomes
-                    // AfterPayment. OptimizeNewOrder multiplies modifier quantities by the order
+                    // Submitted. OptimizeNewOrder multiplies modifier quantities by the order
                     // quantity, which would let a half-filled group pass. IsMinimumModified also
-                    // skips AfterPayment orders entirely.
+                    // skips Submitted orders entirely.
                     if (!IsMinimumModified(o, ref err))
                         throw new Exception(o.MenuItemName + " is not fully modified! " + err);
 
                     OptimizeNewOrder(ticket, o);
                     o.LocalId = localId++;
                     o.OrderNumber = orderLocalNo;
-                    o.OrderStates = MyEnums.enOrderState.AfterPayment;
-                    o.OrderSubStates = MyEnums.enOrderSubState.Active;
+                    o.OrderStates = MyEnums.enOrderState.Submitted;
+                    o.OrderSubStates = MyEnums.enOrderSubState.Normal;
                 }
 
                 // Recomputes every money field from OrderPrice, modifiers and compliments. Amounts
@@ -920,16 +920,16 @@ namespace EvvaTra.Domain.Actions
                 if (ticket.RemainingAmount <= 0)
                 {
                     ticket.IsClosed = true;
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PaidInFull;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
                 else if (paid > 0)
                 {
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.SomePaid;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     ticket.IsClosed = false;
                 }
                 else
                 {
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.NoPayment;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.UnPaid;
                     ticket.IsClosed = false;
                 }
 
@@ -979,7 +979,7 @@ namespace EvvaTra.Domain.Actions
                     var ao = db.ApiOrdersList.FirstOrDefault(x => x.Id == apiOrderId);
                     if (ao != null)
                     {
-                        ao.OrderSubState = MyEnums.enApiOrderSubState.Complete;
+                        ao.OrderSubState = MyEnums.enApiOrderSubState.TicketCreated;
                     }
                 }
 
@@ -1018,8 +1018,8 @@ namespace EvvaTra.Domain.Actions
         }
 
         /// <summary>
-        /// Marks the table as not open on any terminal. Its state becomes Opened while any ticket
-        /// on it is still open, and Closed otherwise. An unknown id changes nothing, and errors are
+        /// Marks the table as not open on any terminal. Its state becomes Occupied while any ticket
+        /// on it is still open, and Available otherwise. An unknown id changes nothing, and errors are
         /// ignored.
         /// </summary>
         private void UpdateTableStatus(int entityId)
@@ -1036,8 +1036,8 @@ namespace EvvaTra.Domain.Actions
                                      x => x.EntityId == entityId && !x.IsClosed);
 
                     entity.EntityState = hasOpen
-                                       ? MyEnums.enEntityState.Opened
-                                       : MyEnums.enEntityState.Closed;
+                                       ? MyEnums.enEntityState.Occupied
+                                       : MyEnums.enEntityState.Available;
 
                     db.SaveChanges();
                 }
@@ -1060,7 +1060,7 @@ namespace EvvaTra.Domain.Actions
                 DateTime Now = DateTime.Now;
 
                 ticket.LastUpdateTime = Now;
-                ticket.TicketStates = MyEnums.enTicketState.Active;
+                ticket.TicketStates = MyEnums.enTicketState.Submitted;
                 ticket.TicketTypeId = TicketEntity.TicketTypeId;
                 ticket.OrderSourceId = TicketEntity.OrderSourceId;
                 ticket.ClientId = TicketEntity.ClientId;
@@ -1076,8 +1076,8 @@ namespace EvvaTra.Domain.Actions
 
                 ticket.CurrentTerminalId = 0;
 
-                if (TicketEntity.Orders.Count(x => x.OrderStates == MyEnums.enOrderState.Active
-                        && x.OrderSubStates == MyEnums.enOrderSubState.Active) > 0)
+                if (TicketEntity.Orders.Count(x => x.OrderStates == MyEnums.enOrderState.New
+                        && x.OrderSubStates == MyEnums.enOrderSubState.Normal) > 0)
                     ticket.LastOrderDate = Now;
 
 
@@ -1087,13 +1087,13 @@ namespace EvvaTra.Domain.Actions
                 MenuItemPortion menuItemPortion;
                 foreach (Order order in TicketEntity.Orders)
                 {
-                    if (order.OrderStates == MyEnums.enOrderState.Active)
+                    if (order.OrderStates == MyEnums.enOrderState.New)
                     {
                         if (order.Note == null)
                             order.Note = "";
 
 
-                        if (order.OrderSubStates == MyEnums.enOrderSubState.Active)
+                        if (order.OrderSubStates == MyEnums.enOrderSubState.Normal)
                         {
                             //optomize the orders...
                             foreach (OrderModifier om in order.OrderModifiers.ToList())
@@ -1124,7 +1124,7 @@ namespace EvvaTra.Domain.Actions
                             order.OrderNumber = orderLocalNumber;
                             order.CreatedDateTime = Now;
                             order.LastUpdateDateTime = Now;
-                            order.OrderStates = MyEnums.enOrderState.AfterPayment;
+                            order.OrderStates = MyEnums.enOrderState.Submitted;
                             order.LocalId = OrderLocalIdCount;
 
                             OrderLocalIdCount++;
@@ -1135,7 +1135,7 @@ namespace EvvaTra.Domain.Actions
                         {
                             Order o = ticket.Orders.Single(x => x.Id == order.Id);
                             o.OrderSubStates = order.OrderSubStates;
-                            o.OrderStates = MyEnums.enOrderState.AfterPayment;
+                            o.OrderStates = MyEnums.enOrderState.Submitted;
                             o.LastUpdateDateTime = Now;
                             o.Note = order.Note;
                             db.Entry(o).State = EntityState.Modified;
@@ -1208,16 +1208,16 @@ namespace EvvaTra.Domain.Actions
                 if (ticket.RemainingAmount == 0)
                 {
                     ticket.IsClosed = true;
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PaidInFull;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
                 else if (ticket.TotalWithTax != ticket.TotalPaid)
                 {
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.SomePaid;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     ticket.IsClosed = false;
                 }
                 else
                 {
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.NoPayment;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.UnPaid;
                     ticket.IsClosed = false;
                 }
 
@@ -1239,9 +1239,9 @@ namespace EvvaTra.Domain.Actions
                 TicketTable.Opened = false;
                 TicketTable.OpenedTermId = 0;
                 if (db.TicketsList.Where(x => x.EntityId == TicketTable.Id && x.IsClosed == false).ToList().Count > 0)
-                    TicketTable.EntityState = MyEnums.enEntityState.Opened;
+                    TicketTable.EntityState = MyEnums.enEntityState.Occupied;
                 else
-                    TicketTable.EntityState = MyEnums.enEntityState.Closed;
+                    TicketTable.EntityState = MyEnums.enEntityState.Available;
                 db.Entry(TicketTable).State = EntityState.Modified;
                 db.Entry(ticket).State = EntityState.Modified;
                 db.SaveChanges();
@@ -1255,7 +1255,7 @@ namespace EvvaTra.Domain.Actions
         }
         /// <summary>
         /// Applies an edited copy from the till onto the saved ticket. Incoming lines not in the
-        /// Active state are ignored. Active/Active lines are inserted as new. Lines with
+        /// New state are ignored. New/Normal lines are inserted as new. Lines with
         /// SplitFromOrderId are partial voids. Any other line updates the saved line with the same
         /// Id. Payments are only ever appended.
         /// </summary>
@@ -1276,7 +1276,7 @@ namespace EvvaTra.Domain.Actions
 
                 // STEP 2: Update simple header fields
                 ticket.LastUpdateTime = now;
-                ticket.TicketStates = MyEnums.enTicketState.Active;
+                ticket.TicketStates = MyEnums.enTicketState.Submitted;
                 ticket.TicketTypeId = ticketEntity.TicketTypeId;
                 ticket.OrderSourceId = ticketEntity.OrderSourceId;
                 ticket.ClientId = ticketEntity.ClientId;
@@ -1304,12 +1304,12 @@ namespace EvvaTra.Domain.Actions
 
                 foreach (var incomingOrder in ticketEntity.Orders)
                 {
-                    // Lines already in AfterPayment are stored as they are and are not rewritten
+                    // Lines already in Submitted are stored as they are and are not rewritten
                     // from the incoming copy.
-                    if (incomingOrder.OrderStates != MyEnums.enOrderState.Active)
+                    if (incomingOrder.OrderStates != MyEnums.enOrderState.New)
                         continue;
 
-                    if (incomingOrder.OrderSubStates == MyEnums.enOrderSubState.Active)
+                    if (incomingOrder.OrderSubStates == MyEnums.enOrderSubState.Normal)
                     {
                         // Remove any zero-qty modifiers
                         incomingOrder.OrderModifiers = incomingOrder.OrderModifiers
@@ -1333,7 +1333,7 @@ namespace EvvaTra.Domain.Actions
                         incomingOrder.OrderNumber = nextOrderNumber;
                         incomingOrder.CreatedDateTime = now;
                         incomingOrder.LastUpdateDateTime = now;
-                        incomingOrder.OrderStates = MyEnums.enOrderState.AfterPayment;
+                        incomingOrder.OrderStates = MyEnums.enOrderState.Submitted;
                         // This overwrites any LocalId the caller put on the new line. A compliment
                         // submitted for it must use the number this loop assigns.
                         incomingOrder.LocalId = nextLocalId++;
@@ -1351,7 +1351,7 @@ namespace EvvaTra.Domain.Actions
                         if (existing != null)
                         {
                             existing.OrderSubStates = incomingOrder.OrderSubStates;
-                            existing.OrderStates = MyEnums.enOrderState.AfterPayment;
+                            existing.OrderStates = MyEnums.enOrderState.Submitted;
                             existing.LastUpdateDateTime = now;
                             existing.Note = incomingOrder.Note;
                         }
@@ -1408,16 +1408,16 @@ namespace EvvaTra.Domain.Actions
                 if (ticket.RemainingAmount <= 0)
                 {
                     ticket.IsClosed = true;
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PaidInFull;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
                 else if (paid > 0)
                 {
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.SomePaid;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     ticket.IsClosed = false;
                 }
                 else
                 {
-                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.NoPayment;
+                    ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.UnPaid;
                     ticket.IsClosed = false;
                 }
 
@@ -1597,7 +1597,7 @@ namespace EvvaTra.Domain.Actions
                 {
                     CashBook c = new CashBook();
                     c.TicketId = TicketEntity.Id;
-                    c.CashFlow = MyEnums.enCashFlow.In;
+                    c.CashFlow = MyEnums.enCashFlow.CashIn;
                     c.IsOpeningBank = false;
                     c.UserId = UserId;
                     c.DOB = TicketEntity.DOB;
@@ -1663,7 +1663,7 @@ namespace EvvaTra.Domain.Actions
             // 1.modify quantity
             // 2.modify individual modifiers 
             if (order == null) return true;
-            if (order.OrderStates == MyEnums.enOrderState.AfterPayment) return true; //editing older order, exit here
+            if (order.OrderStates == MyEnums.enOrderState.Submitted) return true; //editing older order, exit here
             if (order.OrderModifiers == null) return true;//no modifiers
             MenuItemPortion mip = db.menuItemPortionsList.FirstOrDefault(x => x.Id == order.MenuItemPortionId);
             if (mip == null) return true; //wrong portion itemid or item Id 
@@ -1806,7 +1806,7 @@ namespace EvvaTra.Domain.Actions
         }
 
         /// <summary>
-        /// Frees the ticket's table. With no open tickets on it, the table is marked Closed.
+        /// Frees the ticket's table. With no open tickets on it, the table is marked Available.
         /// Otherwise open tickets with no lines, or with a total of 0 or less, are closed and lose
         /// their voucher number. The entity must exist, or Single throws.
         /// </summary>
@@ -1823,7 +1823,7 @@ namespace EvvaTra.Domain.Actions
                 var models = db.TicketsList.Where(x => x.EntityId == TicketModel.EntityId && x.IsClosed == false).ToList();
                 if (models.Count() < 1)
                 {
-                    TicketTable.EntityState = MyEnums.enEntityState.Closed;
+                    TicketTable.EntityState = MyEnums.enEntityState.Available;
                 }
                 else
                 {
@@ -1866,7 +1866,7 @@ namespace EvvaTra.Domain.Actions
             t.TotalPaid = 0m;
             t.RemainingAmount = 0m;
 
-            t.TicketPaymentStates = MyEnums.enTicketPaymentState.PaidInFull;
+            t.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
             t.IsClosed = true;
             t.IsLocked = false;
             t.CurrentTerminalId = 0;

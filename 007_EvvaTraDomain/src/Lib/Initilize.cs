@@ -27,7 +27,7 @@ namespace EvvaTra.Domain.Lib
                 db.OrderSourcesList.Add(new OrderSource
                 {
                     Name = "Cashier",
-                    Type = MyEnums.enOrderSourceType.Dinning
+                    Type = MyEnums.enOrderSourceType.Cashier
                 });
             }
             db.SaveChanges();
@@ -66,13 +66,13 @@ namespace EvvaTra.Domain.Lib
                     new AccountType { TypeId= 6, TypeName= "Credit Card Account", MasterType= MyEnums.enAccountType.Liability, IsLocked= true },
                     new AccountType { TypeId= 7, TypeName= "Expense", MasterType= MyEnums.enAccountType.Expense, IsLocked= false },
                     new AccountType { TypeId= 8, TypeName= "Fixed Asset", MasterType= MyEnums.enAccountType.Asset, IsLocked= true },
-                    new AccountType { TypeId= 9, TypeName= "Income", MasterType= MyEnums.enAccountType.Income, IsLocked= false },
+                    new AccountType { TypeId= 9, TypeName= "Income", MasterType= MyEnums.enAccountType.Revenue, IsLocked= false },
                     new AccountType { TypeId= 10, TypeName= "Long Term Liability", MasterType= MyEnums.enAccountType.Liability, IsLocked= true },
                     new AccountType { TypeId= 11, TypeName= "Other Asset", MasterType= MyEnums.enAccountType.Asset, IsLocked= true },
                     new AccountType { TypeId= 12, TypeName= "Other Current Asset", MasterType= MyEnums.enAccountType.Asset, IsLocked= false },
                     new AccountType { TypeId= 13, TypeName= "Other Current Liability", MasterType= MyEnums.enAccountType.Liability, IsLocked= false },
                     new AccountType { TypeId= 14, TypeName= "Other Expense", MasterType= MyEnums.enAccountType.Expense, IsLocked= true },
-                    new AccountType { TypeId= 15, TypeName= "Other Income", MasterType= MyEnums.enAccountType.Income, IsLocked= true },
+                    new AccountType { TypeId= 15, TypeName= "Other Income", MasterType= MyEnums.enAccountType.Revenue, IsLocked= true },
                     new AccountType { TypeId= 16, TypeName= "Bank", MasterType= MyEnums.enAccountType.Asset, IsLocked= false },
                     new AccountType { TypeId= 17, TypeName= "Loan", MasterType= MyEnums.enAccountType.Liability, IsLocked= true },
                 });

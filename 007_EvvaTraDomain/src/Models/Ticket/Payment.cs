@@ -17,7 +17,7 @@ namespace EvvaTra.Domain.Models.Ticket
         public Payment()
         {
             // Without this default, PaymentType would take the enum's zero value.
-            this.PaymentType = enPaymentType.Movement;
+            this.PaymentType = enPaymentType.Receipt;
         }
         #endregion
         [Key]
