@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 
 // This Class just for Handling DT 
@@ -15,22 +16,22 @@ namespace Public_Lib
 
         public string SqlDate(DateTime UnformatedDate)
         {
-            return UnformatedDate.ToString("yyyy-MM-dd");
+            return UnformatedDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         public string SqlDateTime(DateTime UnFormatedDateTime)
         {
-            return UnFormatedDateTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            return UnFormatedDateTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
 
         public string Date_MMMDDYYYY(DateTime UnformatedDate)
         {
-            return UnformatedDate.ToString("MMM-dd-yyyy");
+            return UnformatedDate.ToString("MMM-dd-yyyy", CultureInfo.InvariantCulture);
         }
 
         public string Date_DDMMMYYYY(DateTime UnformatedDate)
         {
-            return UnformatedDate.ToString("dd-MMM-yyyy");
+            return UnformatedDate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture);
         }
 
         #endregion Date and time conversion methods

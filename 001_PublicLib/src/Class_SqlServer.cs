@@ -65,7 +65,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -92,7 +92,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -119,7 +119,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -145,7 +145,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -174,7 +174,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -200,7 +200,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -227,7 +227,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -260,7 +260,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -382,7 +382,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 
@@ -412,7 +412,7 @@ namespace Public_Lib
             }
             finally
             {
-                cn.Close();
+                cn?.Close();
             }
         }
 

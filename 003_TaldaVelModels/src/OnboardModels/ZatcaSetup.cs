@@ -1,5 +1,5 @@
 using System;
-using TaldaVel.Models.Common.Enums;
+using static TaldaVel.Models.Common.Enums;
 
 namespace TaldaVel.Models.OnboardModels
 {

@@ -1,0 +1,7 @@
+namespace TaldaVel.Models.ZatcaModels
+{
+    public class DocumentReference
+    {
+        public string ID { get; set; }
+    }
+}
