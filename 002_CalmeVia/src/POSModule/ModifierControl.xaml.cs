@@ -819,7 +819,7 @@ namespace CalmeVia.POSModule
                 IsFullyModified(ModificationsList);
                 string errorMsg = "";
                 // The error message that comes back is not used here.
-                if (TicketViewModel.ActionTickets.IsMinimumModified(ModifyingOrder, out errorMsg))
+                if (TicketViewModel.ActionTickets.IsMinimumModified(ModifyingOrder, ref errorMsg))
                 {
                     BtnClose.IsEnabled = true;
                     if (AutoCloseOnMinimumModified)

@@ -20,6 +20,7 @@ using System.Data.Entity.Core.Objects;
 using System.Data.Entity.Infrastructure;
 using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
+using System.Globalization;
 
 namespace EvvaTra.Domain.Actions
 {
@@ -208,6 +209,7 @@ namespace EvvaTra.Domain.Actions
             try
             {
                 SaveTicket(tic, apiOrder.BranchId, ApiOrderTerminalId, emp.Id, apiOrder.Id);
+                TicketCreatedEvent?.Invoke(this, tic);
             }
             catch (Exception ex)
             {
@@ -647,7 +649,7 @@ namespace EvvaTra.Domain.Actions
                                           .ToList();
                 foreach (var o in moved)
                 {
-                    o.TicketId = dest.Id;
+                    o.Ticket = dest;
                     ctx.Entry(o).State = EntityState.Modified;
                 }
 
@@ -1526,9 +1528,9 @@ namespace EvvaTra.Domain.Actions
                    {
                    new Seller(company.RegistrationName),
                    new TaxNumber(company.TRN),
-                   new InvoiceDate(ticket.DOB.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'")),
-                   new InvoiceTotalAmount(ticket.TotalWithTax.ToString()),
-                   new InvoiceTaxAmount(ticket.TotalTax.ToString())
+                   new InvoiceDate(ticket.DOB.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'", CultureInfo.InvariantCulture)),
+                   new InvoiceTotalAmount(ticket.TotalWithTax.ToString(CultureInfo.InvariantCulture)),
+                   new InvoiceTaxAmount(ticket.TotalTax.ToString(CultureInfo.InvariantCulture))
                    })
                 .ToBase64();
 
@@ -1841,6 +1843,37 @@ namespace EvvaTra.Domain.Actions
                 }
                 db.Entry(TicketTable).State = EntityState.Modified;
                 db.SaveChanges();
+            }
+        }
+
+        /// <summary>
+        /// Marks the table as open on this terminal (Opened, OpenedTermId, sub-state Locked) and
+        /// saves it at once, so other terminals see it taken. The table is read again by its Id.
+        /// </summary>
+        public void LockTable(Entity entity, int terminalId)
+        {
+            SetTableLock(entity, true, terminalId, MyEnums.enEntitySubState.Locked);
+        }
+
+        /// <summary>
+        /// Frees a table taken by LockTable: not opened, no terminal, sub-state Free.
+        /// </summary>
+        public void UnLockTable(Entity entity)
+        {
+            SetTableLock(entity, false, 0, MyEnums.enEntitySubState.Free);
+        }
+
+        private static void SetTableLock(Entity entity, bool opened, int terminalId, MyEnums.enEntitySubState subState)
+        {
+            if (entity == null) return;
+            using (var ctx = new DataContext())
+            {
+                Entity table = ctx.EntityList.FirstOrDefault(x => x.Id == entity.Id);
+                if (table == null) return;
+                table.Opened = entity.Opened = opened;
+                table.OpenedTermId = entity.OpenedTermId = terminalId;
+                table.EntitySubState = entity.EntitySubState = subState;
+                ctx.SaveChanges();
             }
         }
 

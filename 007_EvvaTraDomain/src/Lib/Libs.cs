@@ -32,7 +32,7 @@ namespace EvvaTra.Domain.Lib
                 // sp_rename takes "Table.Column" as its first argument, e.g. TblClients and TRN
                 // become "TblClients.TRN".
                 string command = "EXEC sp_rename @p0, @p1, 'COLUMN';";
-                var result = db.Database.SqlQuery<object>(command, TableName + "." + ColumnName, NewName).FirstOrDefault();
+                db.Database.ExecuteSqlCommand(command, TableName + "." + ColumnName, NewName);
             }
         }
 
