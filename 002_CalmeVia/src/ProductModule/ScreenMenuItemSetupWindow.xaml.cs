@@ -41,8 +41,7 @@ namespace CalmeVia.ProductModule
 
         private async void Initialize()
         {
-            // If no ScreenMenuItem has this id, the model is null and the next steps throw. The
-            // portions are eager-loaded because they are read below.
+            // If no ScreenMenuItem has this id, the model is null and the next steps throw.
             screenMenuItemModel = db.ScreenMenuItemsList.Include(x => x.screenMenuItemPortions).FirstOrDefault(x => x.Id == _ScreenMenuItemId);
 
             // The leading "" entry lets the image combo box show no image. Save turns an empty
@@ -62,7 +61,8 @@ namespace CalmeVia.ProductModule
 
             // The model setter has already raised this notification.
             OnPropertyChanged("screenMenuItemModel");
-            var menuItemPortions = screenMenuItemModel.screenMenuItemPortions;
+            // One row per portion of the button's menu item.
+            var menuItemPortions = db.menuItemPortionsList.Where(x => x.MenuItemId == _MenuItemId).ToList();
             if (menuItemPortions != null)
             {
                 // get screen items

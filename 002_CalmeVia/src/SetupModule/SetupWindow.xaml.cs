@@ -115,7 +115,7 @@ namespace CalmeVia.SetupModule
             foreach (var item in NavItems)
                 (item.Page?.DataContext as IDisposable)?.Dispose();
             // Pick up anything that was saved here so the cashier screens stay in sync.
-            try { App.ReloadGlobalData(); }
+            try { Common.App.ReloadGlobalData(); }
             catch (Exception ex) { Logger.Error(ex, "Reloading global data after setup failed"); }
             // Global data is reloaded even if disposal ran into no pages; a reload failure is
             // logged and does not stop closing.
