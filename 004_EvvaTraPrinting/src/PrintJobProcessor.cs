@@ -318,13 +318,11 @@ namespace EvvaTra.Printing
             {
                 return;
             }
-            // This list is only filled when it is still null, so on a reused instance it keeps the
-            // value from the previous job or mapping. The ORDER_NUMBER and ORDER_TIME tokens read
-            // its first entry.
-            if (ordersToBePrint == null)
-            {
-                ordersToBePrint = ticket.Orders.ToList();
-            }
+            // Both lists are set afresh for every job, so a reused instance never keeps the
+            // previous ticket's orders. The ORDER_NUMBER and ORDER_TIME tokens read the first entry
+            // of ordersToBePrint.
+            ordersToBePrint = ticket.Orders.ToList();
+            orders = Orders2Print;
             __Ticket = ticket;
             printMappings = printJob.PrintJobMapings.ToList();
             DataContext context = new DataContext();
@@ -336,11 +334,11 @@ namespace EvvaTra.Printing
 
 
                     // Order filtering only happens when orders are passed in. With a null or empty
-                    // list, "orders" keeps whatever value it already had and no mapping is skipped
-                    // for having no orders.
+                    // list no mapping is skipped for having no orders.
                     if (Orders2Print != null && Orders2Print.Count() > 0)
                     {
                         orders = Orders2Print;
+                        ordersToBePrint = orders;
                         // An eligibility group keeps only the orders whose portion Id is one of
                         // the group's portions. A missing group, or a group with no portions,
                         // aborts the whole job with an exception.
@@ -370,8 +368,8 @@ namespace EvvaTra.Printing
                             }
                         }
                         // All means no filter for that state. Both filters run on the list
-                        // from the eligibility step, or on the list from an earlier mapping when
-                        // this mapping has no group.
+                        // from the eligibility step, or on the orders passed in when this mapping
+                        // has no group.
                         if (pjm.OrderState != enOrderState.All)
                         {
                             ordersToBePrint = ordersToBePrint.Where(x => x.PreOrderStates == pjm.OrderState).ToList();
