@@ -66,7 +66,7 @@ namespace CalmeVia.ProductModule
             if (menuItemPortions != null)
             {
                 // get screen items
-                var list = await db.ScreenMenuItemPortionsList.AsNoTracking().Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
+                var list = await db.ScreenMenuItemPortionsList.AsNoTracking().Include(x => x.menuItemPortion).Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
                 // The rows are rebuilt only when their count differs from the number of portions,
                 // so an equal count with mismatched rows is left alone.
                 if (list == null || list.Count == 0 || menuItemPortions.Count() != list.Count())
@@ -93,7 +93,7 @@ namespace CalmeVia.ProductModule
                     await db.SaveChangesAsync();
                     // The rows are read back untracked so that the new rows carry their database
                     // ids. Save matches edits by that id.
-                    var res = await db.ScreenMenuItemPortionsList.AsNoTracking().Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
+                    var res = await db.ScreenMenuItemPortionsList.AsNoTracking().Include(x => x.menuItemPortion).Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
                     screenMenuItemPortions = new ObservableCollection<ScreenMenuItemPortion>(res);
                 }
                 else

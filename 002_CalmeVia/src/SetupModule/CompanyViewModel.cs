@@ -85,7 +85,7 @@ namespace CalmeVia.SetupModule
             // A blank VAT number is allowed and skips the format check; an invalid one can still
             // be saved once the user confirms.
             var vatNo = (Company.TRN ?? "").Trim();
-            if (vatNo.Length > 0 && !IsValidSaudiVatNumber(vatNo) &&
+            if (vatNo.Length > 0 && !CustomerRules.IsValidVatNumber(vatNo) &&
                 ExMessageBox.Show("The VAT number is not a valid ZATCA VAT number (15 digits, "
                                   + "starting and ending with 3).\nSave anyway?", "VAT number",
                                   System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning)

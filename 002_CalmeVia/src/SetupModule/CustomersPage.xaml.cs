@@ -2,7 +2,7 @@ using System.Windows.Controls;
 
 namespace CalmeVia.SetupModule
 {
-	/// <summary>The Customers and Vendors page, bound to a <see cref="CustomersViewModel"/>.</summary>
+	/// <summary>The Customers page, bound to a <see cref="CustomersViewModel"/>.</summary>
 	public partial class CustomersPage : UserControl
 	{
 		/// <summary>Creates the page with its view-model.</summary>
