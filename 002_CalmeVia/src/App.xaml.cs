@@ -3,7 +3,6 @@ using System.Windows;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Models.Settings;
 using CalmeVia.Common;
-using CalmeVia.ExpensesModule;
 using CalmeVia.Global;
 using Logger = CalmeVia.Common.Logger;
 

@@ -1,12 +1,9 @@
 using CalmeVia.Common;
 using CalmeVia.Global;
-using EvvaTra.Objects;
 using EvvaTra.MyEnums;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Models.Employees;
 using EvvaTra.Domain.Models.Settings;
-using EvvaTra.Domain.Models.POS;
-using EvvaTra.Objects.POS;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -29,7 +29,7 @@ namespace CalmeVia
             viewModel = new ShellViewModel();
             this.DataContext = viewModel;
             // Published globally so other code can reach this window.
-            Windows.shellWindow = this;
+            Global.Windows.shellWindow = this;
             GridLoginWindow.Children.Clear();
             // The login control gets the callback that runs after a successful login.
             LoginWindow loginWindow = new LoginWindow(viewModel, ExecuteOnSuccessfullLogin);

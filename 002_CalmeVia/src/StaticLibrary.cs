@@ -3,7 +3,7 @@ using EvvaTra.Domain.Models.Employees;
 using EvvaTra.Domain.Models.Settings;
 using Public_Lib;
 using EvvaTra.Domain.Actions;
-using EvvaTra.Objects;
+using EvvaTra.Domain.Objects;
 using CalmeVia.Common;
 using CalmeVia.Global;
 using System;

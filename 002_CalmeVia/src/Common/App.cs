@@ -9,8 +9,6 @@ using Public_Lib;
 using EvvaTra.Domain;
 using EvvaTra.MyEnums;
 using EvvaTra.Domain.Models.Settings;
-using EvvaTra.Domain.Globals;
-using EvvaTra.Domain.Models.Accounting;
 
 namespace CalmeVia.Common
 {

@@ -7,21 +7,21 @@ namespace CalmeVia.Common
     public partial class AuthorizationWindow : Window
     {
         public string ManagerKey { get; set; } = "";
+        private BigKeyPad keypad;
 
         public AuthorizationWindow()
         {
             InitializeComponent();
             // The keypad runs in password mode, so digits show as masked characters.
-            BigKeyPad keypad = new BigKeyPad(OnOKClick, IsPassword: true);
+            keypad = new BigKeyPad(OnOKClick, IsPassword: true);
             KeyPad.Children.Clear();
             KeyPad.Children.Add(keypad);
         }
 
         void OnOKClick(decimal KeyValue)
         {
-            // The keypad value is truncated to a whole number, so "12.9" yields "12" and leading
-            // zeros are lost.
-            ManagerKey = Convert.ToInt64(KeyValue).ToString();
+            // The key is the text as typed, so a code or PIN starting with 0 keeps its zeros.
+            ManagerKey = keypad.KeyValueString ?? "";
             DialogResult = true;
         }
 

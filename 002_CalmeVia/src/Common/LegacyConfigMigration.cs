@@ -97,7 +97,7 @@ namespace CalmeVia.Common
                 return "CalmeVia could not take over the settings of the previous version (" +
                     LegacyConfigName + ").\n" + ex.Message + "\n\n" +
                     "Start CalmeVia once as administrator, or copy the connection strings from " +
-                    LegacyConfigName + " into CalmeVia.exe.config.";
+                    LegacyConfigName + " into CalmeVia.dll.config.";
             }
         }
     }

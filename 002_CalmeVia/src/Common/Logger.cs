@@ -1,5 +1,6 @@
 using CalmeVia.Global;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -59,7 +60,7 @@ namespace CalmeVia.Common
             try
             {
                 var line = new StringBuilder();
-                line.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                line.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
                 line.Append(" [").Append(level).Append("] ");
 
                 // Terminal and user tags are added only once those settings exist, so early
@@ -84,7 +85,7 @@ namespace CalmeVia.Common
 
                 // One file per local calendar day, for example 2 entries written either side of
                 // midnight land in two files.
-                string path = Path.Combine(LogDirectory, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+                string path = Path.Combine(LogDirectory, DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + ".log");
 
                 lock (_lock)
                 {

@@ -1,7 +1,5 @@
 using CalmeVia.Common;
 using CalmeVia.Licensing;
-using CalmeVia.SqlServer.Data;
-using CalmeVia.SqlServer.Remote;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Models.Inventory;
 using System.Collections.Generic;

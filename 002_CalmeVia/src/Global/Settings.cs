@@ -1,6 +1,5 @@
 using EvvaTra.Domain.Models.Employees;
 using EvvaTra.Domain.Models.Settings;
-using EvvaTra.Objects;
 using System;
 using System.Collections.Generic;
 using System.Linq;

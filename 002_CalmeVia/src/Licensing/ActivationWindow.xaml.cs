@@ -49,7 +49,7 @@ namespace CalmeVia.Licensing
                 var w = new ActivationWindow();
                 // With no owner given, the shell window becomes the owner, so CenterOwner and
                 // modality still apply.
-                w.Owner = owner ?? Windows.shellWindow;
+                w.Owner = owner ?? Global.Windows.shellWindow;
                 w.ShowDialog();
             }
             catch (Exception ex)

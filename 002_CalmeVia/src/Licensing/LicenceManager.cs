@@ -1,5 +1,4 @@
 using CalmeVia.Common;
-using CalmeVia.Models;
 using EvvaTra.Domain;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -152,14 +153,14 @@ CREATE TABLE dbo.TblCalmeViaLicence (
             // TrialStart enters as date only. For branch 3, 14 days, the text is
             // "trial|3|<InstallationId>|<yyyy-MM-dd>|14", so verifying must format the stored row
             // the same way.
-            return Mac(string.Format("trial|{0}|{1}|{2:yyyy-MM-dd}|{3}", r.BranchId, r.InstallationId, r.TrialStart, r.TrialDays));
+            return Mac(string.Format(CultureInfo.InvariantCulture, "trial|{0}|{1}|{2:yyyy-MM-dd}|{3}", r.BranchId, r.InstallationId, r.TrialStart, r.TrialDays));
         }
 
         public static string MaxSeenCheck(int branchId, DateTime utc)
         {
             // Fractional seconds are left out of the signed text, so a stored time that differs
             // only below one second still matches.
-            return Mac(string.Format("seen|{0}|{1:yyyy-MM-ddTHH:mm:ss}", branchId, utc));
+            return Mac(string.Format(CultureInfo.InvariantCulture, "seen|{0}|{1:yyyy-MM-ddTHH:mm:ss}", branchId, utc));
         }
 
         static string Mac(string text)

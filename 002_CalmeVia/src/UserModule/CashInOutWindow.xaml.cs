@@ -9,7 +9,6 @@ using EvvaTra.Domain.Actions;
 using EvvaTra.Domain.Models.Accounts;
 using EvvaTra.Domain.Models.Employees;
 using EvvaTra.MyEnums;
-using EvvaTra.Objects;
 
 namespace CalmeVia.UserModule
 {
@@ -19,8 +18,8 @@ namespace CalmeVia.UserModule
     public partial class CashInOutWindow : Window
     {
         /// <summary>
-        /// Each window holds its own DataContext, so entities loaded here, such as ClockIn, are
-        /// tracked by this context and changes to them are saved by db.SaveChanges().
+        /// Each window holds its own DataContext. ClockIn comes from a raw query and is not
+        /// tracked: changes to it go through the row loaded from EmployeeClockInsList.
         /// </summary>
         private ActionEmployee actionEmployee = new ActionEmployee();
         private EvvaTra.Domain.DataContext db = new EvvaTra.Domain.DataContext();
@@ -108,12 +107,12 @@ namespace CalmeVia.UserModule
         }
 
         /// <summary>
-        /// Builds the amount from keypad keys. "C" resets to "0"; Backspace never leaves the field
+        /// Builds the amount from keypad keys. "Clear" resets to "0"; Backspace never leaves the field
         /// empty; a second "." is ignored.
         /// </summary>
         private void Keypad_KeyPressed(object sender, KeypadEventArgs e)
         {
-            if (e.Value == "C")
+            if (e.Value == "Clear")
             {
                 TxtAmount.Text = "0";
                 return;
@@ -317,13 +316,14 @@ namespace CalmeVia.UserModule
             cash.DOB = Global.Settings.DOB;
             cash.Date = DateTime.Now;
             cash.Amount = Amount;
+            cash.BranchId = Global.Settings.ThisBranch.Id;
             cash.TerminalId = Global.Settings.ThisTerminal.Id; ;
             cash.PaymentModeId = fmod.Id;
             cash.IncreaseValue = -1;
             cash.Value = Amount * -1;
             cash.Note = "Deposit";
             db.CashBookList.Add(cash);
-            ClockIn.IsFullyDeposited = true;
+            db.EmployeeClockInsList.FirstOrDefault(x => x.Id == ClockIn.Id).IsFullyDeposited = true;
             db.SaveChanges();
 
             this.Close();

@@ -1,6 +1,5 @@
 using CalmeVia.Common;
 using EvvaTra.Domain;
-using EvvaTra.Objects;
 using Public_Lib;
 using System;
 using System.Linq;

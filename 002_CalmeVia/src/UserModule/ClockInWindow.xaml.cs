@@ -72,6 +72,7 @@ namespace CalmeVia.UserModule
                     IncreaseValue = 1,
                     Amount = amt,
                     Value = amt,
+                    BranchId = Global.Settings.ThisBranch.Id,
                     TerminalId = Global.Settings.ThisTerminal.Id,
                     PaymentModeId = cash.Id,
                     Note = "Starting Bank"

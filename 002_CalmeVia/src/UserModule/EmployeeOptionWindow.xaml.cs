@@ -100,7 +100,12 @@ namespace CalmeVia.UserModule
             EvvaTra.Domain.Models.Employees.EmployeeClockIn ClockIn =
                 db.Database.SqlQuery<EvvaTra.Domain.Models.Employees.EmployeeClockIn>(sqlText,
                     new SqlParameter("@EmployeeId", Global.Settings.ThisUser.Id),
-                    new SqlParameter("@DOB", Global.Settings.DOB.ToString("yyyy-MM-dd"))).FirstOrDefault();
+                    new SqlParameter("@DOB", Global.Settings.DOB.Date)).FirstOrDefault();
+            if (ClockIn == null)
+            {
+                Common.MyMessageBox.MyStopMessage("You are not clocked in for this business date.");
+                return;
+            }
             if (ClockIn.IsFullyDeposited)
             {
                 if (Common.MyMessageBox.MyQuestion("Clock-Out?") == System.Windows.Forms.DialogResult.Yes)

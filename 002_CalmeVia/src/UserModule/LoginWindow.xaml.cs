@@ -124,6 +124,7 @@ namespace CalmeVia.UserModule
                 PinValue = "";
                 if (ClockIn())
                 {
+                    _OnSuccessfullLogin?.Invoke();
                     _viewModel.RefreshLogin();
                 }
                 else
@@ -150,7 +151,6 @@ namespace CalmeVia.UserModule
                     Global.Settings.IsMasterLogged = true;
                     Global.Settings.CurrentUserName = "Master";
                     Global.Settings.IsLocalLanguage = _viewModel.SelectedLanguageId == 1 ? false : true;
-                    _OnSuccessfullLogin?.Invoke();
                     return true;
                 }
 
@@ -184,7 +184,6 @@ namespace CalmeVia.UserModule
                         }
                         Global.Settings.CurrentUserName = emp.Name;
                         Global.Settings.ThisUser = emp;
-                        _OnSuccessfullLogin?.Invoke();
                         return true;
                     }
                 }

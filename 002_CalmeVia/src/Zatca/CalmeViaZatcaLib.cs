@@ -1,4 +1,4 @@
-using TaldaVel.Models.Common.Enums;
+using static TaldaVel.Models.Common.Enums;
 using TaldaVel.Models.DatabaseModels;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Models.Settings;
@@ -8,6 +8,7 @@ using EvvaTra.MyEnums;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -255,8 +256,8 @@ namespace CalmeVia.Zatca
             if (pOSTicket == null) { return null; }
             if (Global.Settings.ThisCompany == null) { return null; }
 
-            // A null TRN makes the Trim call below throw a NullReferenceException.
-            string SellerTaxNo = Global.Settings.ThisCompany.TRN;
+            // A company without a TRN is sent with an empty seller tax id.
+            string SellerTaxNo = Global.Settings.ThisCompany.TRN ?? "";
 
             List<TaxTemplate> taxTemplateList = db.TaxTemplatesList.ToList();
             if (taxTemplateList == null) { throw new Exception("Invalid Tax Templates!"); }
@@ -264,12 +265,13 @@ namespace CalmeVia.Zatca
             List<PaymentMode> paymentModeList = db.PaymentModesList.ToList();
             if (paymentModeList == null) { throw new Exception("Invalid Payment Modes!"); }
 
-            // The transaction time is clamped to no more than 23 hours in the past. For example, a
-            // ticket dated 30 hours ago is sent as now minus 23 hours. The change is made on the
-            // tracked entity itself, so a later SaveChanges on this context will also persist it.
-            if ((DateTime.Now - pOSTicket.TransactionDate).TotalHours >= 23)
+            // The transaction time sent is clamped to no more than 23 hours in the past. For
+            // example, a ticket dated 30 hours ago is sent as now minus 23 hours. The ticket itself
+            // keeps its date.
+            DateTime transactionDate = pOSTicket.TransactionDate;
+            if ((DateTime.Now - transactionDate).TotalHours >= 23)
             {
-                pOSTicket.TransactionDate = DateTime.Now.AddHours(-23);
+                transactionDate = DateTime.Now.AddHours(-23);
             }
 
             EGSInvoiceMas zatcaTicket = new EGSInvoiceMas
@@ -277,9 +279,9 @@ namespace CalmeVia.Zatca
                 TrId = pOSTicket.Id,
                 VchNo = pOSTicket.VchNo,
                 FullVchNo = pOSTicket.FullVchNo,
-                VchDateTime = DateTime.SpecifyKind(pOSTicket.TransactionDate, DateTimeKind.Local).ToUniversalTime(),
-                DeliveryDate = pOSTicket.TransactionDate.ToString("yyyy-MM-dd"),
-                Actual_DeliveryDate = pOSTicket.TransactionDate.ToString("yyyy-MM-dd"),
+                VchDateTime = DateTime.SpecifyKind(transactionDate, DateTimeKind.Local).ToUniversalTime(),
+                DeliveryDate = transactionDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                Actual_DeliveryDate = transactionDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 ClientId = 0,
                 CustomerId = pOSTicket.ClientId.ToString(),
                 CustomerRegistrationName = "Cash Customer",
