@@ -163,12 +163,8 @@ namespace CalmeVia.Common
 
             if (result == MessageBoxResult.Yes)
             {
-                // Shutdown is asynchronous, so the new process can start before this instance has
-                // exited.
-                Application.Current.Shutdown();
-                // Location is the assembly path, so the new process is a fresh copy of this
-                // executable.
-                System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+                // Starts the program again once this copy has exited, and shuts this one down.
+                SetupModule.ToolsViewModel.RestartApplication();
             }
             else
             {
