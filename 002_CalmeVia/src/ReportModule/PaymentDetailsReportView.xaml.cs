@@ -141,7 +141,7 @@ namespace CalmeVia.ReportModule
                         // There is one row per ticket and payment mode, ordered by ticket Id. For
                         // example, two cash payments of 10 and 5 on one ticket give a single row
                         // of 15.
-                        var chkList = payments.GroupBy(p => new { p.Ticket, p.PaymentMode }).OrderBy(grp => grp.Key.Ticket.Id).Select(grp => new { TicketNumber = grp.Key.Ticket.TicketNumber, Name = grp.Key.PaymentMode.Name, Amount = grp.Sum(x => x.Amount) }).ToList();
+                        var chkList = payments.GroupBy(p => new { p.TicketId, p.PaymentModeId }).OrderBy(grp => grp.Key.TicketId).Select(grp => new { TicketNumber = grp.First().Ticket.TicketNumber, Name = grp.First().PaymentMode.Name, Amount = grp.Sum(x => x.Amount) }).ToList();
 
                         var list = new List<Payment>();
                         foreach (var item in chkList)

@@ -36,9 +36,9 @@ namespace CalmeVia.TicketModule
         {
             InitializeComponent();
              
-            DataContext = this;
             _ticket = ticket;
             _ChangableDOB = ChangableDOB;
+            DataContext = this;
             TxtTicketNumber.Content = string.Format("Ticket Number: {0}", _ticket.TicketNumber);
             TxtCurrentDOB.Content = "Current DOB: " + _ticket.DOB.ToString("dd-MMM-yyyy");
         }

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using CalmeVia.MyClasses;
 using EvvaTra.Domain.Actions;
 using System.Windows.Controls;
 
@@ -28,8 +27,8 @@ namespace CalmeVia.TicketModule
         public TicketModifyWindow(int TicketId)
         {
             InitializeComponent();
-            this.DataContext = this;
             LoadTicketData(TicketId);
+            this.DataContext = this;
             Initialize();
         }
         private void Initialize()
@@ -237,7 +236,7 @@ namespace CalmeVia.TicketModule
             }
             // The chosen business date is passed to ChangeTicketDOBWindow.
             ChangeTicketDOBWindow w = new ChangeTicketDOBWindow(SelectedTicket, t_BusinessDate);
-            w.Owner = Windows.shellWindow;
+            w.Owner = Global.Windows.shellWindow;
             w.ShowDialog();
         }
     }
