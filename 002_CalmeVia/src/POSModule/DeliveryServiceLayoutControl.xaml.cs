@@ -1,7 +1,6 @@
 using CalmeVia.Common;
 using CalmeVia.Global;
 using EvvaTra.Domain.Models.Ticket;
-using EvvaTra.Domain.Models.TicketStates;
 using EvvaTra.MyEnums;
 using OrderSource = EvvaTra.Domain.Models.Settings.OrderSource;
 using System;

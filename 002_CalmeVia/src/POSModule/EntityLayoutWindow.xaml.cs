@@ -316,7 +316,7 @@ ORDER BY T.VchNo ASC;";
                 }
             }
             TicketListWindow w = new TicketListWindow();
-            w.Owner = Windows.shellWindow;
+            w.Owner = Global.Windows.shellWindow;
             w.ShowDialog();
         }
 
@@ -339,7 +339,7 @@ ORDER BY T.VchNo ASC;";
 
             ActionTickets bactionlick = new ActionTickets();
             popupWaiting = new PopupWaiting("Processing End of Day", "Please wait...");
-            popupWaiting.Owner = Windows.shellWindow;
+            popupWaiting.Owner = Global.Windows.shellWindow;
 
             try
             {
@@ -387,7 +387,7 @@ ORDER BY T.VchNo ASC;";
                 }
             }
             ReportMainWindow w = new ReportMainWindow();
-            w.Owner = Windows.shellWindow;
+            w.Owner = Global.Windows.shellWindow;
             w.ShowDialog();
         }
 
@@ -475,7 +475,7 @@ ORDER BY T.VchNo ASC;";
                 // timer idle during manual reporting.
                 Settings.ZatchaReporting = true;
                 ZatcaReportingWindow w = new ZatcaReportingWindow();
-                w.Owner = Windows.shellWindow;
+                w.Owner = Global.Windows.shellWindow;
                 w.ShowDialog();
                 return;
             }
@@ -516,13 +516,13 @@ ORDER BY T.VchNo ASC;";
 
         private void LicenceBanner_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            Licensing.ActivationWindow.Open(Windows.shellWindow);
+            Licensing.ActivationWindow.Open(Global.Windows.shellWindow);
         }
 
         private void BtnAbout_Click(object sender, RoutedEventArgs e)
         {
             NavDrawerHost.IsRightDrawerOpen = false;
-            AboutWindow.Open(Windows.shellWindow);
+            AboutWindow.Open(Global.Windows.shellWindow);
         }
 
         #endregion
@@ -533,7 +533,7 @@ ORDER BY T.VchNo ASC;";
         {
             NavDrawerHost.IsRightDrawerOpen = false;
             EmployeeOptionWindow w = new EmployeeOptionWindow(_viewModel);
-            w.Owner = Windows.shellWindow;
+            w.Owner = Global.Windows.shellWindow;
             w.ShowDialog();
         }
 
@@ -543,35 +543,35 @@ ORDER BY T.VchNo ASC;";
             // Prefers the owner of the hosting window, then the hosting window itself, then the
             // shell window, so the setup dialog still gets an owner when this control is not yet
             // in a window.
-            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Windows.shellWindow;
+            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Global.Windows.shellWindow;
             SetupWindow.OpenIfAuthorized(owner, "Customers");
         }
 
         private void BtnMenuItems_Click(object sender, RoutedEventArgs e)
         {
             NavDrawerHost.IsRightDrawerOpen = false;
-            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Windows.shellWindow;
+            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Global.Windows.shellWindow;
             SetupWindow.OpenIfAuthorized(owner, "Menu Items");
         }
 
         private void BtnSetup_Click(object sender, RoutedEventArgs e)
         {
             NavDrawerHost.IsRightDrawerOpen = false;
-            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Windows.shellWindow;
+            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Global.Windows.shellWindow;
             SetupWindow.OpenIfAuthorized(owner);
         }
 
         private void BtnEligibleGroup_Click(object sender, RoutedEventArgs e)
         {
             NavDrawerHost.IsRightDrawerOpen = false;
-            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Windows.shellWindow;
+            var owner = Window.GetWindow(this)?.Owner ?? Window.GetWindow(this) ?? Global.Windows.shellWindow;
             SetupWindow.OpenIfAuthorized(owner, "Eligible Groups");
         }
 
         private void BtnReceiptPrinterSetup_Click(object sender, RoutedEventArgs e)
         {
             MyReceiptPrinterSetup w = new MyReceiptPrinterSetup();
-            w.Owner = Windows.shellWindow;
+            w.Owner = Global.Windows.shellWindow;
             w.ShowDialog();
         }
 

@@ -65,7 +65,7 @@ namespace CalmeVia.POSModule
             }
 
             // The owner is needed for CenterOwner placement and modal blocking of the shell.
-            var ui = new GuestCountWindow { Owner = Windows.shellWindow };
+            var ui = new GuestCountWindow { Owner = Global.Windows.shellWindow };
             if (ui.ShowDialog() != true)
                 return false;
 

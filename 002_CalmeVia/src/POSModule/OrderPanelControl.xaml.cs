@@ -1,6 +1,5 @@
 using EvvaTra.Domain.Models.Settings;
 using CalmeVia.Common;
-using EvvaTra.Domain.Models.Holder;
 using Entity = EvvaTra.Domain.Models.Settings.Entity;
 using EvvaTra.Domain.Models.Ticket;
 using FlexButton;

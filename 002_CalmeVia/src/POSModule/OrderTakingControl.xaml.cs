@@ -1,14 +1,8 @@
 using CalmeVia.Common;
-using CalmeVia.EGSModule;
-using CalmeVia.Hardwares;
-using CalmeVia.KDSModule;
 using CalmeVia.PaymentModule;
-using CalmeVia.Setup;
-using CalmeVia.ZatcaModule.Models;
 using FlexButton;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Actions;
-using EvvaTra.Domain.Data;
 using EvvaTra.Domain.Models.Clients;
 using EvvaTra.Domain.Models.Menu;
 using EvvaTra.Domain.Models.Settings;
@@ -17,7 +11,6 @@ using EvvaTra.Domain.Objects;
 using EvvaTra.Localize;
 using EvvaTra.MyEnums;
 using EvvaTra.Printing;
-using Public_Lib.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -1208,147 +1201,15 @@ namespace CalmeVia.POSModule
             }
             TicketViewModel.TicketModel.Orders.Add(br);
 
-            TicketViewModel.SelectedOrder1 = br;
-
             // Adding any order moves the ticket from New to NewOrders. HandleCloseTicket treats
             // a New ticket as having nothing to save.
             TicketViewModel.TicketModel.TicketStates = enTicketState.NewOrders;
             TicketViewModel.TicketModel.LastOrderDate = DateTime.Now;
             TicketViewModel.RefreshScreen();
-        }
 
-        private void AddOrderOld(MenuItem menuItem, MenuItemPortion portionModel = null)
-        {
-            if (menuItem == null) return;
-
-            if (!CalmeVia.Global.Settings.IsMasterLogged && !StaticLibrary.IsAuthorized(CalmeVia.Global.Settings.ThisUser.UserRoleId, "AddNewOrder", true))
-            {
-                CalmeVia.Common.ExMessageBox.Show("Sorry " + CalmeVia.Global.Settings.ThisUser.Name + ".\nYou are not authorized!!!");
-                return;
-            }
-
-            if (TicketViewModel.TicketModel.IsClosed)
-            {
-                CalmeVia.Common.MyMessageBox.MyStopMessage("Ticket is closed!", "");
-                return;
-            }
-            if (TicketViewModel.TicketModel.CurrentTerminalId == 0)
-                TicketViewModel.TicketModel.CurrentTerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
-            if (TicketViewModel.TicketModel.CurrentTerminalId != CalmeVia.Global.Settings.ThisTerminal.Id)
-            {
-                CalmeVia.Common.MyMessageBox.MyStopMessage("Ticket is opened in another terminal!", "");
-                return;
-            }
-
-            int OrderId;
-            if (TicketViewModel.TicketModel.Orders.Count < 1)
-                OrderId = 1;
-            else
-                OrderId = TicketViewModel.TicketModel.Orders.Max(x => x.Id) + 1;
-
-            Order br = new Order();
-            br.OrderTag = new OrderTag();
-            br.Id = OrderId;
-            br.LocalId = OrderId;
-            br.LastUpdateDateTime = DateTime.Now;
-            br.CreatedDateTime = DateTime.Now;
-            br.TerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
-            br.MenuItemGroupId = menuItem.MenuItemGroupId;
-            br.MenuItemId = menuItem.Id;
-            br.MenuItemName = menuItem.ItemName;
-            br.MenuItemAltName = menuItem.SeconfName;
-            br.Quantity = (decimal)SmallKeyPad.SelectedNumber;
-            br.IncreaseInventory = false;
-            br.Locked = false;
-            br.OrderStates = enOrderState.New;
-            br.OrderSubStates = enOrderSubState.Normal;
-            br.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
-
-
-            if (portionModel == null)
-            {
-                if (menuItem.menuItemPortions.Count < 1)
-                {
-                    CalmeVia.Common.ExMessageBox.Show("Item dont have any portion");
-                    return;
-                }
-                else if (menuItem.menuItemPortions.Count > 1)
-                {
-                    PortionSelectionWindow winPortionSelection = new PortionSelectionWindow(menuItem) { ShowInTaskbar = false, Owner = CalmeVia.Global.Windows.shellWindow };
-                    if (winPortionSelection.ShowDialog() == true)
-                    {
-                        portionModel = winPortionSelection.SelectedPortion;
-                        br.PortionName = portionModel.PortionName;
-                        br.PortionAltName = portionModel.PortionAltName;
-                    }
-                    else
-                        return;
-                }
-                else
-                {
-                    portionModel = menuItem.menuItemPortions.FirstOrDefault();
-                    br.PortionName = "";
-                }
-            }
-            else
-            {
-                if (menuItem.menuItemPortions.Count > 1)
-                {
-                    br.PortionName = portionModel.PortionName;
-                    br.PortionAltName = portionModel.PortionAltName;
-                }
-                else
-                    br.PortionName = "";
-            }
-            br.PortionCount = (int)portionModel.Multiplier;
-            br.MenuItemPortionId = portionModel.Id;
-            if (portionModel.ModifierGroupId1 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId1);
-            }
-            if (portionModel.ModifierGroupId2 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId2);
-            }
-            if (portionModel.ModifierGroupId3 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId3);
-            }
-            if (portionModel.ModifierGroupId4 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId4);
-            }
-            if (portionModel.ModifierGroupId5 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId5);
-            }
-            if (portionModel.ModifierGroupId6 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId6);
-            }
-            if (portionModel.ModifierGroupId7 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId7);
-            }
-            if (portionModel.ModifierGroupId8 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId8);
-            }
-            if (portionModel.ModifierGroupId9 > 0)
-            {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId9);
-            }
-
-
-            br.OrderPrice = portionModel.Price;
-            TicketViewModel.TicketModel.Orders.Add(br);
-
+            // Selected once the refreshed list holds the new order, so the order panel selects it
+            // and opens its modifiers when they are still short.
             TicketViewModel.SelectedOrder1 = br;
-
-            TicketViewModel.TicketModel.TicketStates = enTicketState.NewOrders;
-            TicketViewModel.TicketModel.LastOrderDate = DateTime.Now;
-
-            TicketViewModel.RefreshScreen();
         }
 
         /// <summary>

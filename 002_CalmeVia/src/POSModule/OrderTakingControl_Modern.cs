@@ -6,7 +6,6 @@ using EvvaTra.Domain.Models.Ticket;
 using EvvaTra.Domain.Models.Settings;
 using EvvaTra.MyEnums;
 using CalmeVia.Common;
-using CalmeVia.ZatcaModule.Models;
 using System.Threading.Tasks;
 
 namespace CalmeVia.POSModule

@@ -9,17 +9,9 @@ using EvvaTra.Domain;
 using EvvaTra.Domain.Models;
 
 using CalmeVia.Common;
-using CalmeVia.Helper;
-using CalmeVia.Commands;
 using CalmeVia.POSModule;
-using CalmeVia.AdminModule;
-using CalmeVia.FullKitchenModule;
 
-using POS_Web.DataMigration;
-using CalmeVia.Theme;
-using EvvaTra.Localize.Languages;
 using System.Windows.Threading;
-using CalmeVia.Server.Apis;
 
 namespace CalmeVia.POSModule
 {

@@ -1,6 +1,4 @@
 using CalmeVia.Common;
-using CalmeVia.Controllers;
-using CalmeVia.Dialogs;
 using CalmeVia.Global;
 using EvvaTra.Domain.Models.Settings;
 using EvvaTra.Domain.Models.Ticket;

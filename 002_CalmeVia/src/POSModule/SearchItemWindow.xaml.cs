@@ -9,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data.Entity;
 using EvvaTra.Domain;
-using CalmeVia.Helper;
 using CalmeVia.Common;
 
 

@@ -14,7 +14,6 @@ using System.ComponentModel;
 using EvvaTra.Domain;
 
 using CalmeVia.Common;
-using CalmeVia.Helper;
 
 namespace CalmeVia.POSModule
 {

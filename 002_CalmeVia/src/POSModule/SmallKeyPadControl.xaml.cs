@@ -6,9 +6,7 @@ using System.Windows.Controls;
 using System.Data.Entity;
 
 using CalmeVia.Common;
-using CalmeVia.Helper;
 
-using EvvaTra.Localize.Languages;
 
 namespace CalmeVia.POSModule
 {
@@ -60,6 +58,8 @@ namespace CalmeVia.POSModule
         {
             InitializeComponent();
             this.DataContext = this;
+            // The first item added takes this quantity, so the pad starts at 1.
+            SelectedNumber = 1;
         }
 
         private void CheckButton(object sender)

@@ -1,5 +1,3 @@
-using CalmeVia.SqlServer.Data;
-using EvvaTra.Domain.Models.Restaurant;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -625,7 +625,7 @@ namespace CalmeVia.POSModule
         private void OpenCustomerCenter()
         {
             CustomerPickerWindow customerPicker = new CustomerPickerWindow(AttachCustomerToTicket,false);
-            customerPicker.Owner = Windows.shellWindow;
+            customerPicker.Owner = Global.Windows.shellWindow;
             customerPicker.ShowDialog();
         }
 

@@ -1,13 +1,10 @@
 using CalmeVia.Common;
 using CalmeVia.Global;
-using CalmeVia.Printing;
-using CalmeVia.Windows;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Actions;
 using EvvaTra.Domain.Models.Clients;
 using EvvaTra.Domain.Models.Settings;
 using EvvaTra.Domain.Models.Ticket;
-using EvvaTra.Domain.Reports;
 using EvvaTra.MyEnums;
 using System;
 using System.Collections.Generic;
