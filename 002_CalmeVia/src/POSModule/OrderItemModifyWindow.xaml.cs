@@ -24,9 +24,15 @@ namespace CalmeVia.POSModule
 			this.KeyPad.Children.Add(bigKeyPad);
 		}
 
+		/// <summary>
+		/// The price typed for an open item; null when the window was closed without OK.
+		/// </summary>
+		public decimal? Price { get; private set; }
+
 		private void OnOKClick(decimal KeyValue)
 		{
-			
+			Price = KeyValue;
+			this.DialogResult = true;
 		}
 
 		private void BtnClose_Click(object sender, RoutedEventArgs e)

@@ -1142,10 +1142,14 @@ namespace CalmeVia.POSModule
             // The multiplier is cut down to a whole number, so 1.5 becomes 1.
             br.PortionCount = (int)portionModel.Multiplier;
             br.MenuItemPortionId = portionModel.Id;
+            // An open item is sold at the price typed for it; closing the window keeps the
+            // offered price.
+            decimal? openItemPrice = null;
             if (menuItem.IsOpenItem)
             {
                 OrderItemModifyWindow winOpenItemModify = new OrderItemModifyWindow { ShowInTaskbar = false, Owner = CalmeVia.Global.Windows.shellWindow };
-                winOpenItemModify.ShowDialog();
+                if (winOpenItemModify.ShowDialog() == true)
+                    openItemPrice = winOpenItemModify.Price;
             }
             // Default modifiers are attached group by group in the fixed order 1 to 9. A group id
             // of 0 or less means the slot is empty.
@@ -1188,7 +1192,7 @@ namespace CalmeVia.POSModule
 
 
             // The price comes from the offered choice, which may differ from portionModel.Price.
-            br.OrderPrice = choice.Price;
+            br.OrderPrice = openItemPrice ?? choice.Price;
             if (CalmeVia.Global.Settings.IsLocalLanguage)
             {
                 br.DisplayItemName = br.MenuItemAltName;

@@ -87,7 +87,7 @@ namespace CalmeVia.PaymentModule
             {
                 enPaymentModeType.Cash => PackIconKind.Cash,
                 enPaymentModeType.Wallet => PackIconKind.Cellphone,
-                enPaymentModeType.CreditCard or enPaymentModeType.CreditCard => PackIconKind.CreditCard,
+                enPaymentModeType.DebitCard or enPaymentModeType.CreditCard => PackIconKind.CreditCard,
                 enPaymentModeType.BankTransfer => PackIconKind.Bank,
                 _ => PackIconKind.Wallet
             };
