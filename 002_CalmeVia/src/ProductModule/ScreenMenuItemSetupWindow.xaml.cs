@@ -41,8 +41,7 @@ namespace CalmeVia.ProductModule
 
         private async void Initialize()
         {
-            // If no ScreenMenuItem has this id, the model is null and the next steps throw. The
-            // portions are eager-loaded because they are read below.
+            // If no ScreenMenuItem has this id, the model is null and the next steps throw.
             screenMenuItemModel = db.ScreenMenuItemsList.Include(x => x.screenMenuItemPortions).FirstOrDefault(x => x.Id == _ScreenMenuItemId);
 
             // The leading "" entry lets the image combo box show no image. Save turns an empty
@@ -62,11 +61,12 @@ namespace CalmeVia.ProductModule
 
             // The model setter has already raised this notification.
             OnPropertyChanged("screenMenuItemModel");
-            var menuItemPortions = screenMenuItemModel.screenMenuItemPortions;
+            // One row per portion of the button's menu item.
+            var menuItemPortions = db.menuItemPortionsList.Where(x => x.MenuItemId == _MenuItemId).ToList();
             if (menuItemPortions != null)
             {
                 // get screen items
-                var list = await db.ScreenMenuItemPortionsList.AsNoTracking().Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
+                var list = await db.ScreenMenuItemPortionsList.AsNoTracking().Include(x => x.menuItemPortion).Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
                 // The rows are rebuilt only when their count differs from the number of portions,
                 // so an equal count with mismatched rows is left alone.
                 if (list == null || list.Count == 0 || menuItemPortions.Count() != list.Count())
@@ -93,7 +93,7 @@ namespace CalmeVia.ProductModule
                     await db.SaveChangesAsync();
                     // The rows are read back untracked so that the new rows carry their database
                     // ids. Save matches edits by that id.
-                    var res = await db.ScreenMenuItemPortionsList.AsNoTracking().Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
+                    var res = await db.ScreenMenuItemPortionsList.AsNoTracking().Include(x => x.menuItemPortion).Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
                     screenMenuItemPortions = new ObservableCollection<ScreenMenuItemPortion>(res);
                 }
                 else
