@@ -1216,6 +1216,140 @@ namespace CalmeVia.POSModule
             TicketViewModel.SelectedOrder1 = br;
         }
 
+        private void AddOrderOld(MenuItem menuItem, MenuItemPortion portionModel = null)
+        {
+            if (menuItem == null) return;
+
+            if (!CalmeVia.Global.Settings.IsMasterLogged && !StaticLibrary.IsAuthorized(CalmeVia.Global.Settings.ThisUser.UserRoleId, "AddNewOrder", true))
+            {
+                CalmeVia.Common.ExMessageBox.Show("Sorry " + CalmeVia.Global.Settings.ThisUser.Name + ".\nYou are not authorized!!!");
+                return;
+            }
+
+            if (TicketViewModel.TicketModel.IsClosed)
+            {
+                CalmeVia.Common.MyMessageBox.MyStopMessage("Ticket is closed!", "");
+                return;
+            }
+            if (TicketViewModel.TicketModel.CurrentTerminalId == 0)
+                TicketViewModel.TicketModel.CurrentTerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
+            if (TicketViewModel.TicketModel.CurrentTerminalId != CalmeVia.Global.Settings.ThisTerminal.Id)
+            {
+                CalmeVia.Common.MyMessageBox.MyStopMessage("Ticket is opened in another terminal!", "");
+                return;
+            }
+
+            int OrderId;
+            if (TicketViewModel.TicketModel.Orders.Count < 1)
+                OrderId = 1;
+            else
+                OrderId = TicketViewModel.TicketModel.Orders.Max(x => x.Id) + 1;
+
+            Order br = new Order();
+            br.OrderTag = new OrderTag();
+            br.Id = OrderId;
+            br.LocalId = OrderId;
+            br.LastUpdateDateTime = DateTime.Now;
+            br.CreatedDateTime = DateTime.Now;
+            br.TerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
+            br.MenuItemGroupId = menuItem.MenuItemGroupId;
+            br.MenuItemId = menuItem.Id;
+            br.MenuItemName = menuItem.ItemName;
+            br.MenuItemAltName = menuItem.SeconfName;
+            br.Quantity = (decimal)SmallKeyPad.SelectedNumber;
+            br.IncreaseInventory = false;
+            br.Locked = false;
+            br.OrderStates = enOrderState.New;
+            br.OrderSubStates = enOrderSubState.Normal;
+            br.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
+
+
+            if (portionModel == null)
+            {
+                if (menuItem.menuItemPortions.Count < 1)
+                {
+                    CalmeVia.Common.ExMessageBox.Show("Item dont have any portion");
+                    return;
+                }
+                else if (menuItem.menuItemPortions.Count > 1)
+                {
+                    PortionSelectionWindow winPortionSelection = new PortionSelectionWindow(menuItem, menuItem.menuItemPortions.Select(p => new PricedPortion(p, p.Price))) { ShowInTaskbar = false, Owner = CalmeVia.Global.Windows.shellWindow };
+                    if (winPortionSelection.ShowDialog() == true)
+                    {
+                        portionModel = winPortionSelection.SelectedPortion;
+                        br.PortionName = portionModel.PortionName;
+                        br.PortionAltName = portionModel.PortionAltName;
+                    }
+                    else
+                        return;
+                }
+                else
+                {
+                    portionModel = menuItem.menuItemPortions.FirstOrDefault();
+                    br.PortionName = "";
+                }
+            }
+            else
+            {
+                if (menuItem.menuItemPortions.Count > 1)
+                {
+                    br.PortionName = portionModel.PortionName;
+                    br.PortionAltName = portionModel.PortionAltName;
+                }
+                else
+                    br.PortionName = "";
+            }
+            br.PortionCount = (int)portionModel.Multiplier;
+            br.MenuItemPortionId = portionModel.Id;
+            if (portionModel.ModifierGroupId1 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId1);
+            }
+            if (portionModel.ModifierGroupId2 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId2);
+            }
+            if (portionModel.ModifierGroupId3 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId3);
+            }
+            if (portionModel.ModifierGroupId4 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId4);
+            }
+            if (portionModel.ModifierGroupId5 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId5);
+            }
+            if (portionModel.ModifierGroupId6 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId6);
+            }
+            if (portionModel.ModifierGroupId7 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId7);
+            }
+            if (portionModel.ModifierGroupId8 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId8);
+            }
+            if (portionModel.ModifierGroupId9 > 0)
+            {
+                AttachDefaultModifiers(br, portionModel.ModifierGroupId9);
+            }
+
+
+            br.OrderPrice = portionModel.Price;
+            TicketViewModel.TicketModel.Orders.Add(br);
+
+            TicketViewModel.SelectedOrder1 = br;
+
+            TicketViewModel.TicketModel.TicketStates = enTicketState.NewOrders;
+            TicketViewModel.TicketModel.LastOrderDate = DateTime.Now;
+
+            TicketViewModel.RefreshScreen();
+        }
+
         /// <summary>
         /// Adds one top-level modifier for each item in the group that has a default quantity above
         /// 0. It then goes down through each modifier portion's own groups, 1 to 9, and attaches
