@@ -1,14 +1,8 @@
 using CalmeVia.Common;
-using CalmeVia.EGSModule;
-using CalmeVia.Hardwares;
-using CalmeVia.KDSModule;
 using CalmeVia.PaymentModule;
-using CalmeVia.Setup;
-using CalmeVia.ZatcaModule.Models;
 using FlexButton;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Actions;
-using EvvaTra.Domain.Data;
 using EvvaTra.Domain.Models.Clients;
 using EvvaTra.Domain.Models.Menu;
 using EvvaTra.Domain.Models.Settings;
@@ -17,7 +11,6 @@ using EvvaTra.Domain.Objects;
 using EvvaTra.Localize;
 using EvvaTra.MyEnums;
 using EvvaTra.Printing;
-using Public_Lib.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -1149,10 +1142,14 @@ namespace CalmeVia.POSModule
             // The multiplier is cut down to a whole number, so 1.5 becomes 1.
             br.PortionCount = (int)portionModel.Multiplier;
             br.MenuItemPortionId = portionModel.Id;
+            // An open item is sold at the price typed for it; closing the window keeps the
+            // offered price.
+            decimal? openItemPrice = null;
             if (menuItem.IsOpenItem)
             {
                 OrderItemModifyWindow winOpenItemModify = new OrderItemModifyWindow { ShowInTaskbar = false, Owner = CalmeVia.Global.Windows.shellWindow };
-                winOpenItemModify.ShowDialog();
+                if (winOpenItemModify.ShowDialog() == true)
+                    openItemPrice = winOpenItemModify.Price;
             }
             // Default modifiers are attached group by group in the fixed order 1 to 9. A group id
             // of 0 or less means the slot is empty.
@@ -1195,7 +1192,7 @@ namespace CalmeVia.POSModule
 
 
             // The price comes from the offered choice, which may differ from portionModel.Price.
-            br.OrderPrice = choice.Price;
+            br.OrderPrice = openItemPrice ?? choice.Price;
             if (CalmeVia.Global.Settings.IsLocalLanguage)
             {
                 br.DisplayItemName = br.MenuItemAltName;
@@ -1208,13 +1205,15 @@ namespace CalmeVia.POSModule
             }
             TicketViewModel.TicketModel.Orders.Add(br);
 
-            TicketViewModel.SelectedOrder1 = br;
-
             // Adding any order moves the ticket from New to NewOrders. HandleCloseTicket treats
             // a New ticket as having nothing to save.
             TicketViewModel.TicketModel.TicketStates = enTicketState.NewOrders;
             TicketViewModel.TicketModel.LastOrderDate = DateTime.Now;
             TicketViewModel.RefreshScreen();
+
+            // Selected once the refreshed list holds the new order, so the order panel selects it
+            // and opens its modifiers when they are still short.
+            TicketViewModel.SelectedOrder1 = br;
         }
 
         private void AddOrderOld(MenuItem menuItem, MenuItemPortion portionModel = null)
@@ -1274,7 +1273,7 @@ namespace CalmeVia.POSModule
                 }
                 else if (menuItem.menuItemPortions.Count > 1)
                 {
-                    PortionSelectionWindow winPortionSelection = new PortionSelectionWindow(menuItem) { ShowInTaskbar = false, Owner = CalmeVia.Global.Windows.shellWindow };
+                    PortionSelectionWindow winPortionSelection = new PortionSelectionWindow(menuItem, menuItem.menuItemPortions.Select(p => new PricedPortion(p, p.Price))) { ShowInTaskbar = false, Owner = CalmeVia.Global.Windows.shellWindow };
                     if (winPortionSelection.ShowDialog() == true)
                     {
                         portionModel = winPortionSelection.SelectedPortion;
