@@ -576,6 +576,10 @@ ORDER BY T.VchNo ASC;";
         }
 
         public void TriggerItemSearch() {
+            // Ctrl+F reaches the shell only while no dialog is open, so the order screen it means is
+            // the one of the selected quick-service tab; it opens its own item search.
+            var orderScreen = (EntityLayoutTab.SelectedContent as QuickServiceLayoutControl)?.TabControlQuickServiceTickets.SelectedContent as OrderTakingControl;
+            if (orderScreen != null) PosCommands.OpenSearch.Execute(null, orderScreen);
         }
     }
 }
