@@ -21,8 +21,8 @@ namespace EvvaTra.Localize
         {
             if (!ToLocal)
                 return Word2BeTransilate;
-            // Loading is retried on every call while the list is null, so a missing or unreadable
-            // file means a retry and a new message box each time.
+            // A missing file is looked for again on the next call. A file that does not load shows
+            // its error once and leaves the list empty, so English is shown from then on.
             if (LanguageBuffer.TransilatorList == null)
                 LoadJsonTransilations();
             if (LanguageBuffer.TransilatorList == null)
@@ -52,7 +52,7 @@ namespace EvvaTra.Localize
                 else
                     LanguageBuffer.TransilatorList = null;
             }
-            catch (Exception ex) { MessageBox.Show(ex.Message); LanguageBuffer.TransilatorList = null; }
+            catch (Exception ex) { MessageBox.Show(ex.Message); LanguageBuffer.TransilatorList = new List<Transilator>(); }
         }
     }
 
