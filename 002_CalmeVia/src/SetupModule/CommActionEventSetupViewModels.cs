@@ -311,7 +311,11 @@ namespace CalmeVia.SetupModule
             // These defaults leave both eligible-group ids at 0, so Validate makes the operator
             // choose groups before saving.
             if (item != null && item.PromotionBxGx == null)
+            {
                 item.PromotionBxGx = new PromotionBxGx { BuyQty = 1, GetQty = 1, DiscountType = enBxGxDiscountType.EqualOrLower, PricingMethod = enBxGxPricingMethod.Free };
+                // The editor's PromotionBxGx fields were bound before this row existed.
+                OnPropertyChanged(nameof(SelectedItem));
+            }
             OnPropertyChanged(nameof(SelectedPricingMethod));
             OnPropertyChanged(nameof(NeedsPricingValue));
         }
