@@ -4,7 +4,7 @@ using System.IO;
 namespace CalmeVia.Common
 {
     /// <summary>
-    /// Resolves .rpt definition files, which ship next to the executable
+    /// Resolves .rdlc definition files, which ship next to the executable
     /// rather than inside the compiled assembly.
     /// </summary>
     public static class ReportFiles

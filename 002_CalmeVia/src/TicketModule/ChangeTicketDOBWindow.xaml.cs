@@ -111,10 +111,10 @@ namespace CalmeVia.TicketModule
                     db.Database.ExecuteSqlCommand(qry, _ChangableDOB.Id, _ticket.Id);
 
                     // This must run after the DOB update above: the ticket already counts in the
-                    // new date's MAX, so it gets one more than the highest number on that date,
-                    // its own old number included. Example: if the highest number on the new date
-                    // is 41 and the ticket's own is 7, it becomes 42.
-                    qry = "UPDATE TblTickets SET TicketNumberDOB=(SELECT MAX(TicketNumberDOB)+1 FROM TblTickets WHERE DOB=" + newDOB + ") WHERE Id={1}";
+                    // new date's MAX, so it gets one more than the highest number of its branch on
+                    // that date, its own old number included. Example: if the highest number on the
+                    // new date is 41 and the ticket's own is 7, it becomes 42.
+                    qry = "UPDATE TblTickets SET TicketNumberDOB=(SELECT MAX(TicketNumberDOB)+1 FROM TblTickets WHERE DOB=" + newDOB + " AND BranchId=(SELECT BranchId FROM TblTickets WHERE Id={1})) WHERE Id={1}";
                     db.Database.ExecuteSqlCommand(qry, _ChangableDOB.Id, _ticket.Id);
 
                     //Orders
@@ -164,6 +164,7 @@ namespace CalmeVia.TicketModule
                     transaction.Commit();
 
                     MyMessageBox.MyInformation("Ticket DOB Changed Successfully.");
+                    DialogResult = true;
 
                 }
                 catch (Exception ex)

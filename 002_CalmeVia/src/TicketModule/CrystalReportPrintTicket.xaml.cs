@@ -60,7 +60,8 @@ namespace CalmeVia.TicketModule
                 string reportPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, reportname);
 
 
-                List<ObjTranDtlItem> Receipts = CrystalReportPrintTicket.ConvertOrdersToTranDtl(ticket.Orders.ToList());
+                // Voided lines are left out, as in the ticket totals and on the receipt.
+                List<ObjTranDtlItem> Receipts = CrystalReportPrintTicket.ConvertOrdersToTranDtl(ticket.Orders.Where(x => x.OrderSubStates != EvvaTra.MyEnums.enOrderSubState.Void).ToList());
                 if (Receipts == null)
                 {
                     throw new Exception("Invalid Orders!!!");
@@ -152,8 +153,8 @@ namespace CalmeVia.TicketModule
                 }
                 // These parameters are set without a try block, so the report file must define
                 // every one of them; if one is missing, the outer catch stops the whole load.
-                report.SetParameterValue("pCompanyName", string.Empty);
-                report.SetParameterValue("pCompanyAddress", string.Empty);
+                report.SetParameterValue("pCompanyName", Global.Settings.ThisCompany?.Name ?? string.Empty);
+                report.SetParameterValue("pCompanyAddress", Global.Settings.ThisCompany?.Address ?? string.Empty);
 
                 report.SetParameterValue("pVchDate", ticket.DOB.ToString("dd-MMM-yyyy"));
                 try

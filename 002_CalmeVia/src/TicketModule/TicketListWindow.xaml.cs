@@ -148,11 +148,13 @@ namespace CalmeVia.TicketModule
                         // free while the days (growing without bound) load. The tile counts, totals
                         // and grid all apply together when the result lands.
                         string table = nameof(db.TicketsList);
-                        db.RunQueryAsync(() =>
-                            ((System.Data.Entity.Infrastructure.DbQuery<Ticket>)db.TicketsList).Include(x => x.Entity).Include(x => x.TicketType)
-                            .Where(x => x.BranchId == branchId && db.BusinessDatesList.Any(b => b.Id == businessDateId && b.DOB == x.DOB))
+                        // The query has its own context: LoadPreview and PlainTicket use db on the
+                        // main thread meanwhile, and a context is not thread-safe.
+                        db.RunQueryAsync(() => { using (var q = new DataContext()) return
+                            ((System.Data.Entity.Infrastructure.DbQuery<Ticket>)q.TicketsList).Include(x => x.Entity).Include(x => x.TicketType)
+                            .Where(x => x.BranchId == branchId && q.BusinessDatesList.Any(b => b.Id == businessDateId && b.DOB == x.DOB))
                             .Where(x => !(x.IsClosed && !x.Orders.Any()))
-                            .OrderByDescending(x => x.TicketNumber).ThenByDescending(x => x.Id).ToList(),
+                            .OrderByDescending(x => x.TicketNumber).ThenByDescending(x => x.Id).ToList(); },
                             list => { dayTickets = list; ApplyTilesAndFilter(selectedId); },
                             err => { Logger.Error(err, ""); dayTickets = new List<Ticket>(); ApplyTilesAndFilter(selectedId); },
                             table);

@@ -184,7 +184,7 @@ namespace CalmeVia.TicketModule
             // that ticket may move to the previous day.
             var FirstTicket = db.TicketsList
                 .AsNoTracking()
-                .Where(t => t.DOB >= dobFrom && t.DOB <= dobTo)
+                .Where(t => t.BranchId == SelectedTicket.BranchId && t.DOB >= dobFrom && t.DOB <= dobTo)
                 .OrderBy(t => t.Id)
                 .FirstOrDefault();
             if (FirstTicket.Id == SelectedTicket.Id)
@@ -199,7 +199,7 @@ namespace CalmeVia.TicketModule
             // makes the target the next day.
             var LastTicket = db.TicketsList
                 .AsNoTracking()
-                .Where(t => t.DOB >= dobFrom && t.DOB <= dobTo)
+                .Where(t => t.BranchId == SelectedTicket.BranchId && t.DOB >= dobFrom && t.DOB <= dobTo)
                 .OrderByDescending(t => t.Id)
                 .FirstOrDefault();
             if (LastTicket.Id == SelectedTicket.Id)
@@ -228,7 +228,7 @@ namespace CalmeVia.TicketModule
             var changableTo = DobWindow.To(changableDate.Value);
             var t_BusinessDate = db.BusinessDatesList
                 .AsNoTracking()
-                .FirstOrDefault(b => b.DOB >= changableFrom && b.DOB <= changableTo);
+                .FirstOrDefault(b => b.BranchId == SelectedTicket.BranchId && b.DOB >= changableFrom && b.DOB <= changableTo);
             if (t_BusinessDate == null)
             {
                 MyMessageBox.MyStopMessage($"Ticket number {SelectedTicket.TicketNumber} can move to DOB: {changableDate.Value.ToString("dd-MMM-yyyy")}\nBut the {changableDate.Value.ToString("dd-MMM-yyyy")} is not available!");
@@ -237,7 +237,9 @@ namespace CalmeVia.TicketModule
             // The chosen business date is passed to ChangeTicketDOBWindow.
             ChangeTicketDOBWindow w = new ChangeTicketDOBWindow(SelectedTicket, t_BusinessDate);
             w.Owner = Global.Windows.shellWindow;
-            w.ShowDialog();
+            // After a move this window closes, so the list reloads and no old DOB stays shown.
+            if (w.ShowDialog() == true)
+                DialogResult = true;
         }
     }
 }

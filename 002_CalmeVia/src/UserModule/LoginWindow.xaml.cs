@@ -12,7 +12,7 @@ namespace CalmeVia.UserModule
 {
     public partial class LoginWindow : UserControl
     {
-        readonly DispatcherTimer timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 2) };
+        readonly DispatcherTimer timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 200) };
         private static string EmptyString => "ENTER PIN";
         private Class_StringCipher ObjCipher = new Class_StringCipher();
         int BlinkCount = 0;
