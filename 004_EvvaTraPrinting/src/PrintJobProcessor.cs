@@ -1071,7 +1071,7 @@ namespace EvvaTra.Printing
                 // A line starting "<BREAK>" adds vertical space. With nothing after it the gap is
                 // 1 unit; otherwise the rest of the line is parsed as the gap, so "<BREAK>15"
                 // gives 15. If that number fails to parse, the line adds nothing.
-                if ((TagLine.Trim().Length >= 7) && ((TagLine.Trim().Substring(0, 7) == "<BREAK>") || (TagLine.Trim().Substring(0, 5) == "<bar>")))
+                if ((TagLine.Trim().Length >= 7) && ((TagLine.Trim().Substring(0, 7) == "<BREAK>") || (TagLine.Trim().Substring(0, 7) == "<break>")))
                 {
                     int breakCount = 1;
                     if (TagLine.Trim().Length == 7)

@@ -78,6 +78,10 @@ namespace CalmeVia.Tests
             // The editor holds a copy; null and "" are the same value.
             typeof(CustomerPickerViewModel).GetProperty("Editing").SetValue(vm, new Client { Id = 3, Name = "Mona", ContactNumber = "0501234567", Email = "", TRN = null });
             Assert.False(Call(vm, "HasChanges"));
+            // The identity is an editor field too: changing only it must still be saved on choose.
+            vm.Editing.Identity = "1012345678";
+            Assert.True(Call(vm, "HasChanges"));
+            vm.Editing.Identity = "";
             vm.Editing.Address = "Jeddah";
             Assert.True(Call(vm, "HasChanges"));
 

@@ -239,7 +239,8 @@ namespace CalmeVia.CustomerModule
                 || (old.ContactNumber ?? "") != (o.ContactNumber ?? "")
                 || (old.Address ?? "") != (o.Address ?? "")
                 || (old.Email ?? "") != (o.Email ?? "")
-                || (old.TRN ?? "") != (o.TRN ?? "");
+                || (old.TRN ?? "") != (o.TRN ?? "")
+                || (old.Identity ?? "") != (o.Identity ?? "");
         }
 
         /// <summary>Saves the open customer - adds it if it is new, updates it if it exists. Returns false when it could not be saved (a message explains why).</summary>

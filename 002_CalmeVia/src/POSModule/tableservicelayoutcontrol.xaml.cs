@@ -279,6 +279,9 @@ namespace CalmeVia.POSModule
                 using (var db = new DataContext())
                 {
                     entity = db.EntityList.Include("EntityLayout").FirstOrDefault(x => x.Id == dineInTable.Id);
+                    // Tables store no layout of their own; like the tile, the order screen takes this
+                    // floor's layout, which gives it the layout's menu and Change Table / Add Ticket.
+                    if (entity != null && entity.EntityLayoutId == null) { entity.EntityLayoutId = _entityLayout.Id; entity.EntityLayout = _entityLayout; }
                     // The table is locked for this terminal before the modal window opens, and it
                     // is unlocked after that window closes.
                     actionTickets.LockTable(entity, Settings.ThisTerminal.Id);
