@@ -13,7 +13,6 @@ namespace CalmeVia
     /// </summary>
     public partial class App : Application
     {
-        DataContext db=new DataContext();
         /// <summary>
         /// Static so it lives as long as the process. The named mutex is what blocks a second copy.
         /// </summary>

@@ -9,8 +9,8 @@ namespace EvvaTra.Domain.Actions
         /// <summary>
         /// The cash an employee holds on a business day: the sum of the signed values (in
         /// positive, out negative) of the cash book rows booked under that employee on the
-        /// calendar day of dob, in cash payment modes only. Every branch counts, as floats and
-        /// deposits carry no branch.
+        /// calendar day of dob, in cash payment modes only. Every branch counts: the rows carry
+        /// their branch, but the balance does not filter on it.
         /// </summary>
         public decimal GetEmployeeCashBalance(int employeeId, DateTime dob)
         {
