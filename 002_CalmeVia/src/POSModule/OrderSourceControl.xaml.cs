@@ -3,7 +3,6 @@ using FlexButton;
 using EvvaTra.Domain;
 using EvvaTra.Domain.Models.Settings;
 using EvvaTra.Domain.Models.Ticket;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -41,7 +40,7 @@ namespace CalmeVia.POSModule
 		{
 			GridOrderSources.Children.Clear();
 
-			foreach(OrderSource orderSource in db.OrderSourcesList.Where(x => x.IsActive))
+			foreach(OrderSource orderSource in db.OrderSourcesList)
 			{
 				if(orderSource!=null)
 				{

@@ -1069,7 +1069,9 @@ namespace CalmeVia.POSModule
             Order br = new Order();
             br.OrderTag = new OrderTag();
             br.Id = OrderId;
-            br.LocalId = OrderId;
+            // After the ticket's highest LocalId, as ModifyTicket numbers new lines of a saved
+            // ticket, so a compliment on this line keeps matching it.
+            br.LocalId = TicketViewModel.TicketModel.Orders.Count < 1 ? 1 : TicketViewModel.TicketModel.Orders.Max(x => x.LocalId) + 1;
             br.LastUpdateDateTime = DateTime.Now;
             br.CreatedDateTime = DateTime.Now;
             br.TerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;

@@ -199,9 +199,10 @@ namespace CalmeVia.POSModule
                     await Task.Run(() => TicketViewModel.PrintReceipt(Orders2Print));
                 }
             }
-            // The ticket type is resolved from the cached list before the print job, which reads
-            // the ticket on a background thread.
+            // The ticket type and the table, which SaveTicket clears, are resolved again before the
+            // print job, which reads the ticket on a background thread.
             if (TicketViewModel.TicketModel.TicketTypeId > 0 && TicketViewModel.TicketModel.TicketType == null) TicketViewModel.TicketModel.TicketType = CalmeVia.Global.Data.TicketTypeList.FirstOrDefault(x => x.Id == TicketViewModel.TicketModel.TicketTypeId);
+            if (TicketViewModel.TicketModel.EntityId > 0 && TicketViewModel.TicketModel.Entity == null) TicketViewModel.TicketModel.Entity = db.EntityList.FirstOrDefault(x => x.Id == TicketViewModel.TicketModel.EntityId);
 
             // Resolve the print job here so the background task opens no context of its own.
             var singlePrintJob = OrderTakingControl.LoadTerminalPrintJob();
