@@ -64,6 +64,19 @@ namespace CalmeVia.Tests
         }
 
         [Fact]
+        public void ARebuiltChoiceListStillHoldsThePickedChoice()
+        {
+            // The lists are rebuilt with new objects; a combo keeps its pick only if the new list holds an equal one.
+            var picked = Choice.WithNone(new[] { 7, 3 }, x => x, x => "No. " + x)[2];
+            var pickedCategory = new CategoryChoice { Id = 4, Name = "Drinks" };
+
+            Assert.Contains(picked, Choice.WithNone(new[] { 3 }, x => x, x => "No. " + x));
+            Assert.Contains(pickedCategory, new[] { new CategoryChoice { Id = null }, new CategoryChoice { Id = 4, Name = "Drinks" } });
+            Assert.Equal(2, new HashSet<Choice> { picked, new Choice { Id = 3 }, new Choice(), new Choice() }.Count);
+            Assert.Equal(2, new HashSet<CategoryChoice> { pickedCategory, new CategoryChoice { Id = 4 }, new CategoryChoice(), new CategoryChoice() }.Count);
+        }
+
+        [Fact]
         public void ModifierSlotsMapOneToNineAndAnyOtherNumberToTheNinth()
         {
             var portion = new MenuItemPortion();

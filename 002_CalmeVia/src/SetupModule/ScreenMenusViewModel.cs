@@ -12,6 +12,10 @@ namespace CalmeVia.SetupModule
     {
         public int? Id { get; set; }
         public string Name { get; set; }
+
+        // Equal by Id, so a rebuilt list still holds the picked choice and the combo keeps it.
+        public override bool Equals(object obj) => obj is CategoryChoice c && c.Id == Id;
+        public override int GetHashCode() => Id.GetHashCode();
     }
 
     /// <summary>
