@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using CalmeVia.Common;
 using CalmeVia.ReportModule;
@@ -212,8 +213,32 @@ namespace CalmeVia.Tests
         };
 
         /// <summary>
-        /// A renderer refuses a parameter the file does not declare and a declared data set that
-        /// gets no data, and shows an error for a field its row type lacks.
+        /// The children each element of the 2010/01 report namespace may hold, as far as these files
+        /// use them ("!" marks a required one). Body, Width and Page stand in a ReportSection, and
+        /// ReportUnitType is the designer's (rd:) element, not the report's.
+        /// </summary>
+        private static readonly Dictionary<string, string> Children = new Dictionary<string, string>
+        {
+            ["Report"] = "DataSources DataSets ReportSections! ReportParameters", ["ReportSections"] = "ReportSection!", ["ReportSection"] = "Body! Width! Page!",
+            ["Body"] = "ReportItems Height! Style", ["ReportItems"] = "Textbox Tablix", ["CellContents"] = "Textbox",
+            ["Page"] = "PageHeight PageWidth LeftMargin RightMargin TopMargin BottomMargin Style",
+            ["DataSources"] = "DataSource!", ["DataSource"] = "ConnectionProperties", ["ConnectionProperties"] = "DataProvider! ConnectString!",
+            ["DataSets"] = "DataSet!", ["DataSet"] = "Query! Fields", ["Query"] = "DataSourceName! CommandText!", ["Fields"] = "Field!", ["Field"] = "DataField",
+            ["ReportParameters"] = "ReportParameter!", ["ReportParameter"] = "DataType! Nullable AllowBlank Prompt",
+            ["Textbox"] = "CanGrow Paragraphs! Top Left Height Width Style", ["Paragraphs"] = "Paragraph!", ["Paragraph"] = "TextRuns! Style",
+            ["TextRuns"] = "TextRun!", ["TextRun"] = "Value! Style", ["Style"] = "FontSize FontWeight Format PaddingLeft PaddingRight TextAlign",
+            ["Tablix"] = "TablixBody! TablixColumnHierarchy! TablixRowHierarchy! DataSetName Top Left Height Width Style",
+            ["TablixBody"] = "TablixColumns! TablixRows!", ["TablixColumns"] = "TablixColumn!", ["TablixColumn"] = "Width!", ["TablixRows"] = "TablixRow!",
+            ["TablixRow"] = "Height! TablixCells!", ["TablixCells"] = "TablixCell!", ["TablixCell"] = "CellContents",
+            ["TablixColumnHierarchy"] = "TablixMembers!", ["TablixRowHierarchy"] = "TablixMembers!", ["TablixMembers"] = "TablixMember!",
+            ["TablixMember"] = "Group SortExpressions TablixMembers Visibility KeepWithGroup", ["Visibility"] = "Hidden",
+            ["Group"] = "GroupExpressions", ["GroupExpressions"] = "GroupExpression!", ["SortExpressions"] = "SortExpression!", ["SortExpression"] = "Value!",
+        };
+
+        /// <summary>
+        /// A renderer refuses a file that breaks its declared schema, a parameter the file does not
+        /// declare, a declared data set that gets no data and an expression naming a field its data
+        /// set lacks, and shows an error for a field its row type lacks.
         /// </summary>
         [Theory]
         [MemberData(nameof(Definitions))]
@@ -221,6 +246,13 @@ namespace CalmeVia.Tests
         {
             var report = XDocument.Load(ReportFiles.PathOf(file)).Root;
             XNamespace ns = report.Name.Namespace;
+            Assert.Equal("http://schemas.microsoft.com/sqlserver/reporting/2010/01/reportdefinition", ns.NamespaceName);
+            foreach (var e in report.DescendantsAndSelf().Where(e => e.Elements().Any(c => c.Name.Namespace == ns)))
+            {
+                var allowed = Children[e.Name.LocalName].Split(' ');
+                Assert.All(e.Elements().Where(c => c.Name.Namespace == ns), c => Assert.Contains(c.Name.LocalName, allowed.Select(a => a.TrimEnd('!'))));
+                Assert.All(allowed.Where(a => a.EndsWith("!")), a => Assert.NotNull(e.Element(ns + a.TrimEnd('!'))));
+            }
 
             var sets = report.Descendants(ns + "DataSet").ToList();
             Assert.Equal(dataSets.Split(' ').OrderBy(x => x), sets.Select(s => (string)s.Attribute("Name")).OrderBy(x => x));
@@ -230,6 +262,14 @@ namespace CalmeVia.Tests
                 var type = rowType ?? (((string)set.Attribute("Name")).Contains("Payment") ? typeof(Payment) : ((string)set.Attribute("Name")).Contains("Order") ? typeof(Order) : typeof(Ticket));
                 Assert.All(set.Descendants(ns + "DataField"), f => Assert.NotNull(type.GetProperty(f.Value)));
             }
+            foreach (var tablix in report.Descendants(ns + "Tablix"))
+            {
+                var fields = sets.Single(s => (string)s.Attribute("Name") == (string)tablix.Element(ns + "DataSetName")).Descendants(ns + "Field").Select(f => (string)f.Attribute("Name"));
+                Assert.All(Regex.Matches(tablix.ToString(), @"Fields!(\w+)").Cast<Match>(), m => Assert.Contains(m.Groups[1].Value, fields));
+            }
+            // End of day writes a consumption line's cost in Cost and leaves its Amount 0.
+            if (file == "RVConsumptionReport.rdlc")
+                Assert.Equal(new[] { "=Fields!Cost.Value", "=Sum(Fields!Cost.Value)" }, report.Descendants(ns + "Value").Select(v => v.Value).Where(v => v.Contains("Fields!Amount") || v.Contains("Fields!Cost")));
         }
     }
 }

@@ -150,7 +150,7 @@ namespace CalmeVia.ReportModule
                         }).ToList();
 
                         //Card and Debit Payments
-                        var DebitNRBCardPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.CreditCard || x.PaymentMode.paymentModeType == enPaymentModeType.CreditCard || x.PaymentMode.paymentModeType == enPaymentModeType.DebitCard || x.PaymentMode.paymentModeType == enPaymentModeType.DebitCard);
+                        var DebitNRBCardPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.CreditCard || x.PaymentMode.paymentModeType == enPaymentModeType.DebitCard);
 
                         //Cash Payment
                         var CashPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.Cash);
