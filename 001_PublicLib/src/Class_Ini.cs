@@ -46,7 +46,7 @@ namespace Public_Lib
         /// </summary>
         public void Write(string section, string key, string value)
         {
-            WritePrivateProfileString(section, key, value.ToLower(), filePath);
+            WritePrivateProfileString(section, key, value, filePath);
         }
 
         /// <summary>
