@@ -82,7 +82,7 @@ namespace Public_Lib
                 cmd = new SqlCommand(query, cn);
                 object obj = cmd.ExecuteScalar();
 
-                return ((obj == DBNull.Value) ? false : Convert.ToBoolean(obj));
+                return ((obj == DBNull.Value) ? NullValue : Convert.ToBoolean(obj));
             }
             catch (Exception ex)
             {
@@ -325,7 +325,8 @@ namespace Public_Lib
             QueryString += " End Try";
 
             QueryString += " Begin Catch";
-            QueryString += " Rollback Transaction";
+            QueryString += " Rollback Transaction;";
+            QueryString += " THROW;";
             QueryString += " End Catch";
 
             try
@@ -390,7 +391,7 @@ namespace Public_Lib
         {
             // Used for Select Operation
             DataSet dsData = GetData(query, ref ErrorMsg);
-            return dsData.Tables[0];
+            return (dsData == null) ? null : dsData.Tables[0];
         }
 
         public DataTable GetDataTable(string query, [Optional] ref string ErrorMsg)
