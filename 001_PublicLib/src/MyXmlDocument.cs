@@ -40,6 +40,7 @@ namespace Public_Lib
 
             // Matches head only directly under a root element named template.
             XmlNode __HeadNode = XmlDoc.SelectSingleNode("/template/head");
+            if (__HeadNode == null) return "";
 
             System.Windows.Forms.MessageBox.Show("Innertxt: " + __HeadNode.InnerText + "\nInnerXml: " + __HeadNode.InnerXml);
 
