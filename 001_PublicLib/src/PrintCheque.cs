@@ -52,7 +52,10 @@ namespace Public_Lib
         {
             BookNo = Book_No;
             SerialNo = Serial_No;
-            GetChequeLeafDetails();
+            if (!GetChequeLeafDetails())
+            {
+                return false;
+            }
             string txtName = "";
             Int32 fSize = 0;
             string fStyle = "";
@@ -128,7 +131,10 @@ namespace Public_Lib
         {
             BookNo = Book_No;
             SerialNo = Serial_No;
-            GetChequeLeafDetails();
+            if (!GetChequeLeafDetails())
+            {
+                return false;
+            }
 
             try
             {
