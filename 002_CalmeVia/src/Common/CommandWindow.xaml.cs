@@ -93,11 +93,12 @@ namespace CalmeVia.Common
         private void GetCurrentDOB(string cmd)
         {
             // The latest business date across all branches and terminals. If the table is empty
-            // this gives null, and the next line throws.
+            // this gives null, and no date is reported.
             var DOB = db.BusinessDatesList.OrderByDescending(x => x.DOB).FirstOrDefault();
 
-            string response =
-                $"CurrentDOB: {DOB.DOB:dd-MMM-yyyy}, Status: {(DOB.IsClosed ? "Closed" : "Opened")}";
+            string response = DOB == null
+                ? "CurrentDOB: No business date found"
+                : $"CurrentDOB: {DOB.DOB:dd-MMM-yyyy}, Status: {(DOB.IsClosed ? "Closed" : "Opened")}";
 
             OutputBox.Items.Add("> " + cmd);
             OutputBox.Items.Add(response);
@@ -107,7 +108,13 @@ namespace CalmeVia.Common
         private void ConfirmOpenLastDOB(string cmd)
         {
             var DOB = db.BusinessDatesList.OrderByDescending(x => x.DOB).FirstOrDefault();
-            // If no business date exists, DOB is null and this line throws.
+            // If no business date exists, DOB is null and nothing is reopened.
+            if (DOB == null)
+            {
+                OutputBox.Items.Add("> " + cmd);
+                OutputBox.Items.Add("LastDOB: No business date found");
+                return;
+            }
             if (!DOB.IsClosed)
             {
                 string alreadyOpenedResponse =
