@@ -206,23 +206,30 @@ namespace CalmeVia.Common
         /// </summary>
         private async void Initialize()
         {
-            var printerslist = await db.PrintersList.AsNoTracking().ToListAsync();
-            printers = new ObservableCollection<EvvaTra.Domain.Models.Settings.Printer>(printerslist);
-            var templatelist = await db.PrintTemplatesList.AsNoTracking().ToListAsync();
-            templates = new ObservableCollection<EvvaTra.Domain.Models.Settings.PrintTemplate>(templatelist);
-
-            if (Global.Settings.ThisTerminal != null)
+            try
             {
-                // A null id in the terminal row becomes 0, which means no selection.
-                SelectedPrinterId = Global.Settings.ThisTerminal.ReceiptPrinterId ?? 0;
-                SelectedTemplateId = Global.Settings.ThisTerminal.ReceiptPrinterTemplateId ?? 0;
-                // The setter above has already called this. The second call sets the installed
-                // printer again after the printer list has loaded.
-                SetConfiguredPrinterDriver();
-                // This query is tracked, not AsNoTracking, so the PrintJobs navigation can be
-                // loaded from it.
-                var jobs = db.TerminalsList.FirstOrDefault(x => x.Id == Global.Settings.ThisTerminal.Id)?.PrintJobs;
-                assignedJobs = new ObservableCollection<EvvaTra.Domain.Models.Settings.PrintJob>(jobs ?? Enumerable.Empty<EvvaTra.Domain.Models.Settings.PrintJob>());
+                var printerslist = await db.PrintersList.AsNoTracking().ToListAsync();
+                printers = new ObservableCollection<EvvaTra.Domain.Models.Settings.Printer>(printerslist);
+                var templatelist = await db.PrintTemplatesList.AsNoTracking().ToListAsync();
+                templates = new ObservableCollection<EvvaTra.Domain.Models.Settings.PrintTemplate>(templatelist);
+
+                if (Global.Settings.ThisTerminal != null)
+                {
+                    // A null id in the terminal row becomes 0, which means no selection.
+                    SelectedPrinterId = Global.Settings.ThisTerminal.ReceiptPrinterId ?? 0;
+                    SelectedTemplateId = Global.Settings.ThisTerminal.ReceiptPrinterTemplateId ?? 0;
+                    // The setter above has already called this. The second call sets the installed
+                    // printer again after the printer list has loaded.
+                    SetConfiguredPrinterDriver();
+                    // This query is tracked, not AsNoTracking, so the PrintJobs navigation can be
+                    // loaded from it.
+                    var jobs = db.TerminalsList.FirstOrDefault(x => x.Id == Global.Settings.ThisTerminal.Id)?.PrintJobs;
+                    assignedJobs = new ObservableCollection<EvvaTra.Domain.Models.Settings.PrintJob>(jobs ?? Enumerable.Empty<EvvaTra.Domain.Models.Settings.PrintJob>());
+                }
+            }
+            catch (Exception ex)
+            {
+                MyMessageBox.MyErrorMessage($"Loading failed: {ex.Message}", "");
             }
         }
 
