@@ -562,6 +562,8 @@ namespace CalmeVia.Common
             _page = Page.Letters;
             _shift = false;
             Build();
+            if (IsVisible && TouchKeyboard.Target is not null)
+                PlaceFor(TouchKeyboard.Target);
         }
 
         /// <summary>Put it where it does not cover the thing being typed into.</summary>
