@@ -51,7 +51,7 @@ namespace CalmeVia.POSModule
                     x.Id == _entityLayout.DeliveryEntityId);
             }
 
-            if (_DeliveryEntity.OrderSourceId.HasValue)
+            if (_DeliveryEntity?.OrderSourceId != null)
             {
                 DefaultorderSource = db.OrderSourcesList.FirstOrDefault(x => x.Id == _DeliveryEntity.OrderSourceId);
             }
@@ -65,7 +65,7 @@ namespace CalmeVia.POSModule
             if (DefaultorderSource == null)
             {
                 MyMessageBox.MyStopMessage("Invalid Order Source!\nConfigure order source for the entity " +
-                                           _DeliveryEntity.Name);
+                                           _DeliveryEntity?.Name);
                 App.Current.Shutdown();
                 return;
             }
@@ -432,6 +432,10 @@ namespace CalmeVia.POSModule
                 }
 
                 var tkt = db.TicketsList.FirstOrDefault(x => x.Id == SelectedTicket.Id);
+                if (tkt != null)
+                {
+                    db.Entry(tkt).Reload();
+                }
                 if (tkt.TicketDeliveryState == enTicketDeliveryState.Delivered)
                 {
                     MyMessageBox.MyStopMessage("Order is already delivered!");
@@ -469,6 +473,7 @@ namespace CalmeVia.POSModule
                 var tkt = db.TicketsList.FirstOrDefault(x => x.Id == SelectedTicket.Id);
                 if (tkt != null)
                 {                    
+                    db.Entry(tkt).Reload();
                     if (MyMessageBox.MyQuestion("Cancel Order " +
                                                 SelectedTicket.TicketFullNumber + "?\n" +
                                                 (SelectedTicket.Client == null
@@ -496,6 +501,7 @@ namespace CalmeVia.POSModule
                 var tkt = db.TicketsList.FirstOrDefault(x => x.Id == SelectedTicket.Id);
                 if (tkt != null)
                 {
+                    db.Entry(tkt).Reload();
                     if (MyMessageBox.MyQuestion("Delivered Order " +
                                                 SelectedTicket.TicketFullNumber + "?\n" +
                                                 (SelectedTicket.Client == null
