@@ -109,6 +109,11 @@ namespace CalmeVia.POSModule
                     {
                         _OnCloseTicketAction(true, TicketViewModel.TicketModel, this.QuickServiceOrderTab);
                     }
+                    else
+                    {
+                        TicketViewModel.RefreshScreen();
+                        return;
+                    }
                     TicketViewModel.RefreshScreen();
                 }
                 catch (Exception ex)
@@ -131,6 +136,8 @@ namespace CalmeVia.POSModule
                         TicketViewModel.RefreshScreen();
                         _OnCloseTicketAction(true, TicketViewModel.TicketModel, this.QuickServiceOrderTab);
                     }
+                    else
+                        return;
                 }
                 catch (Exception ex)
                 {
