@@ -71,6 +71,8 @@ namespace CalmeVia.POSModule
                 ApiOrderCheckTimer.Tick += new EventHandler(ApiOrderCheckTimer_Tick);
                 ApiOrderCheckTimer.Interval = new TimeSpan(0, 0, 10);
                 ApiOrderCheckTimer.Start();
+                Unloaded += (s, e) => ApiOrderCheckTimer.Stop();
+                Loaded += (s, e) => ApiOrderCheckTimer.Start();
             }
             
             LoadUnSettledTickets();
