@@ -239,10 +239,10 @@ namespace CalmeVia.POSModule
             // Quantity already granted by this comp on this ticket counts against
             // MaximumQtyInTicket, so applying the same comp twice cannot exceed the ticket limit.
             int appliedQty = TicketModel.TicketCompliments.Where(x => x.ComplimentId == comp.Id).Sum(x => x.AppliedQty);
-            decimal appliedAmt = 0;
-            // remainingAmt starts at the full MaximumAmount; amounts already applied by this comp
-            // are only subtracted after the first order is processed.
-            decimal remainingAmt = comp.MaximumAmount;
+            decimal appliedAmt = TicketModel.TicketCompliments.Where(x => x.ComplimentId == comp.Id).Sum(x => x.AppliedAmount);
+            // remainingAmt starts at what is left of MaximumAmount after the amounts already
+            // applied by this comp on this ticket.
+            decimal remainingAmt = comp.MaximumAmount - appliedAmt;
             int remainingQty = comp.MaximumQtyInTicket - appliedQty;
 
             decimal impactAmt = 0;
@@ -276,13 +276,6 @@ namespace CalmeVia.POSModule
                     impactAmt = order.Price * comp.Percentage / 100;
                 }
 
-                // The per-unit amount is capped by what is left of MaximumAmount before it is
-                // multiplied by the quantity.
-                if (remainingAmt < impactAmt)
-                {
-                    impactAmt = remainingAmt;
-                }
-
                 // Quantity is capped by what is left of MaximumQtyInTicket. Example: order
                 // quantity 3 with 2 left gives itemQty 2, so 2.00 per unit becomes 4.00.
                 if (remainingQty < itemQty)
@@ -291,6 +284,12 @@ namespace CalmeVia.POSModule
                 }
 
                 impactAmt = impactAmt * itemQty;
+
+                // The amount for the whole quantity is capped by what is left of MaximumAmount.
+                if (remainingAmt < impactAmt)
+                {
+                    impactAmt = remainingAmt;
+                }
 
                 TicketCompliment tc = new TicketCompliment
                 {
@@ -356,12 +355,12 @@ namespace CalmeVia.POSModule
                 case "Modify":
                     // Modify works on a single order only; with no selection FirstOrDefault passes
                     // null and ModifyOrder just hides the panels.
-                    if (SelectedOrdersList1.Count > 1)
+                    if (SelectedOrdersList1 != null && SelectedOrdersList1.Count > 1)
                     {
                         MyMessageBox.MyStopMessage("Select single order to modify!", "");
                         break;
                     }
-                    ModifyOrder(SelectedOrdersList1.FirstOrDefault(), true, false);
+                    ModifyOrder(SelectedOrdersList1 == null ? null : SelectedOrdersList1.FirstOrDefault(), true, false);
                     break;
                 case "Void":
                     VoidSelectedOrders();
@@ -1177,8 +1176,16 @@ namespace CalmeVia.POSModule
         {
             if (SelectedOrdersList1 != null && SelectedOrdersList1.Count > 0)
             {
-                if (Increase < 0 && SelectedOrdersList1.FirstOrDefault().Quantity == 1)
+                if (Increase < 0 && SelectedOrdersList1.FirstOrDefault().Quantity + Increase < 1)
                 {
+                    return;
+                }
+                // A compliment keeps the quantity and amount it was applied with, so a comped line
+                // is not lowered under it.
+                if (Increase < 0 && TicketModel.TicketCompliments != null &&
+                    TicketModel.TicketCompliments.Any(x => x.OrderLocalId == SelectedOrdersList1.FirstOrDefault().LocalId && x.AppliedAmount > 0))
+                {
+                    MyMessageBox.MyStopMessage("This line has a compliment applied.\nCancel the compliment first to lower its quantity...", "");
                     return;
                 }
 
@@ -1236,6 +1243,12 @@ namespace CalmeVia.POSModule
                     }
                     if (voidQty < order.Quantity)
                     {
+                        if (TicketModel.TicketCompliments != null &&
+                            TicketModel.TicketCompliments.Any(x => x.OrderLocalId == order.LocalId && x.AppliedAmount > 0))
+                        {
+                            MyMessageBox.MyStopMessage("This line has a compliment applied.\nCancel the compliment first to cancel part of it, or cancel the whole line...", "");
+                            return;
+                        }
                         order.Quantity -= voidQty;
                         ModifyPanelVisibility = Visibility.Collapsed;
                         ModifyItemModifyPanelVisibility = Visibility.Collapsed;
