@@ -63,6 +63,20 @@ namespace CalmeVia.POSModule
             dispatcherTimer.Interval = TimeSpan.FromSeconds(TableResetInterval);
             ExecuteTimerTask();
             dispatcherTimer.Start();
+
+            Loaded += (s, e) =>
+            {
+                if (!dispatcherTimer.IsEnabled)
+                {
+                    db = new();
+                    dispatcherTimer.Start();
+                }
+            };
+            Unloaded += (s, e) =>
+            {
+                dispatcherTimer.Stop();
+                db.Dispose();
+            };
         }
 
         private DispatcherTimer dispatcherTimer = new();
@@ -319,56 +333,9 @@ namespace CalmeVia.POSModule
                 return;
             }
 
-            var RootTicketId = checkedTickets.OrderBy(x => x.Id).Last().Id;
-            var RootTicket = db.TicketsList.FirstOrDefault(x => x.Id == RootTicketId);
-            foreach (var t in checkedTickets)
-            {
-                if (t.Id != RootTicketId)
-                {
-                    var ticket2Merg = db.TicketsList.FirstOrDefault(x => x.Id == t.Id);
-
-                    foreach (var o in db.OrdersList.Where(x => x.TicketId == ticket2Merg.Id))
-                    {
-                        o.TicketId = RootTicketId;
-                        db.Entry(o).State = System.Data.Entity.EntityState.Modified;
-                    }
-                    foreach (var p in db.PaymentsList.Where(x => x.TicketId == ticket2Merg.Id))
-                    {
-                        p.TicketId = RootTicketId;
-                        db.Entry(p).State = System.Data.Entity.EntityState.Modified;
-                    }
-                    RootTicket.GuestCount += ticket2Merg.GuestCount;
-                    RootTicket.TotalAmount += ticket2Merg.TotalAmount;
-                    RootTicket.TotalAfterDiscount += ticket2Merg.TotalAfterDiscount;
-                    RootTicket.TotalDiscount += ticket2Merg.TotalDiscount;
-                    RootTicket.TotalPaid += ticket2Merg.TotalPaid;
-                    RootTicket.TotalTax += ticket2Merg.TotalTax;
-                    RootTicket.TotalWithoutTax += ticket2Merg.TotalWithoutTax;
-                    RootTicket.TotalWithTax += ticket2Merg.TotalWithTax;
-                    RootTicket.RemainingAmount += ticket2Merg.RemainingAmount;
-
-                    // After their amounts have been moved to the root, the merged tickets are
-                    // zeroed and closed, so the totals are not counted twice. Their guest count is
-                    // kept.
-                    ticket2Merg.TotalAmount = 0;
-                    ticket2Merg.TotalAfterDiscount = 0;
-                    ticket2Merg.TotalDiscount = 0;
-                    ticket2Merg.TotalPaid = 0;
-                    ticket2Merg.TotalTax = 0;
-                    ticket2Merg.TotalWithoutTax = 0;
-                    ticket2Merg.TotalWithTax = 0;
-                    ticket2Merg.RemainingAmount = 0;
-                    ticket2Merg.IsClosed = true;
-                    ActionTickets.ClearVoucherNumber(ticket2Merg);
-
-                    db.Entry(ticket2Merg).State = System.Data.Entity.EntityState.Modified;
-                }
-            }
-
-            db.Entry(RootTicket).State = System.Data.Entity.EntityState.Modified;
-            // All of the changes are saved in a single SaveChanges call on the control's
-            // long-lived context.
-            db.SaveChanges();
+            // A new ActionTickets has its own context, so no ticket cached here since an earlier
+            // merge is saved over newer amounts; it also carries the lines' compliments over.
+            new ActionTickets().MergCheckedTickets(checkedTickets);
         }
 
         /// <summary>
