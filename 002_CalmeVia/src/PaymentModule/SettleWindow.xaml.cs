@@ -161,12 +161,12 @@ namespace CalmeVia.PaymentModule
 
             if (_TicketviewModel.TicketModel.RemainingAmount <= 0)
             {
-                // Tendered amounts are summed across every payment on the ticket, not just this
+                // Recorded amounts are summed across every payment on the ticket, not just this
                 // one.
-                var totalTendered = _TicketviewModel.TicketModel.Payments.Sum(x => x.TenderedAmount);
+                var totalRecorded = _TicketviewModel.TicketModel.Payments.Sum(x => x.Amount);
                 // The window closes with success only when the balance is covered and the total
-                // tendered does not exceed TotalWithTax. Otherwise it stays open.
-                if (totalTendered <= _TicketviewModel.TicketModel.TotalWithTax)
+                // recorded does not exceed TotalWithTax. Otherwise it stays open.
+                if (totalRecorded <= _TicketviewModel.TicketModel.TotalWithTax)
                     DialogResult = true;
             }
         }
