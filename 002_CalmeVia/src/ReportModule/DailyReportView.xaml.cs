@@ -97,12 +97,12 @@ namespace CalmeVia.ReportModule
                     // loaded and the viewer stays empty after the reset above.
                     if (SelectedBusinessDateFrom.DOB.Year > 2000)
                     {
-                        // The range starts one second after midnight, so a record stamped exactly
-                        // 00:00:00 on the From day falls outside it. The end is 23:59:59 on the To
-                        // day, so 20-Mar to 21-Mar covers 20-Mar 00:00:01 through 21-Mar 23:59:59.
+                        // The range starts at midnight, so a record stamped exactly
+                        // 00:00:00 on the From day falls inside it. The end is 23:59:59 on the To
+                        // day, so 20-Mar to 21-Mar covers 20-Mar 00:00:00 through 21-Mar 23:59:59.
                         // If To is earlier than From, the range is empty and the report shows no
                         // rows.
-                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 00, 00, 01);
+                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 00, 00, 00);
                         DateTime ToDate = new DateTime(SelectedBusinessDateTo.DOB.Year, SelectedBusinessDateTo.DOB.Month, SelectedBusinessDateTo.DOB.Day, 23, 59, 59);
 
                         enReportLevel thisRoleReportLevel = Settings.ThisUser.UserRole.ReportLevel;
