@@ -63,8 +63,9 @@ namespace CalmeVia.SetupModule
 			if (item.AccountTypeId < 1)
 				return "Select an account type.";
 			// Uniqueness is checked on the code, not the name, so two accounts may share a name;
-			// the code is compared before trimming.
-			if (Db.AccountsList.Any(x => x.Id != item.Id && x.AccCode == item.AccCode))
+			// the code is compared after trimming, as it will be saved.
+			var code = item.AccCode.Trim();
+			if (Db.AccountsList.Any(x => x.Id != item.Id && x.AccCode == code))
 				return "Another account already uses this code.";
 			return null;
 		}
