@@ -26,13 +26,16 @@ namespace CalmeVia.SetupModule
         public List<EligibleItemGroup> EligibleGroups { get; private set; }
         public Array ButtonStyles { get; } = Enum.GetValues(typeof(enFlatStyle));
 
+        /// <summary>Set while the operator has fixed-amount mode chosen, even while the amount is 0.</summary>
+        private bool _fixedAmountMode;
+
         /// <summary>True when the compliment is a percentage (the alternative being a fixed amount).</summary>
         public bool IsPercentage
         {
-            // A compliment counts as a percentage whenever Amount is zero or below, so a new
-            // compliment with no amount set shows as a percentage. With no selection the answer is
-            // also true.
-            get => SelectedItem == null || SelectedItem.Amount <= 0;
+            // A compliment counts as a percentage whenever Amount is zero or below and fixed-amount
+            // mode is not chosen, so a new compliment with no amount set shows as a percentage.
+            // With no selection the answer is also true.
+            get => SelectedItem == null || (SelectedItem.Amount <= 0 && !_fixedAmountMode);
             set
             {
                 if (SelectedItem == null) return;
@@ -40,6 +43,7 @@ namespace CalmeVia.SetupModule
                 // other field. For example, 10% switched to fixed amount becomes an amount of 10,
                 // not 0.
                 decimal current = DiscountValue;
+                _fixedAmountMode = !value;
                 if (value) { SelectedItem.Amount = 0; SelectedItem.Percentage = current; }
                 else       { SelectedItem.Percentage = 0; SelectedItem.Amount = current; }
                 RaiseDiscountChanged();
@@ -167,6 +171,7 @@ namespace CalmeVia.SetupModule
 
         protected override void OnSelectedItemChanged()
         {
+            _fixedAmountMode = SelectedItem != null && SelectedItem.Amount > 0;
             OnPropertyChanged(nameof(IsPercentage));
             OnPropertyChanged(nameof(IsFixedAmount));
             OnPropertyChanged(nameof(DiscountValue));
