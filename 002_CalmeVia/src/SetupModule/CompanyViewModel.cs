@@ -69,6 +69,8 @@ namespace CalmeVia.SetupModule
             catch (Exception ex)
             {
                 Logger.Error(ex, "Loading company failed");
+                Company = null;
+                _loaded = false;
                 MyMessageBox.MyErrorMessage($"Could not load company:\n{ex.Message}");
             }
         }
