@@ -76,11 +76,16 @@ namespace CalmeVia.SetupModule
             set
             {
                 if (SelectedItem == null) return;
+                if (SelectedItem.RevenueCenterId != value)
+                {
+                    SelectedItem.QsEntityId = null;
+                    SelectedItem.DeliveryEntityId = null;
+                }
                 SelectedItem.RevenueCenterId = value;
                 OnPropertyChanged("SelectedRevenueCenterId");
                 // The entity list is filtered by revenue center, so a new center must reload it; a
-                // previously chosen entity from the old center stays in the item until BeforeSave
-                // or a new pick.
+                // previously chosen entity from the old center is dropped, so a new one must be
+                // picked.
                 LoadEntityChoices();
             }
         }
