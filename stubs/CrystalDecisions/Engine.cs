@@ -29,6 +29,15 @@ namespace CrystalDecisions.CrystalReports.Engine
         public void Export()
         {
         }
+
+        /// <summary>No engine: there is no job to close.</summary>
+        public void Close()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class Database

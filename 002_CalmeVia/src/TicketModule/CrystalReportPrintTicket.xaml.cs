@@ -50,6 +50,7 @@ namespace CalmeVia.TicketModule
         }
         public void LoadReport(EvvaTra.Domain.Models.Ticket.Ticket ticket)
         {
+            ReportDocument report = null;
             try
             {
                 // The report file name comes from the POS section of the ini file and falls back
@@ -134,7 +135,7 @@ namespace CalmeVia.TicketModule
 
 
                 // Load the report
-                ReportDocument report = new ReportDocument();
+                report = new ReportDocument();
 
                 report.Load(reportPath);
 
@@ -416,6 +417,11 @@ namespace CalmeVia.TicketModule
             }
             catch (Exception ex)
             {
+                if (report != null && !ReferenceEquals(reportViewer.ReportSource, report))
+                {
+                    report.Close();
+                    report.Dispose();
+                }
                 MyMessageBox.MyErrorMessage("Error loading report: " + ex.Message, "Error");
             }
 
@@ -487,6 +493,18 @@ namespace CalmeVia.TicketModule
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            ReportDocument doc = reportViewer.ReportSource as ReportDocument;
+            reportViewer.ReportSource = null;
+            if (doc != null)
+            {
+                doc.Close();
+                doc.Dispose();
+            }
         }
 
         public static List<ObjTranDtlItem> ConvertOrdersToTranDtl(List<EvvaTra.Domain.Models.Ticket.Order> orders)
