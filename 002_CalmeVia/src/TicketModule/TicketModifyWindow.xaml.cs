@@ -172,6 +172,9 @@ namespace CalmeVia.TicketModule
                 return;
             }
 
+            if (SelectedTicket == null)
+                return;
+
             DateTime? changableDate = null;
             bool IsFirstDateTicket = false, IsLastDateTicket = false;
 
