@@ -166,11 +166,11 @@ namespace CalmeVia.UserModule
                 {
                     if (emp.LoginPIN == null)
                     {
-                        emp.LoginPIN = ObjCipher.EncryptShort("123");
+                        continue;
                     }
                     if (string.IsNullOrEmpty(ObjCipher.DecryptShort(emp.LoginPIN)))
                     {
-                        emp.LoginPIN = ObjCipher.EncryptShort("123");
+                        continue;
                     }
                     if (emp.LoginPIN == null)
                         return false;
