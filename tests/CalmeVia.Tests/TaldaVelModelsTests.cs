@@ -24,7 +24,7 @@ namespace CalmeVia.Tests
         public void TaxTypeGivesItsCategoryLetter()
         {
             Assert.Equal("S", ZatcaTaxType.ValueAddedTax.GetStringValue());
-            Assert.Equal("0", ZatcaTaxType.NotSubjectToVAT.GetStringValue());
+            Assert.Equal("O", ZatcaTaxType.NotSubjectToVAT.GetStringValue());
             Assert.Null(ZatcaPhase.Phase1.GetStringValue());
             Assert.Throws<ArgumentNullException>(() => ((ZatcaTaxType)9).GetStringValue());
         }

@@ -51,7 +51,7 @@ namespace TaldaVel.Models.Common
             [StringValue("E")]
             ExemptFromValueAddedTax = 2,
 
-            [StringValue("0")]
+            [StringValue("O")]
             NotSubjectToVAT = 3,
         }
 
