@@ -118,6 +118,10 @@ namespace EvvaTra.Domain.Actions
                             // is looked up by that 0.
                             int.TryParse(jahezModifier.modifier_id, out int_modifier_id);
                             ModifierGroup mg = db.ModifierGroupsList.FirstOrDefault(x => x.Id==int_modifier_id);
+                            if (mg == null)
+                            {
+                                throw new Exception("Modifier Not mapped with modifier group:" + jahezModifier.modifier_id);
+                            }
 
                             ApiOrderModifier apiOrderModifier = new ApiOrderModifier()
                             {
