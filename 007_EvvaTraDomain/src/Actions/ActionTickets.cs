@@ -249,7 +249,7 @@ namespace EvvaTra.Domain.Actions
                 if (newOrder.Note == null)
                     newOrder.Note = "";
 
-                foreach (OrderModifier om in newOrder.OrderModifiers)
+                foreach (OrderModifier om in newOrder.OrderModifiers.ToList())
                 {
                     om.Order = null;
                     om.OrderId = 0;
@@ -257,14 +257,17 @@ namespace EvvaTra.Domain.Actions
                     // Convert.ToInt32 rounds half to even, so an order quantity of 2.5 multiplies
                     // by 2 and 1.5 multiplies by 2. A quantity below 0.5 gives 0.
                     om.Quantity = om.Quantity * Convert.ToInt32(newOrder.Quantity);
-                    // A modifier whose scaled quantity is 0 or less is marked Deleted rather than
-                    // removed from the collection.
+                    // A modifier whose scaled quantity is 0 or less is removed from the
+                    // collection, so it is never saved.
                     if (om.Quantity < 1)
-                        db.Entry(om).State = EntityState.Deleted;
+                    {
+                        newOrder.OrderModifiers.Remove(om);
+                        continue;
+                    }
                     om.BranchId = ticket.BranchId;
 
                     if (om.ChildOrdereModifiers != null && om.ChildOrdereModifiers.Count() > 0)
-                        OptimizeNewOrderChildModifiers(ticket, newOrder, om.ChildOrdereModifiers.ToList());
+                        OptimizeNewOrderChildModifiers(ticket, newOrder, om.ChildOrdereModifiers);
 
                 }
             }
@@ -274,23 +277,26 @@ namespace EvvaTra.Domain.Actions
         /// quantity. Example: order quantity 2 with a child of quantity 1 gives a child quantity of
         /// 2. Child rows get a null OrderId, while top-level ones get 0.
         /// </summary>
-        private void OptimizeNewOrderChildModifiers(Ticket ticket, Order order, List<OrderModifier> ChilOrderModifiers)
+        private void OptimizeNewOrderChildModifiers(Ticket ticket, Order order, ICollection<OrderModifier> ChilOrderModifiers)
         {
             // This method is to Optimize new orders for adding in the previous order
-            foreach (OrderModifier om in ChilOrderModifiers)
+            foreach (OrderModifier om in ChilOrderModifiers.ToList())
             {
                 om.Order = null;
                 om.OrderId = null;
                 om.DOB = ticket.DOB;
                 om.Quantity = om.Quantity * Convert.ToInt32(order.Quantity);
                 if (om.Quantity < 1)
-                    db.Entry(om).State = EntityState.Deleted;
+                {
+                    ChilOrderModifiers.Remove(om);
+                    continue;
+                }
 
 
                 om.BranchId = ticket.BranchId;
 
                 if (om.ChildOrdereModifiers != null && om.ChildOrdereModifiers.Count() > 0)
-                    OptimizeNewOrderChildModifiers(ticket, order, om.ChildOrdereModifiers.ToList());
+                    OptimizeNewOrderChildModifiers(ticket, order, om.ChildOrdereModifiers);
 
             }
         }
@@ -488,17 +494,27 @@ namespace EvvaTra.Domain.Actions
                 // The ticket with the highest Id becomes the root.
                 int RootTicketId = checkedTickets.OrderBy(x => x.Id).Last().Id;
                 Ticket RootTicket = db.TicketsList.FirstOrDefault(x => x.Id == RootTicketId);
+                int localIdOffset = db.OrdersList.Where(x => x.TicketId == RootTicketId).Max(x => (int?)x.LocalId) ?? 0;
 
                 foreach (Ticket item in checkedTickets)
                 {
                     if (item.Id != RootTicketId)
                     {
                         Ticket ticket2Merg = db.TicketsList.FirstOrDefault(x => x.Id == item.Id);
+                        int mergedMaxLocalId = 0;
                         foreach (var order in db.OrdersList.Where(x => x.TicketId == ticket2Merg.Id))
                         {
                             order.TicketId = RootTicketId;
+                            mergedMaxLocalId = Math.Max(mergedMaxLocalId, order.LocalId);
+                            order.LocalId += localIdOffset;
                             db.Entry(order).State = EntityState.Modified;
                         }
+                        foreach (var compliment in ticket2Merg.TicketCompliments.ToList())
+                        {
+                            compliment.OrderLocalId += localIdOffset;
+                            RootTicket.TicketCompliments.Add(compliment);
+                        }
+                        localIdOffset += mergedMaxLocalId;
                         foreach (var payment in db.PaymentsList.Where(x => x.TicketId == ticket2Merg.Id))
                         {
                             payment.TicketId = RootTicketId;
@@ -579,6 +595,11 @@ namespace EvvaTra.Domain.Actions
             {
                 if (SaveTicket(destinationTicket, destinationTicket.BranchId, destinationTicket.TerminalId, UserId))
                 {
+                    if (destinationTicket.Id < 1)
+                    {
+                        db.TicketsList.Add(destinationTicket);
+                        db.SaveChanges();
+                    }
                     foreach (Order toMove in db.OrdersList.Where(x => orderIdsToMove.Contains(x.Id)))
                     {
                         toMove.TicketId = destinationTicket.Id;
@@ -737,14 +758,14 @@ namespace EvvaTra.Domain.Actions
 
                 decimal PaidAmount = TicketEntity.Payments.Sum(x => x.Amount);
 
-                TicketEntity.TotalPaid = 0;
+                TicketEntity.TotalPaid = PaidAmount;
                 TicketEntity.RemainingAmount = TicketEntity.TotalWithTax - PaidAmount;
                 if (TicketEntity.RemainingAmount == 0)
                 {
                     TicketEntity.IsClosed = true;
                     TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
-                else if (TicketEntity.TotalWithTax != TicketEntity.TotalPaid)
+                else if (PaidAmount > 0)
                 {
                     TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     TicketEntity.IsClosed = false;
@@ -1208,7 +1229,7 @@ namespace EvvaTra.Domain.Actions
                     ticket.IsClosed = true;
                     ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
-                else if (ticket.TotalWithTax != ticket.TotalPaid)
+                else if (ticket.TotalPaid > 0)
                 {
                     ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     ticket.IsClosed = false;
@@ -1219,7 +1240,7 @@ namespace EvvaTra.Domain.Actions
                     ticket.IsClosed = false;
                 }
 
-                GenerateQrCode(TicketEntity);
+                GenerateQrCode(ticket);
 
                 try
                 {
