@@ -1,11 +1,12 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 
 namespace EvvaTra.Domain.Convertors
 {
     /// <summary>
-    /// Writes decimals as JSON strings and reads JSON numbers back into decimals.
+    /// Writes decimals as JSON strings and reads JSON numbers or strings back into decimals.
     /// </summary>
     public class DecimalToStringConverter : JsonConverter
     {
@@ -17,11 +18,15 @@ namespace EvvaTra.Domain.Convertors
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             var token = JToken.Load(reader);
-            // Only float and integer tokens are parsed; any other token, a string included, yields
+            // Float, integer and string tokens are parsed; any other token yields
             // null.
             if (token.Type == JTokenType.Float || token.Type == JTokenType.Integer)
             {
                 return token.ToObject<decimal>();
+            }
+            if (token.Type == JTokenType.String)
+            {
+                return decimal.Parse((string)token, CultureInfo.InvariantCulture);
             }
             return null;
         }
@@ -33,8 +38,8 @@ namespace EvvaTra.Domain.Convertors
                 writer.WriteNull();
                 return;
             }
-            // ToString uses the current culture, so 12.50m may be written as "12.50" or "12,50".
-            writer.WriteValue(value.ToString());
+            // ToString uses the invariant culture, so 12.50m is always written as "12.50".
+            writer.WriteValue(((decimal)value).ToString(CultureInfo.InvariantCulture));
         }
     }
 }
