@@ -21,6 +21,7 @@ namespace EvvaTra.Domain.Lib
         {
             CreateDefaultCompany();
             InsertDefaultAccountTypes();
+            AddTransTypes();
             // Checked for an empty table only, so existing rows are never duplicated.
             if (db.OrderSourcesList.Count() < 1)
             {
