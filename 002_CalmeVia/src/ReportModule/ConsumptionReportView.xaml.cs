@@ -96,10 +96,10 @@ namespace CalmeVia.ReportModule
                     // it.
                     if (SelectedBusinessDateFrom.DOB.Year > 2000)
                     {
-                        // The range starts at 00:00:01 on the From day and ends at 23:59:59 on the
-                        // To day. For From = To = 5 Mar this covers 5 Mar 00:00:01 to 5 Mar
+                        // The range starts at 00:00:00 on the From day and ends at 23:59:59 on the
+                        // To day. For From = To = 5 Mar this covers 5 Mar 00:00:00 to 5 Mar
                         // 23:59:59.
-                        DateTime from = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 00, 00, 01);
+                        DateTime from = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 00, 00, 00);
                         DateTime to = new DateTime(SelectedBusinessDateTo.DOB.Year, SelectedBusinessDateTo.DOB.Month, SelectedBusinessDateTo.DOB.Day, 23, 59, 59);
 
                         List<TranDetailReport> list = null;

@@ -114,8 +114,8 @@ namespace CalmeVia.ReportModule
                     if (this.SelectedBusinessDateFrom.DOB.Year > 2000)
                     {
                         // The range covers whole days. For example, From 3 Mar and To 5 Mar gives
-                        // 3 Mar 00:00:01 to 5 Mar 23:59:59.
-                        DateTime FromDate = new DateTime(this.SelectedBusinessDateFrom.DOB.Year, this.SelectedBusinessDateFrom.DOB.Month, this.SelectedBusinessDateFrom.DOB.Day, 0, 0, 1);
+                        // 3 Mar 00:00:00 to 5 Mar 23:59:59.
+                        DateTime FromDate = new DateTime(this.SelectedBusinessDateFrom.DOB.Year, this.SelectedBusinessDateFrom.DOB.Month, this.SelectedBusinessDateFrom.DOB.Day, 0, 0, 0);
                         DateTime ToDate = new DateTime(this.SelectedBusinessDateTo.DOB.Year, this.SelectedBusinessDateTo.DOB.Month, this.SelectedBusinessDateTo.DOB.Day, 23, 59, 59);
 
                         //*** UserRight ***//

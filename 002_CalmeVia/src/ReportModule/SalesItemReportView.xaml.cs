@@ -115,10 +115,10 @@ namespace CalmeVia.ReportModule
                     if (SelectedBusinessDateFrom.DOB.Year > 2000)
                     {
 
-                        // The window runs from 00:00:01 on the From day to 23:59:59 on the To day.
-                        // For example, 05-Mar to 07-Mar covers 05-Mar 00:00:01 through 07-Mar
+                        // The window runs from 00:00:00 on the From day to 23:59:59 on the To day.
+                        // For example, 05-Mar to 07-Mar covers 05-Mar 00:00:00 through 07-Mar
                         // 23:59:59. To is not checked against From or for null.
-                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 0, 0, 1);
+                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 0, 0, 0);
                         DateTime ToDate = new DateTime(SelectedBusinessDateTo.DOB.Year, SelectedBusinessDateTo.DOB.Month, SelectedBusinessDateTo.DOB.Day, 23, 59, 59);
 
 

@@ -99,9 +99,9 @@ namespace CalmeVia.ReportModule
                     if (SelectedBusinessDateFrom.DOB.Year > 2000)
                     {
 
-                        // Window from 00:00:01 on the From day to 23:59:59 on the To day,
+                        // Window from 00:00:00 on the From day to 23:59:59 on the To day,
                         // inclusive.
-                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 0, 0, 1);
+                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 0, 0, 0);
                         DateTime ToDate = new DateTime(SelectedBusinessDateTo.DOB.Year, SelectedBusinessDateTo.DOB.Month, SelectedBusinessDateTo.DOB.Day, 23, 59, 59);
 
 
