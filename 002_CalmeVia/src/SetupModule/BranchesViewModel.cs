@@ -43,8 +43,9 @@ namespace CalmeVia.SetupModule
             {
                 return "Another branch already uses this code.";
             }
-            // Compared before BeforeSave trims, so "A " and "A" count as different names here.
-            if (Db.BranchsList.Any(x => x.Id != item.Id && x.Name == item.Name))
+            // Compared after trimming, as BeforeSave will store it, so "A " and "A" are the same name.
+            var name = item.Name.Trim();
+            if (Db.BranchsList.Any(x => x.Id != item.Id && x.Name == name))
             {
                 return "Another branch already uses this name.";
             }

@@ -42,8 +42,9 @@ namespace CalmeVia.SetupModule
 			if (item.TaxRate < 0 || item.TaxRate > 100)
 				return "Tax rate must be between 0 and 100.";
 			// Excluding the item's own Id lets an edited template keep its name; the comparison
-			// uses the untrimmed name, since trimming happens only later in BeforeSave.
-			if (Db.TaxTemplatesList.Any(x => x.Id != item.Id && x.Name == item.Name))
+			// uses the trimmed name, as BeforeSave will store it.
+			var name = item.Name.Trim();
+			if (Db.TaxTemplatesList.Any(x => x.Id != item.Id && x.Name == name))
 				return "Another tax template already uses this name.";
 			return null;
 		}

@@ -116,10 +116,10 @@ namespace CalmeVia.SetupModule
         {
             if (string.IsNullOrWhiteSpace(item.Name)) return "Enter a name.";
 
-            // Compares the untrimmed name, so " Bar" and "Bar" pass here and only match after
-            // BeforeSave trims. A new terminal's Id is presumably 0, so it is checked against
-            // every stored row.
-            bool dupName = Db.TerminalsList.Any(x => x.Id != item.Id && x.Name == item.Name);
+            // Compares the trimmed name, as BeforeSave will store it, so " Bar" and "Bar" match.
+            // A new terminal's Id is presumably 0, so it is checked against every stored row.
+            var name = item.Name.Trim();
+            bool dupName = Db.TerminalsList.Any(x => x.Id != item.Id && x.Name == name);
             if (dupName) return "Another terminal already uses this name.";
             // CreateNew falls back to 0 when no screen menu exists, which this rejects, so a
             // terminal cannot be saved until a menu is set up.

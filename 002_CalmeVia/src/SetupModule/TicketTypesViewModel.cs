@@ -33,8 +33,9 @@ namespace CalmeVia.SetupModule
 			if (string.IsNullOrWhiteSpace(item.Name))
 				return "Enter a name.";
 			// The item's own Id is skipped so a rename check does not clash with itself; names are
-			// compared before trimming.
-			if (Db.TicketTypesList.Any(x => x.Id != item.Id && x.Name == item.Name))
+			// compared after trimming, as they will be saved.
+			var name = item.Name.Trim();
+			if (Db.TicketTypesList.Any(x => x.Id != item.Id && x.Name == name))
 				return "Another ticket type already uses this name.";
 			return null;
 		}
