@@ -3,7 +3,7 @@ using System;
 namespace CalmeVia.Common
 {
     /// <summary>
-    /// Shared DOB matching for barcode scans (#115).
+    /// Shared DOB matching for barcode scans.
     ///
     /// <para>
     /// A stored date of birth is matched within a few milliseconds either

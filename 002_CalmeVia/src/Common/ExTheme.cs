@@ -39,7 +39,7 @@ namespace CalmeVia.Common
 		/// <summary>The palette itself, for reading colours and metadata off rather than for applying.</summary>
 		///
 		/// <remarks>
-		/// Read once and kept, so every read returns the same brushes (#210).
+		/// Read once and kept, so every read returns the same brushes.
 		/// </remarks>
 		public ResourceDictionary Palette
 		{

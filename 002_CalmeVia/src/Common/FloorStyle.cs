@@ -8,7 +8,7 @@ namespace CalmeVia.Common
 {
     /// <summary>
     /// The restaurant floor's look for the station table and the POS view's
-    /// table dock (#212), which share the table widget.
+    /// table dock, which share the table widget.
     /// </summary>
     public static class FloorStyle
     {
@@ -26,7 +26,7 @@ namespace CalmeVia.Common
         }
 
         /// <summary>
-        /// Corners on any table in the floor plan (#212), so round stays round
+        /// Corners on any table in the floor plan, so round stays round
         /// at any footprint.
         /// </summary>
         public static CornerRadius TableCorners(bool round, double width, double height)

@@ -262,7 +262,7 @@ namespace CalmeVia.Common
                 if (m != TouchKeyboardMode.Auto)
                     return m;
             }
-            // A box bound to a number is for a number (#154) - a quantity, say -
+            // A box bound to a number is for a number - a quantity, say -
             // and a pad with no letters is the right keyboard for it.
             return IsNumberField(box) ? TouchKeyboardMode.Numeric : TouchKeyboardMode.Text;
         }
@@ -307,7 +307,7 @@ namespace CalmeVia.Common
             }
 
             // Chosen once the target is known - a number pad under a text box
-            // wastes all but one of its characters (#154).
+            // wastes all but one of its characters.
             _window.SetLayout(ModeFor(box) == TouchKeyboardMode.Numeric);
 
             if (!_window.IsVisible)
@@ -415,7 +415,7 @@ namespace CalmeVia.Common
                 return; // the box has gone - there is nothing left to press Enter in
 
             // Offered to the box first - a PreviewKeyDown handler already has its
-            // answer and must not be asked a second time (#170).
+            // answer and must not be asked a second time.
             PresentationSource source = PresentationSource.FromVisual(Target);
             if (source is not null)
             {
@@ -532,7 +532,7 @@ namespace CalmeVia.Common
             Background = Theme.Panel;
             BorderBrush = Theme.Border;
             BorderThickness = new Thickness(1);
-            // A key panel, not prose (#173) - the keys are laid out the same way
+            // A key panel, not prose - the keys are laid out the same way
             // whatever the interface language is, so the keyboard does not follow
             // the field it is typing into.
             FlowDirection = FlowDirection.LeftToRight;
@@ -547,7 +547,7 @@ namespace CalmeVia.Common
                 SetWindowLong(handle, GWL_EXSTYLE, style | WS_EX_NOACTIVATE);
 
                 // WS_EX_NOACTIVATE refuses focus, but a left-button press still
-                // activates the window the press hits (#170). The activation is
+                // activates the window the press hits. The activation is
                 // what costs the field the keyboard targets its keys at.
                 System.Windows.Interop.HwndSource.FromHwnd(handle)
                     ?.AddHook(RefuseToActivate);
@@ -641,7 +641,7 @@ namespace CalmeVia.Common
         }
 
         /// <summary>
-        /// A numeric pad (#154) - digits, the decimal point and the minus sign,
+        /// A numeric pad - digits, the decimal point and the minus sign,
         /// with backspace, clear and Enter in the right-hand column.
         /// </summary>
         private void BuildNumberPad()
@@ -678,9 +678,9 @@ namespace CalmeVia.Common
             // Enter takes rows 2 and 3 of the right-hand column.
             Place(pad, IconKey(PackIconKind.KeyboardReturn, TouchKeyboard.Enter, Theme.Primary), 2, 3, rowSpan: 2);
 
-            // The bottom row carries the way to the full keyboard (#191), the
+            // The bottom row carries the way to the full keyboard, the
             // caret keys a wrong digit needs so deleting it is not a whole-field
-            // wipe (#185), and the close key.
+            // wipe, and the close key.
             Place(pad, Key("ABC", () => SetLayout(false), Theme.Neutral), 4, 0);
             Place(pad, IconKey(PackIconKind.ChevronLeft, () => TouchKeyboard.MoveCaret(-1), Theme.Neutral), 4, 1);
             Place(pad, IconKey(PackIconKind.ChevronRight, () => TouchKeyboard.MoveCaret(1), Theme.Neutral), 4, 2);
