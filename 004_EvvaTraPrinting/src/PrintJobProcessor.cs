@@ -103,22 +103,22 @@ namespace EvvaTra.Printing
             {
                 if (!string.IsNullOrEmpty(line2print) && !(line2print == "\r"))
                 {
-                    string str4 = line2print.Trim().Substring(0, 1);
-                    if (!string.IsNullOrEmpty(str4))
+                    string firstChar = line2print.Trim().Substring(0, 1);
+                    if (!string.IsNullOrEmpty(firstChar))
                     {
                         // A line starting with '[' opens a format section ([ORDERS], [PAYMENTS],
                         // [MODIFIERS]). Those sections are read separately by PrintOrders,
                         // PrintPayments and PrintModifiers, so the main pass stops here and never
                         // prints them directly.
-                        if (str4 == "[")
+                        if (firstChar == "[")
                         {
                             break;
                         }
-                        if (str4 == "<")
+                        if (firstChar == "<")
                         {
                             AddTagLineToBuffer(line2print);
                         }
-                        else if (str4 == "{")
+                        else if (firstChar == "{")
                         {
                             AddListLineToBuffer(line2print);
                         }
@@ -144,25 +144,25 @@ namespace EvvaTra.Printing
                 return;
             }
             ReportDataGridView = dgv;
-            int num = 0;
+            int pageHeight = 0;
             // Each row adds its height plus 2, the total gets 5 more, a title adds 30 and the
             // header row adds the first row's height. This sets the custom paper length so the
             // whole grid fits on one page.
             foreach (DataGridViewRow row in ReportDataGridView.Rows)
             {
-                num += row.Height;
-                num += 2;
+                pageHeight += row.Height;
+                pageHeight += 2;
             }
             // These 5 extra units are padding added to the computed page height.
-            num += 5;
+            pageHeight += 5;
             if (Header.Trim() != "")
             {
                 ReportGridHead = Header;
-                num += 30;
+                pageHeight += 30;
             }
             if (ReportDataGridView.ColumnHeadersVisible)
             {
-                num += ReportDataGridView.Rows[0].Height;
+                pageHeight += ReportDataGridView.Rows[0].Height;
             }
 
             this.printer = printer;
@@ -179,13 +179,12 @@ namespace EvvaTra.Printing
                     DefaultPageSettings =
                     {
                         Margins = new System.Drawing.Printing.Margins(0, 0, 0, 0),
-                        PaperSize = new PaperSize("custom", PaperWidth, num+TopMargin)
+                        PaperSize = new PaperSize("custom", PaperWidth, pageHeight+TopMargin)
                     },
                     PrinterSettings = {PrinterName =  this.printer.ShareName},
                     OriginAtMargins = true
                 };
-                PrintController controller = new StandardPrintController();
-                document.PrintController = controller;
+                document.PrintController = new StandardPrintController();
                 document.BeginPrint += new PrintEventHandler(Pd_BeginPrint);
                 document.PrintPage += new PrintPageEventHandler(pd_PrintPageFromDataGrid);
                 // StandardPrintController prints without showing a progress dialog.
@@ -238,29 +237,29 @@ namespace EvvaTra.Printing
             graphics.DrawRectangle(Pens.Red, bestPrintableArea.X, bestPrintableArea.Y, bestPrintableArea.Width - 1f, bestPrintableArea.Height - 1f);
             Print_Y = TopMargin;
             int printX;
-            int num3 = PaperWidth - (LeftMargin + RightMargin);
+            int printableWidth = PaperWidth - (LeftMargin + RightMargin);
 
             var font = new Font(PrintFontName, 10f, FontStyle.Regular);
             // The array is indexed by column.Index and is sized to at least 5 entries.
             int[] printColWidth = new int[Math.Max(5, ReportDataGridView.Columns.Count)];
-            int num4 = 0;
-            int num5;
+            int totalColumnWidth = 0;
+            int columnPercent;
             StringAlignment lineAlignment;
-            string str2;
-            int num2;
+            string rowHeightList;
+            int rowHeightTotal;
             foreach (DataGridViewColumn column in ReportDataGridView.Columns)
             {
-                num4 += column.Width;
+                totalColumnWidth += column.Width;
             }
-            num5 = 0;
-            foreach (DataGridViewColumn column2 in ReportDataGridView.Columns)
+            columnPercent = 0;
+            foreach (DataGridViewColumn column in ReportDataGridView.Columns)
             {
                 // Each column gets an integer percentage of the total grid width, then the same
                 // share of the printable width. For example, widths 100 and 300 give 25% and 75%;
                 // with 276 printable units that is 69 and 207. Integer rounding can leave a few
                 // units unused at the right.
-                num5 = (column2.Width * 100 / num4);
-                printColWidth[column2.Index] = Convert.ToInt16((num3 * num5) / 100);
+                columnPercent = (column.Width * 100 / totalColumnWidth);
+                printColWidth[column.Index] = Convert.ToInt16((printableWidth * columnPercent) / 100);
 
             }
             if (ReportGridHead.Trim() != "")
@@ -272,25 +271,25 @@ namespace EvvaTra.Printing
             if (ReportDataGridView.ColumnHeadersVisible)
             {
                 printX = Print_X;
-                foreach (DataGridViewColumn column3 in ReportDataGridView.Columns)
+                foreach (DataGridViewColumn column in ReportDataGridView.Columns)
                 {
-                    PrintStringInRectangle(ev, column3.HeaderText, font, Color.Black, printX, Print_Y, printColWidth[column3.Index], 30, StringAlignment.Center, StringAlignment.Near);
-                    printX += printColWidth[column3.Index];
+                    PrintStringInRectangle(ev, column.HeaderText, font, Color.Black, printX, Print_Y, printColWidth[column.Index], 30, StringAlignment.Center, StringAlignment.Near);
+                    printX += printColWidth[column.Index];
                 }
                 Print_Y += 30;
             }
-            str2 = "";
-            num2 = 0;
+            rowHeightList = "";
+            rowHeightTotal = 0;
             foreach (DataGridViewRow row in ReportDataGridView.Rows)
             {
                 printX = Print_X;
-                foreach (DataGridViewColumn column4 in ReportDataGridView.Columns)
+                foreach (DataGridViewColumn column in ReportDataGridView.Columns)
                 {
-                    if (column4.DefaultCellStyle.Alignment == DataGridViewContentAlignment.MiddleLeft)
+                    if (column.DefaultCellStyle.Alignment == DataGridViewContentAlignment.MiddleLeft)
                     {
                         lineAlignment = StringAlignment.Near;
                     }
-                    else if (column4.DefaultCellStyle.Alignment == DataGridViewContentAlignment.MiddleRight)
+                    else if (column.DefaultCellStyle.Alignment == DataGridViewContentAlignment.MiddleRight)
                     {
                         lineAlignment = StringAlignment.Far;
                     }
@@ -301,12 +300,12 @@ namespace EvvaTra.Printing
 
                     // The cell alignment follows the grid column's default style: MiddleLeft
                     // becomes Near, MiddleRight becomes Far, and anything else is centred.
-                    PrintStringInRectangle(ev, row.Cells[column4.Index].Value.ToString(), font, Color.Black, printX, Print_Y, printColWidth[column4.Index], row.Height,lineAlignment, StringAlignment.Near);
-                    printX += printColWidth[column4.Index];
+                    PrintStringInRectangle(ev, row.Cells[column.Index].Value.ToString(), font, Color.Black, printX, Print_Y, printColWidth[column.Index], row.Height,lineAlignment, StringAlignment.Near);
+                    printX += printColWidth[column.Index];
                 }
                 Print_Y += row.Height;
-                num2 += row.Height;
-                str2 = str2 + num2.ToString() + ",";
+                rowHeightTotal += row.Height;
+                rowHeightList = rowHeightList + rowHeightTotal.ToString() + ",";
             }
 
         }
@@ -403,18 +402,18 @@ namespace EvvaTra.Printing
                     {
                         if (!string.IsNullOrEmpty(line2print) && !(line2print == "\r"))
                         {
-                            string str4 = line2print.Trim().Substring(0, 1);
-                            if (!string.IsNullOrEmpty(str4))
+                            string firstChar = line2print.Trim().Substring(0, 1);
+                            if (!string.IsNullOrEmpty(firstChar))
                             {
-                                if (str4 == "[")
+                                if (firstChar == "[")
                                 {
                                     break;
                                 }
-                                if (str4 == "<")
+                                if (firstChar == "<")
                                 {
                                     AddTagLineToBuffer(line2print);
                                 }
-                                else if (str4 == "{")
+                                else if (firstChar == "{")
                                 {
                                     AddListLineToBuffer(line2print);
                                 }
@@ -514,8 +513,7 @@ namespace EvvaTra.Printing
                     },
                     PrinterSettings = {PrinterName =  printer.ShareName}
                 };
-                PrintController controller = new StandardPrintController();
-                document.PrintController = controller;
+                document.PrintController = new StandardPrintController();
                 // Only the left and right margins are set here. The top offset comes from Print_Y
                 // starting at TopMargin.
                 document.DefaultPageSettings.Margins.Left = LeftMargin; //Set Margins
@@ -543,7 +541,7 @@ namespace EvvaTra.Printing
                 return;
             }
             Print_Y = TopMargin;
-            int num = PaperWidth - (LeftMargin + RightMargin);
+            int printableWidth = PaperWidth - (LeftMargin + RightMargin);
 
             foreach (ThermalPrintBuffer buffer in thermalPrintBuffer)
             {
@@ -552,11 +550,11 @@ namespace EvvaTra.Printing
 
 
                     case BufferType.LeftText:
-                        PrintStringInRectangle(ev, buffer.PrintString1, buffer.PrintFont, Color.Black, Print_X, Print_Y, num, buffer.PrintFont.Height, StringAlignment.Near, StringAlignment.Near,false);
+                        PrintStringInRectangle(ev, buffer.PrintString1, buffer.PrintFont, Color.Black, Print_X, Print_Y, printableWidth, buffer.PrintFont.Height, StringAlignment.Near, StringAlignment.Near,false);
                         Print_Y += buffer.PrintFont.Height + 1;
                         break;
                     case BufferType.RightText:
-                        PrintStringInRectangle(ev, buffer.PrintString1, buffer.PrintFont, Color.Black, Print_X, Print_Y, num, buffer.PrintFont.Height, StringAlignment.Far, StringAlignment.Near,false);
+                        PrintStringInRectangle(ev, buffer.PrintString1, buffer.PrintFont, Color.Black, Print_X, Print_Y, printableWidth, buffer.PrintFont.Height, StringAlignment.Far, StringAlignment.Near,false);
                         Print_Y += buffer.PrintFont.Height + 1;
                         break;
                     case BufferType.CenterText:
@@ -564,23 +562,23 @@ namespace EvvaTra.Printing
                         Print_Y += buffer.PrintFont.Height + 1;
                         break;
                     case BufferType.LeftRightText:
-                        PrintStringInRectangle(ev, buffer.PrintString1, buffer.PrintFont, Color.Black, Print_X, Print_Y, num, buffer.PrintFont.Height, StringAlignment.Near, StringAlignment.Center,false);
-                        PrintStringInRectangle(ev, buffer.PrintString2, buffer.PrintFont, Color.Black, Print_X, Print_Y, num, buffer.PrintFont.Height, StringAlignment.Far, StringAlignment.Center,false);
+                        PrintStringInRectangle(ev, buffer.PrintString1, buffer.PrintFont, Color.Black, Print_X, Print_Y, printableWidth, buffer.PrintFont.Height, StringAlignment.Near, StringAlignment.Center,false);
+                        PrintStringInRectangle(ev, buffer.PrintString2, buffer.PrintFont, Color.Black, Print_X, Print_Y, printableWidth, buffer.PrintFont.Height, StringAlignment.Far, StringAlignment.Center,false);
                         Print_Y += buffer.PrintFont.Height + 1;
                         break;
                     case BufferType.Break:
                         Print_Y += buffer.BreakCount;
                         break;
                     case BufferType.Line:
-                        num = PaperWidth - (LeftMargin + RightMargin);
+                        printableWidth = PaperWidth - (LeftMargin + RightMargin);
                         // The rule runs from LeftMargin to the printable width minus RightMargin.
-                        ev.Graphics.DrawLine(Pens.Black, LeftMargin, Print_Y, num - RightMargin, Print_Y);
+                        ev.Graphics.DrawLine(Pens.Black, LeftMargin, Print_Y, printableWidth - RightMargin, Print_Y);
                         Print_Y += buffer.SpaceAfterLine;
                         break;
                     case BufferType.Image:
                         try
                         {
-                            num = PaperWidth - (LeftMargin + RightMargin);
+                            printableWidth = PaperWidth - (LeftMargin + RightMargin);
                             int x = ev.MarginBounds.Left + (ev.MarginBounds.Width/3);
                             // Images are drawn at their native pixel size, and the line advances
                             // by the image height.
@@ -601,14 +599,14 @@ namespace EvvaTra.Printing
             {
                 try
                 {
-                    decimal num = 0M;
+                    decimal changeDue = 0M;
                     // Change due is only positive when more was tendered than the total with tax;
                     // otherwise it stays 0. For example, a total of 45.00 with 50.00 tendered
                     // gives a change due of 5.00.
-                    decimal num2 = __Ticket.Payments.Sum(x => x.TenderedAmount);
-                    if (__Ticket.TotalWithTax < num2)
+                    decimal tenderedTotal = __Ticket.Payments.Sum(x => x.TenderedAmount);
+                    if (__Ticket.TotalWithTax < tenderedTotal)
                     {
-                        num = num2 - __Ticket.TotalWithTax;
+                        changeDue = tenderedTotal - __Ticket.TotalWithTax;
                     }
 
                     if (UnformatedtString.Trim().Contains("{:ORDER_NUMBER}") || UnformatedtString.Trim().Contains("{:ORDER_TIME}"))
@@ -644,8 +642,8 @@ namespace EvvaTra.Printing
                         UnformatedtString = UnformatedtString.Replace("{:TICKET_TOTAL}", __Ticket.TotalAfterDiscount.ToString("N2"));
                         UnformatedtString = UnformatedtString.Replace("{:NET_TOTAL}", __Ticket.TotalWithTax.ToString("N2"));
                         UnformatedtString = UnformatedtString.Replace("{:PAID_TOTAL}", __Ticket.TotalPaid.ToString("N2"));
-                        UnformatedtString = UnformatedtString.Replace("{:TENDERED_TOTAL}", num2.ToString("N2"));
-                        UnformatedtString = UnformatedtString.Replace("{:CHANGE_DUE}", num.ToString("N2"));
+                        UnformatedtString = UnformatedtString.Replace("{:TENDERED_TOTAL}", tenderedTotal.ToString("N2"));
+                        UnformatedtString = UnformatedtString.Replace("{:CHANGE_DUE}", changeDue.ToString("N2"));
                        
                         UnformatedtString = UnformatedtString.Replace("{:PRINT_SHORT_TIME}", DateTime.Now.ToShortTimeString());
                         UnformatedtString = UnformatedtString.Replace("{:PRINT_LONG_TIME}", DateTime.Now.ToLongTimeString());
@@ -704,32 +702,32 @@ namespace EvvaTra.Printing
                 return 0;
             }
 
-            int num = 0;
+            int paperHeight = 0;
             foreach (ThermalPrintBuffer buffer in thermalPrintBuffer)
             {
                 if (buffer.bufferType == BufferType.Break)
                 {
-                    num += buffer.BreakCount;
+                    paperHeight += buffer.BreakCount;
                 }
                 else if (buffer.bufferType == BufferType.Line)
                 {
-                    num += buffer.SpaceAfterLine;
+                    paperHeight += buffer.SpaceAfterLine;
                 }
                 else if (buffer.bufferType == BufferType.Image)
                 {
                     try
                     {
-                        num += buffer.Img.Height;
+                        paperHeight += buffer.Img.Height;
                     }
                     catch (Exception) { }
                     
                 }
                     else
                 {
-                    num += (buffer.PrintFont.Height + 1);
+                    paperHeight += (buffer.PrintFont.Height + 1);
                 }
             }
-            return num;
+            return paperHeight;
         }
 
         /// <summary>
@@ -1221,16 +1219,16 @@ namespace EvvaTra.Printing
                     // The last element always exists, because Split returns at least one part.
                     string rtString = parts[(partsCount - 1)];
                     string ltString = "";
-                    int num3 = 0;
+                    int joinedPartCount = 0;
                     // Two spaces go between the left-hand parts, not before the first one.
                     for (int i = 0; i < (partsCount - 1); i++)
                     {
-                        if (num3 > 0)
+                        if (joinedPartCount > 0)
                         {
                             ltString += "  ";
                         }
                         ltString += parts[i];
-                        num3++;
+                        joinedPartCount++;
                     }
                     thermalPrintBuffer.Add(new ThermalPrintBuffer {bufferType = BufferType.LeftRightText, PrintString1 = ltString, PrintString2 = rtString, PrintFont = GetCurrentFont() });
                 }
@@ -1245,13 +1243,13 @@ namespace EvvaTra.Printing
 
         private void FillLineWithChar(PrintPageEventArgs ev, string FIllChar)
         {
-            int num = PaperWidth - (LeftMargin + RightMargin);
+            int printableWidth = PaperWidth - (LeftMargin + RightMargin);
             Graphics graphics = ev.Graphics;
 
             SizeF stringSize = new SizeF();
             stringSize = ev.Graphics.MeasureString(FIllChar, GetCurrentFont());
             int width = (int)stringSize.Width;
-            int Count = num / width;
+            int Count = printableWidth / width;
 
             // The character count is increased by about two thirds. For example, 276 units of
             // printable width with an 8-unit character gives 34 + 22 = 56 characters.
