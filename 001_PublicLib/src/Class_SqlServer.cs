@@ -299,7 +299,7 @@ namespace Public_Lib
                 catch (Exception ex)
                 {
                     sT.Rollback();
-                    MessageBox.Show("Error while executing batch query" + ex.Message.ToString() +
+                    MessageBox.Show("Error while executing batch query" + ex.Message +
                         "\nBatch Command:" + QueryString);
                     return false;
                 }
@@ -346,7 +346,7 @@ namespace Public_Lib
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error while executing batch query" + ex.Message.ToString() +
+                MessageBox.Show("Error while executing batch query" + ex.Message +
                     "\nBatch Command:" + QueryString);
                 return false;
             }

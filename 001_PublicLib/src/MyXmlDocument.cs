@@ -22,10 +22,10 @@ namespace Public_Lib
 
             if (!File.Exists(__XmlFilePath)) return "";
 
-            XmlDocument m = new XmlDocument();
+            XmlDocument XmlDoc = new XmlDocument();
             // A null resolver keeps external DTDs and entities from being fetched during the load.
-            m.XmlResolver = null;
-            m.Load(__XmlFilePath);
+            XmlDoc.XmlResolver = null;
+            XmlDoc.Load(__XmlFilePath);
 
             return "";
         }

@@ -110,8 +110,7 @@ namespace Public_Lib
                 Sdlg.Filter = "Bitmap Image (.bmp)|*.bmp|Gif Image (.gif)|*.gif|JPEG Image (.jpeg)|*.jpeg|Png Image (.png)|*.png|Tiff Image (.tiff)|*.tiff|Wmf Image (.wmf)|*.wmf";
                 Sdlg.ShowDialog();
 
-                string sCheque = Sdlg.FileName;
-                Src.Save(sCheque.ToString(), ImageFormat.Bmp);
+                Src.Save(Sdlg.FileName, ImageFormat.Bmp);
                 return true;
             }
             catch (Exception)
@@ -181,7 +180,7 @@ namespace Public_Lib
 
             // The page is turned a quarter turn so the cheque prints sideways; after this,
             // positive Y runs toward the left edge of the sheet, so every row's top is pulled back
-            // by the paper width at line 179 to land on the page.
+            // by the paper width to land on the page.
             ev.Graphics.RotateTransform(90);
 
             foreach (DataRow oRow in ChequeTemplateTable.Rows)
@@ -246,7 +245,7 @@ namespace Public_Lib
                                         if (PreprintCurrency == 1)
                                         {
                                             //INDICATES CURRENCY IS PREPRINTED
-                                            return new RegionInfo(Thread.CurrentThread.CurrentUICulture.LCID).ISOCurrencySymbol.ToString() + " " +
+                                            return new RegionInfo(Thread.CurrentThread.CurrentUICulture.LCID).ISOCurrencySymbol + " " +
                                                 ChequeAmount.ToString() +
                                                 "**";
                                         }
