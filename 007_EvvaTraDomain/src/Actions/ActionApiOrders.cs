@@ -151,20 +151,20 @@ namespace EvvaTra.Domain.Actions
                                     throw new Exception("Option Item Not mapped with modifier group item:"+ modifierItem.id);
                                 }
 
-                                EvvaTra.Domain.Models.Menu.MenuItemPortion dynMenuItemPortion = db.menuItemPortionsList.FirstOrDefault(x => x.Id == modifierGroupItem.MenuItemPortionId);
-                                if (dynMenuItemPortion == null)
+                                EvvaTra.Domain.Models.Menu.MenuItemPortion modifierPortion = db.menuItemPortionsList.FirstOrDefault(x => x.Id == modifierGroupItem.MenuItemPortionId);
+                                if (modifierPortion == null)
                                 {
                                     throw new Exception("Option Item Not mapped with menu item portion:" + modifierItem.id);
                                 }
 
-                                EvvaTra.Domain.Models.Menu.MenuItem mip = db.menuItemsList.FirstOrDefault(x => x.Id == dynMenuItemPortion.MenuItemId);
+                                EvvaTra.Domain.Models.Menu.MenuItem modifierMenuItem = db.menuItemsList.FirstOrDefault(x => x.Id == modifierPortion.MenuItemId);
 
 
                                 // A portion named "Normal" is left out of the name, so it reads as
                                 // the item name plus a trailing space, e.g. "Burger ". Other
                                 // portions give e.g. "Burger Large".
-                                if (mip != null)
-                                    apiOrderModifierItem.MappedPortionName = mip.ItemName + " " + (dynMenuItemPortion.PortionName == "Normal" ? "" : dynMenuItemPortion.PortionName);
+                                if (modifierMenuItem != null)
+                                    apiOrderModifierItem.MappedPortionName = modifierMenuItem.ItemName + " " + (modifierPortion.PortionName == "Normal" ? "" : modifierPortion.PortionName);
                                 
                                 apiOrderModifier.ApiOrderModifierItems.Add(apiOrderModifierItem);
                             }

@@ -30,7 +30,7 @@ namespace EvvaTra.Domain.Actions
                 // day, and the next day inherits the same time.
                 DateTime dtNow = DateTime.Now;
 
-                Models.Ticket.BusinessDate em = new Models.Ticket.BusinessDate
+                Models.Ticket.BusinessDate newBusinessDate = new Models.Ticket.BusinessDate
                 {
                     DOB = dtNow,
                     IsClosed = false,
@@ -40,9 +40,9 @@ namespace EvvaTra.Domain.Actions
                     OpenNote = "",
                     OpenedUserName = UserName
                 };
-                db.BusinessDatesList.Add(em);
+                db.BusinessDatesList.Add(newBusinessDate);
                 db.SaveChanges();
-                return em;
+                return newBusinessDate;
             }
             else { return data; }
         }
@@ -72,10 +72,10 @@ namespace EvvaTra.Domain.Actions
 
             if (FeedBackAction != null) { FeedBackAction("Varifying Tickets..."); }
             // Any open ticket on the date blocks the close, and only the first one found is named.
-            var ticket = db.TicketsList.Where(x => (x.DOB.Year == (DOB).Year && x.DOB.Month == (DOB).Month && x.DOB.Day == (DOB).Day) && x.IsClosed == false);
-            if (ticket.Any())
+            var openTickets = db.TicketsList.Where(x => (x.DOB.Year == (DOB).Year && x.DOB.Month == (DOB).Month && x.DOB.Day == (DOB).Day) && x.IsClosed == false);
+            if (openTickets.Any())
             {
-                throw new Exception("Unable to process end of day!\nTicket number " + ticket.FirstOrDefault().TicketNumber + " not closed");
+                throw new Exception("Unable to process end of day!\nTicket number " + openTickets.FirstOrDefault().TicketNumber + " not closed");
             }
 
 
@@ -116,10 +116,10 @@ namespace EvvaTra.Domain.Actions
 
 
             #region PosConsumption
-            Public_Lib.Class_Ini microlib = new Public_Lib.Class_Ini();
+            Public_Lib.Class_Ini ini = new Public_Lib.Class_Ini();
             // Consumption is posted only when the EOD/POSTCONSUMPTION setting reads exactly 1. A
             // missing entry defaults to 0.
-            if (microlib.ReadInteger("EOD", "POSTCONSUMPTION", 0) == 1)
+            if (ini.ReadInteger("EOD", "POSTCONSUMPTION", 0) == 1)
             {
                 //Deleting Consumption if any.
                 query = "SELECT Id FROM TblTranMas WHERE TransTypeId=12 AND CONVERT(Date,DOB)=@p0";
@@ -258,7 +258,7 @@ namespace EvvaTra.Domain.Actions
                 DateTime newDobFrom = newDob.AddMilliseconds(-3), newDobTo = newDob.AddMilliseconds(3);
                 if (!db.BusinessDatesList.Any(x => x.DOB >= newDobFrom && x.DOB <= newDobTo))
                 {
-                    Models.Ticket.BusinessDate em = new Models.Ticket.BusinessDate
+                    Models.Ticket.BusinessDate newBusinessDate = new Models.Ticket.BusinessDate
                     {
                         DOB = newDob,
                         IsClosed = false,
@@ -268,7 +268,7 @@ namespace EvvaTra.Domain.Actions
                         OpenNote = Note,
                         OpenedUserName = UserName
                     };
-                    db.BusinessDatesList.Add(em);
+                    db.BusinessDatesList.Add(newBusinessDate);
                 }
             }
             #endregion
@@ -288,7 +288,7 @@ namespace EvvaTra.Domain.Actions
         public async Task<bool> EndOfDayOld(Action<string> FeedBackAction, DateTime DOB, int TerminalId, string UserName, string Note, bool OpenNextDay = true)
         {
             if (FeedBackAction != null) { FeedBackAction("Initializing..."); }
-            Public_Lib.Class_Ini microlib = new Public_Lib.Class_Ini();
+            Public_Lib.Class_Ini ini = new Public_Lib.Class_Ini();
 
             #region Varification
             DataContext db = new DataContext();
@@ -304,10 +304,10 @@ namespace EvvaTra.Domain.Actions
             }
 
             if (FeedBackAction != null) { FeedBackAction("Varifying Tickets..."); }
-            var ticket = db.TicketsList.Where(x => (x.DOB.Year == (DOB).Year && x.DOB.Month == (DOB).Month && x.DOB.Day == (DOB).Day) && x.IsClosed == false);
-            if (ticket.Any())
+            var openTickets = db.TicketsList.Where(x => (x.DOB.Year == (DOB).Year && x.DOB.Month == (DOB).Month && x.DOB.Day == (DOB).Day) && x.IsClosed == false);
+            if (openTickets.Any())
             {
-                throw new Exception("Unable to process end of day!\nTicket number " + ticket.FirstOrDefault().TicketNumber + " not closed");
+                throw new Exception("Unable to process end of day!\nTicket number " + openTickets.FirstOrDefault().TicketNumber + " not closed");
             }
 
             Models.Settings.Terminal terminal = db.TerminalsList.FirstOrDefault(x => x.Id == TerminalId);
@@ -322,7 +322,7 @@ namespace EvvaTra.Domain.Actions
             int BranchId = (int)terminal.BranchId;
 
             #region PosConsumption
-            if (microlib.ReadInteger("EOD", "POSTCONSUMPTION", 0) == 1)
+            if (ini.ReadInteger("EOD", "POSTCONSUMPTION", 0) == 1)
             {
                 if (FeedBackAction != null) { FeedBackAction("Preparing for generating consumption voucher as per recipie..."); }
                 if (db.TransTypesList.Count(x => x.TypeId == (int)Models.EnumTransType.MenuItemConsumption) < 1)
@@ -440,7 +440,7 @@ namespace EvvaTra.Domain.Actions
                 DateTime newDobFrom = newDob.AddMilliseconds(-3), newDobTo = newDob.AddMilliseconds(3);
                 if (!db.BusinessDatesList.Any(x => x.DOB >= newDobFrom && x.DOB <= newDobTo))
                 {
-                    Models.Ticket.BusinessDate em = new Models.Ticket.BusinessDate
+                    Models.Ticket.BusinessDate newBusinessDate = new Models.Ticket.BusinessDate
                     {
                         DOB = newDob,
                         IsClosed = false,
@@ -450,7 +450,7 @@ namespace EvvaTra.Domain.Actions
                         OpenNote = Note,
                         OpenedUserName = UserName
                     };
-                    db.BusinessDatesList.Add(em);
+                    db.BusinessDatesList.Add(newBusinessDate);
                 }
             }
             #endregion

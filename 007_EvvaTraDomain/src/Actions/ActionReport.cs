@@ -49,7 +49,7 @@ namespace EvvaTra.Domain.Actions
                     + (InventoryItemId <= 0 ? "" : $" AND InventoryItemId={InventoryItemId}")
                     + $" AND (CONVERT(Date,TblTranDetail.DOB) = '{SqlDate(ToDate)}') GROUP BY TblTranMas.TransTypeId,InventoryItemId";
             }
-            else if (TransTypeId == 1)
+            else if (TransTypeId == (int)MyEnums.enTransType.Open)
             {
                 // Type 1 reads ReqQty and looks only at FromDate, so ToDate has no effect.
                 query = "SELECT TblTranMas.TransTypeId,InventoryItemId,ROUND(SUM(ReqQty*Pack),4) Quantity FROM TblTranDetail LEFT JOIN TblTranMas ON TblTranMas.Id=TblTranDetail.TranMasId WHERE TblTranDetail.ReqQty!=0 "
@@ -58,7 +58,7 @@ namespace EvvaTra.Domain.Actions
                     + (InventoryItemId <= 0 ? "" : $" AND InventoryItemId={InventoryItemId}")
                     + $" AND (CONVERT(Date,TblTranDetail.DOB) = '{SqlDate(FromDate)}') GROUP BY TblTranMas.TransTypeId,InventoryItemId";
             }
-            else if (TransTypeId == 2)
+            else if (TransTypeId == (int)MyEnums.enTransType.Close)
             {
                 // Type 2 reads ReqQty and looks only at ToDate, so FromDate has no effect.
                 query = "SELECT TblTranMas.TransTypeId,InventoryItemId,ROUND(SUM(ReqQty*Pack),4) Quantity FROM TblTranDetail LEFT JOIN TblTranMas ON TblTranMas.Id=TblTranDetail.TranMasId WHERE TblTranDetail.ReqQty!=0 "
@@ -78,8 +78,7 @@ namespace EvvaTra.Domain.Actions
 
             // SqlQuery maps result columns to properties by name, so the column aliases must match
             // InventoryItemTransGroup.
-            var data = db.Database.SqlQuery<InventoryItemTransGroup>(query).ToList();
-            return data;
+            return db.Database.SqlQuery<InventoryItemTransGroup>(query).ToList();
         }
 
         public List<TranDetailReport> GetTranDetailReport(int BranchId, DateTime FromDate, DateTime ToDate, int TransTypeId)
@@ -103,8 +102,7 @@ namespace EvvaTra.Domain.Actions
                 + $"'{SqlDate(FromDate)}' AND '{SqlDate(ToDate)}') "
                 + (BranchId > 0 ? $" AND TblTranMas.BranchId={BranchId}" : "") + " ORDER BY TblInventoryItems.Code";
 
-            var data = db.Database.SqlQuery<TranDetailReport>(query).ToList();
-            return data;
+            return db.Database.SqlQuery<TranDetailReport>(query).ToList();
         }
 
         public List<TicketGroupData> GetTicketGroupData(int BranchId, DateTime FromDate, DateTime ToDate)
@@ -123,8 +121,7 @@ namespace EvvaTra.Domain.Actions
                 + $" AND (CONVERT(Date,DOB) BETWEEN '{SqlDate(FromDate)}' AND '{SqlDate(ToDate)}') "
                 + $"GROUP BY DOB,BranchId,TblBranchs.Name ORDER BY BranchId,DOB";
 
-            var data = db.Database.SqlQuery<TicketGroupData>(query).ToList();
-            return data;
+            return db.Database.SqlQuery<TicketGroupData>(query).ToList();
         }
     }
 }

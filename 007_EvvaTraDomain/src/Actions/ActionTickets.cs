@@ -359,7 +359,7 @@ namespace EvvaTra.Domain.Actions
             // dividing by zero.
             decimal share = srcQty == 0 ? 0 : quantity / srcQty;
 
-            Order o2 = new Order
+            Order part = new Order
             {
                 TicketId = source.TicketId,
                 BranchId = source.BranchId,
@@ -407,10 +407,10 @@ namespace EvvaTra.Domain.Actions
                 foreach (OrderModifier om in source.OrderModifiers.ToList())
                 {
                     OrderModifier clone = SplitModifier(om, share);
-                    o2.OrderModifiers.Add(clone);
+                    part.OrderModifiers.Add(clone);
                 }
             }
-            return o2;
+            return part;
         }
 
         /// <summary>
@@ -425,7 +425,7 @@ namespace EvvaTra.Domain.Actions
             if (splitQty > om.Quantity)
                 splitQty = om.Quantity;
 
-            OrderModifier neu = new OrderModifier
+            OrderModifier part = new OrderModifier
             {
                 ModifierGroupId = om.ModifierGroupId,
                 ModifierGroupItemId = om.ModifierGroupItemId,
@@ -447,10 +447,10 @@ namespace EvvaTra.Domain.Actions
             {
                 foreach (OrderModifier child in om.ChildOrdereModifiers.ToList())
                 {
-                    neu.ChildOrdereModifiers.Add(SplitModifier(child, share));
+                    part.ChildOrdereModifiers.Add(SplitModifier(child, share));
                 }
             }
-            return neu;
+            return part;
         }
 
         /// <summary>
@@ -780,9 +780,9 @@ namespace EvvaTra.Domain.Actions
                 TicketEntity.TicketNumberDOB = ActLib.NextTicketNumberDOB(TicketEntity.BranchId, TicketEntity.DOB);
                 TicketEntity.TicketFullNumber = TicketEntity.TicketNumber.ToString();
 
-                var Terminals = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
-                if (Terminals.Any())
-                    foreach (var item in Terminals)
+                var heldTickets = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
+                if (heldTickets.Any())
+                    foreach (var item in heldTickets)
                     {
                         item.CurrentTerminalId = 0;
                     }
@@ -879,7 +879,7 @@ namespace EvvaTra.Domain.Actions
                        int apiOrderId = 0)
         {
             DateTime now = DateTime.Now;
-            DbContextTransaction pdfTxn = null;
+            DbContextTransaction voucherTxn = null;
 
             try
             {
@@ -961,7 +961,7 @@ namespace EvvaTra.Domain.Actions
                     // The transaction returned here keeps the voucher lock until the Commit after
                     // SaveChanges, or until Dispose in finally. Moving the save outside that
                     // window would let two tills compute the same voucher number.
-                    pdfTxn = AssignVoucherNumber(ticket);
+                    voucherTxn = AssignVoucherNumber(ticket);
                 }
                 else
                 {
@@ -1006,7 +1006,7 @@ namespace EvvaTra.Domain.Actions
                 // Commit only after the ticket row with its VchNo is saved. If SaveChanges throws,
                 // the finally block disposes the transaction instead, which rolls it back and
                 // releases the lock.
-                pdfTxn?.Commit();
+                voucherTxn?.Commit();
 
                 // A second save is needed because the ticket's Id only exists after the first
                 // SaveChanges.
@@ -1032,7 +1032,7 @@ namespace EvvaTra.Domain.Actions
             }
             finally
             {
-                pdfTxn?.Dispose();
+                voucherTxn?.Dispose();
             }
         }
 
@@ -1086,9 +1086,9 @@ namespace EvvaTra.Domain.Actions
                 ticket.IsClosed = TicketEntity.IsClosed;
                 ticket.IsLocked = false;
 
-                var Terminals = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
-                if (Terminals.Any())
-                    foreach (var item in Terminals)
+                var heldTickets = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
+                if (heldTickets.Any())
+                    foreach (var item in heldTickets)
                     {
                         item.CurrentTerminalId = 0;
                     }
@@ -1168,19 +1168,19 @@ namespace EvvaTra.Domain.Actions
                 if (exist_comp != null && exist_comp.Count >= 1 || submitted_comp != null && submitted_comp.Count >= 1)
                 {
                     List<TicketCompliment> RemComps = new List<TicketCompliment>();
-                    foreach (TicketCompliment submitted_comp_item in exist_comp)
+                    foreach (TicketCompliment exist_comp_item in exist_comp)
                     {
                         try
                         {
                             TicketCompliment existance =
-                                submitted_comp.FirstOrDefault(x => x.OrderLocalId == submitted_comp_item.OrderLocalId && x.ComplimentId == submitted_comp_item.ComplimentId);
+                                submitted_comp.FirstOrDefault(x => x.OrderLocalId == exist_comp_item.OrderLocalId && x.ComplimentId == exist_comp_item.ComplimentId);
                             if (existance == null)
-                                RemComps.Add(submitted_comp_item);
+                                RemComps.Add(exist_comp_item);
                             else
                             {
-                                submitted_comp_item.AppliedQty = existance.AppliedQty;
-                                submitted_comp_item.AppliedAmount = existance.AppliedAmount;
-                                db.Entry(submitted_comp_item).State = EntityState.Modified;
+                                exist_comp_item.AppliedQty = existance.AppliedQty;
+                                exist_comp_item.AppliedAmount = existance.AppliedAmount;
+                                db.Entry(exist_comp_item).State = EntityState.Modified;
                             }
 
                         }
@@ -1280,7 +1280,7 @@ namespace EvvaTra.Domain.Actions
         /// </summary>
         public bool ModifyTicket(Ticket ticketEntity, int userId)
         {
-            DbContextTransaction pdfTxn = null;
+            DbContextTransaction voucherTxn = null;
             try
             {
                 // STEP 1: Read the authoritative ticket (with collections needed for logic)
@@ -1448,7 +1448,7 @@ namespace EvvaTra.Domain.Actions
                 {
                     if (ticket.VchNo < 1)
                     {
-                        pdfTxn = AssignVoucherNumber(ticket);
+                        voucherTxn = AssignVoucherNumber(ticket);
                     }
                 }
                 else if (ticket.IsClosed)
@@ -1461,7 +1461,7 @@ namespace EvvaTra.Domain.Actions
 
                 // FINAL SAVE
                 db.SaveChanges();
-                pdfTxn?.Commit();
+                voucherTxn?.Commit();
 
                 // Entity flags
                 UpdateTableStatus(ticketEntity.EntityId);
@@ -1474,7 +1474,7 @@ namespace EvvaTra.Domain.Actions
             }
             finally
             {
-                pdfTxn?.Dispose();
+                voucherTxn?.Dispose();
             }
         }
 
@@ -1555,7 +1555,7 @@ namespace EvvaTra.Domain.Actions
                    })
                 .ToBase64();
 
-            ticket.QrCode = qrCodeText.ToString();
+            ticket.QrCode = qrCodeText;
         }
 
         /// <summary>
@@ -1814,11 +1814,9 @@ namespace EvvaTra.Domain.Actions
         }
         private void GetOrderModifierPriceTotal(List<OrderModifier> orderModifiers)
         {
-            decimal price = 0;
             foreach (OrderModifier om in orderModifiers)
             {
-                price = om.Price;
-                OrderModifierPriceTotal += price;
+                OrderModifierPriceTotal += om.Price;
                 if (om.ChildOrdereModifiers != null)
                     GetOrderModifierPriceTotal(om.ChildOrdereModifiers.ToList());
             }

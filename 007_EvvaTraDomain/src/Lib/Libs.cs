@@ -20,9 +20,8 @@ namespace EvvaTra.Domain.Lib
 
         public bool IsColumnExist(string TableName, string ColumnName)
         {
-            List<string> Columns = GetColumns(TableName);
             // Exact, case-sensitive match, so "id" does not match a column named "Id".
-            return Columns.Contains(ColumnName);
+            return GetColumns(TableName).Contains(ColumnName);
         }
 
         public void RenameColumn(string TableName, string ColumnName, string NewName)
