@@ -557,7 +557,7 @@ namespace CalmeVia.POSModule
                             query = "UPDATE TblApiOrders " +
                                     "SET deliverectOrderStatus={0},IsPendingToUpdateStatus=1 " +
                                     "WHERE TicketId={1}";
-                            db.Database.ExecuteSqlCommand(query, 70, ticket.Id);
+                            db.Database.ExecuteSqlCommand(query, (int)DeliverectOrderStatus.PickupReady, ticket.Id);
                         }
 
                         #endregion
@@ -613,7 +613,7 @@ namespace CalmeVia.POSModule
                             query = "UPDATE TblApiOrders " +
                                     "SET deliverectOrderStatus={0},IsPendingToUpdateStatus=1 " +
                                     "WHERE TicketId={1}";
-                            db.Database.ExecuteSqlCommand(query, 90, ticket.Id);
+                            db.Database.ExecuteSqlCommand(query, (int)DeliverectOrderStatus.Finalized, ticket.Id);
                         }
 
                         #endregion

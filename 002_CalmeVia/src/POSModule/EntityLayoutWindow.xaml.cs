@@ -56,7 +56,7 @@ namespace CalmeVia.POSModule
             ZatcaAutoSubmitTickets = ObjIni.ReadInteger("ZATCA", "AUTOSUBMITTICKETS", 0);
             ZatcaAutoSubmitIntreval = ObjIni.ReadInteger("ZATCA", "AUTOSUBMITINTREVAL", 30);
             BtnZatcaReport.Visibility = Visibility.Hidden;
-            if (ZatcaPhase == 2 ) {
+            if (ZatcaPhase == (int)TaldaVel.Models.Common.Enums.ZatcaPhase.Phase2 ) {
 
                 BtnZatcaReport.Visibility = Visibility.Visible;
 
@@ -337,7 +337,7 @@ ORDER BY T.VchNo ASC;";
                 return;
             }
 
-            ActionTickets bactionlick = new ActionTickets();
+            ActionTickets actionTickets = new ActionTickets();
             popupWaiting = new PopupWaiting("Processing End of Day", "Please wait...");
             popupWaiting.Owner = Global.Windows.shellWindow;
 
@@ -347,7 +347,7 @@ ORDER BY T.VchNo ASC;";
                 // Progress text is passed back through ShowEndofDayFeedBackAction. The application
                 // shuts down only when EndOfDay returns true; a false result just closes the wait
                 // popup.
-                if (await bactionlick.EndOfDay(ShowEndofDayFeedBackAction, Settings.DOB, Settings.ThisTerminal.Id, Settings.ThisUser.Name, ""))
+                if (await actionTickets.EndOfDay(ShowEndofDayFeedBackAction, Settings.DOB, Settings.ThisTerminal.Id, Settings.ThisUser.Name, ""))
                 {
                     ExMessageBox.Show("End of day done" + "\n" + "Press OK to close application");
                     Application.Current.Shutdown();

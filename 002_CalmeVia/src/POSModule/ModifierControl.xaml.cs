@@ -585,8 +585,7 @@ namespace CalmeVia.POSModule
             Ticket tkt = TicketViewModel.TicketModel;
             // Only entries with a quantity above zero reach the order, so zeroed entries drop out
             // of it without being removed from the working list.
-            var lstOrderModifiers = ModificationsList.Where(x => x.Quantity > 0).ToList();
-            ModifyingOrder.OrderModifiers = lstOrderModifiers;
+            ModifyingOrder.OrderModifiers = ModificationsList.Where(x => x.Quantity > 0).ToList();
             // The ticket model is read before and assigned back after the order's list is
             // replaced; the same instance goes back.
             TicketViewModel.TicketModel = tkt;

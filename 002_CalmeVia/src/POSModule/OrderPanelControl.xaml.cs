@@ -48,9 +48,9 @@ namespace CalmeVia.POSModule
 
 			if(_viewModel.SelectedOrdersList1 != null)
 			{
-				foreach (Order newOrder in e.RemovedItems)
+				foreach (Order removedOrder in e.RemovedItems)
 				{
-					_viewModel.SelectedOrdersList1.Remove(newOrder);
+					_viewModel.SelectedOrdersList1.Remove(removedOrder);
 				}
 			}
 

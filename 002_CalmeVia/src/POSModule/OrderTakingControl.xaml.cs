@@ -38,7 +38,7 @@ namespace CalmeVia.POSModule
         private ScreenMenu ScreenMenu;
         OrderPanelControl OrderPnlCtrl;
         EntityLayout _entityLayout;
-        TicketTitleControl ticketTitleControl1;
+        TicketTitleControl ticketTitleControl;
         SettleWindow settleWindow;
         public TabItem QuickServiceOrderTab;
         private Action<bool, Ticket, object> _OnCloseTicketAction;
@@ -74,7 +74,7 @@ namespace CalmeVia.POSModule
             TicketViewModel = new TicketViewModel(_entityLayout);
             _OnCloseTicketAction = OnCloseTicketAction;
             // Initialize must run before the ticket is created or loaded. It builds
-            // TicketTypeCtrl, OrderSourceCtrl and ticketTitleControl1, and the ticket paths call
+            // TicketTypeCtrl, OrderSourceCtrl and ticketTitleControl, and the ticket paths call
             // into all three.
             Initialize();
 
@@ -200,8 +200,8 @@ namespace CalmeVia.POSModule
                 ScreenMenu = db.ScreenMenusList.Where(x => x.Id == CalmeVia.Global.Settings.ThisTerminal.screenManuId).SingleOrDefault();
 
             TicketTitleBar.Children.Clear();
-            ticketTitleControl1 = new TicketTitleControl(TicketViewModel);
-            TicketTitleBar.Children.Add(ticketTitleControl1);
+            ticketTitleControl = new TicketTitleControl(TicketViewModel);
+            TicketTitleBar.Children.Add(ticketTitleControl);
 
             GridActionButtonControl.Children.Clear();
             OrderActionControl ctrl = new OrderActionControl(TicketViewModel, ChangeTable, AddNewTicket, MoveOrders);
@@ -597,14 +597,14 @@ namespace CalmeVia.POSModule
             // A CurrentTerminalId of 0 means no terminal holds the ticket, so it can be taken.
             if (TicketToOpen.CurrentTerminalId != 0 && TicketToOpen.CurrentTerminalId != CalmeVia.Global.Settings.ThisTerminal.Id && !CalmeVia.Global.Settings.AllowAccessLockedTicketInWriteMode)
             {
-                ticketTitleControl1.SetAsReadOnly();
+                ticketTitleControl.SetAsReadOnly();
                 t = db.TerminalsList.FirstOrDefault(x => x.Id == TicketToOpen.CurrentTerminalId);
                 // Throws if the holding terminal no longer exists, because t is null.
                 CalmeVia.Common.MyMessageBox.MyStopMessage("Ticket is locked in " + t.Name + ".\nTicket is available for you as read only", "");
             }
             else
             {
-                ticketTitleControl1.SetAsOpen();
+                ticketTitleControl.SetAsOpen();
                 //open Ticket
                 TicketToOpen.CurrentTerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
                 TicketToOpen.IsLocked = true;
@@ -1066,27 +1066,27 @@ namespace CalmeVia.POSModule
             else
                 OrderId = TicketViewModel.TicketModel.Orders.Max(x => x.Id) + 1;
 
-            Order br = new Order();
-            br.OrderTag = new OrderTag();
-            br.Id = OrderId;
+            Order newOrder = new Order();
+            newOrder.OrderTag = new OrderTag();
+            newOrder.Id = OrderId;
             // After the ticket's highest LocalId, as ModifyTicket numbers new lines of a saved
             // ticket, so a compliment on this line keeps matching it.
-            br.LocalId = TicketViewModel.TicketModel.Orders.Count < 1 ? 1 : TicketViewModel.TicketModel.Orders.Max(x => x.LocalId) + 1;
-            br.LastUpdateDateTime = DateTime.Now;
-            br.CreatedDateTime = DateTime.Now;
-            br.TerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
-            br.MenuItemGroupId = menuItem.MenuItemGroupId;
-            br.MenuItemId = menuItem.Id;
-            br.MenuItemName = menuItem.ItemName;
-            br.MenuItemAltName = menuItem.SeconfName;
+            newOrder.LocalId = TicketViewModel.TicketModel.Orders.Count < 1 ? 1 : TicketViewModel.TicketModel.Orders.Max(x => x.LocalId) + 1;
+            newOrder.LastUpdateDateTime = DateTime.Now;
+            newOrder.CreatedDateTime = DateTime.Now;
+            newOrder.TerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
+            newOrder.MenuItemGroupId = menuItem.MenuItemGroupId;
+            newOrder.MenuItemId = menuItem.Id;
+            newOrder.MenuItemName = menuItem.ItemName;
+            newOrder.MenuItemAltName = menuItem.SeconfName;
             // The quantity comes from the keypad, and MenuItem_Click resets the keypad to 1 after
             // the add.
-            br.Quantity = (decimal)SmallKeyPad.SelectedNumber;
-            br.IncreaseInventory = false;
-            br.Locked = false;
-            br.OrderStates = enOrderState.New;
-            br.OrderSubStates = enOrderSubState.Normal;
-            br.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
+            newOrder.Quantity = (decimal)SmallKeyPad.SelectedNumber;
+            newOrder.IncreaseInventory = false;
+            newOrder.Locked = false;
+            newOrder.OrderStates = enOrderState.New;
+            newOrder.OrderSubStates = enOrderSubState.Normal;
+            newOrder.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
 
             // Portions are loaded on demand. Items found by search arrive with an empty list,
             // which is not null, so no load is made for them.
@@ -1135,15 +1135,15 @@ namespace CalmeVia.POSModule
             // single-portion item the name is blank, so the order shows the item name alone.
             if (menuItem.menuItemPortions.Count > 1)
             {
-                br.PortionName = portionModel.PortionName;
-                br.PortionAltName = portionModel.PortionAltName;
+                newOrder.PortionName = portionModel.PortionName;
+                newOrder.PortionAltName = portionModel.PortionAltName;
             }
             else
-                br.PortionName = "";
+                newOrder.PortionName = "";
 
             // The multiplier is cut down to a whole number, so 1.5 becomes 1.
-            br.PortionCount = (int)portionModel.Multiplier;
-            br.MenuItemPortionId = portionModel.Id;
+            newOrder.PortionCount = (int)portionModel.Multiplier;
+            newOrder.MenuItemPortionId = portionModel.Id;
             // An open item is sold at the price typed for it; closing the window keeps the
             // offered price.
             decimal? openItemPrice = null;
@@ -1157,55 +1157,55 @@ namespace CalmeVia.POSModule
             // of 0 or less means the slot is empty.
             if (portionModel.ModifierGroupId1 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId1);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId1);
             }
             if (portionModel.ModifierGroupId2 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId2);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId2);
             }
             if (portionModel.ModifierGroupId3 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId3);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId3);
             }
             if (portionModel.ModifierGroupId4 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId4);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId4);
             }
             if (portionModel.ModifierGroupId5 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId5);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId5);
             }
             if (portionModel.ModifierGroupId6 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId6);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId6);
             }
             if (portionModel.ModifierGroupId7 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId7);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId7);
             }
             if (portionModel.ModifierGroupId8 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId8);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId8);
             }
             if (portionModel.ModifierGroupId9 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId9);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId9);
             }
 
 
             // The price comes from the offered choice, which may differ from portionModel.Price.
-            br.OrderPrice = openItemPrice ?? choice.Price;
+            newOrder.OrderPrice = openItemPrice ?? choice.Price;
             if (CalmeVia.Global.Settings.IsLocalLanguage)
             {
-                br.DisplayItemName = br.MenuItemAltName;
-                br.DisplayPortionName = br.PortionAltName;
+                newOrder.DisplayItemName = newOrder.MenuItemAltName;
+                newOrder.DisplayPortionName = newOrder.PortionAltName;
             }
             else
             {
-                br.DisplayItemName = br.MenuItemName;
-                br.DisplayPortionName = br.PortionName;
+                newOrder.DisplayItemName = newOrder.MenuItemName;
+                newOrder.DisplayPortionName = newOrder.PortionName;
             }
-            TicketViewModel.TicketModel.Orders.Add(br);
+            TicketViewModel.TicketModel.Orders.Add(newOrder);
 
             // Adding any order moves the ticket from New to NewOrders. HandleCloseTicket treats
             // a New ticket as having nothing to save.
@@ -1215,7 +1215,7 @@ namespace CalmeVia.POSModule
 
             // Selected once the refreshed list holds the new order, so the order panel selects it
             // and opens its modifiers when they are still short.
-            TicketViewModel.SelectedOrder1 = br;
+            TicketViewModel.SelectedOrder1 = newOrder;
         }
 
         private void AddOrderOld(MenuItem menuItem, MenuItemPortion portionModel = null)
@@ -1247,23 +1247,23 @@ namespace CalmeVia.POSModule
             else
                 OrderId = TicketViewModel.TicketModel.Orders.Max(x => x.Id) + 1;
 
-            Order br = new Order();
-            br.OrderTag = new OrderTag();
-            br.Id = OrderId;
-            br.LocalId = OrderId;
-            br.LastUpdateDateTime = DateTime.Now;
-            br.CreatedDateTime = DateTime.Now;
-            br.TerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
-            br.MenuItemGroupId = menuItem.MenuItemGroupId;
-            br.MenuItemId = menuItem.Id;
-            br.MenuItemName = menuItem.ItemName;
-            br.MenuItemAltName = menuItem.SeconfName;
-            br.Quantity = (decimal)SmallKeyPad.SelectedNumber;
-            br.IncreaseInventory = false;
-            br.Locked = false;
-            br.OrderStates = enOrderState.New;
-            br.OrderSubStates = enOrderSubState.Normal;
-            br.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
+            Order newOrder = new Order();
+            newOrder.OrderTag = new OrderTag();
+            newOrder.Id = OrderId;
+            newOrder.LocalId = OrderId;
+            newOrder.LastUpdateDateTime = DateTime.Now;
+            newOrder.CreatedDateTime = DateTime.Now;
+            newOrder.TerminalId = CalmeVia.Global.Settings.ThisTerminal.Id;
+            newOrder.MenuItemGroupId = menuItem.MenuItemGroupId;
+            newOrder.MenuItemId = menuItem.Id;
+            newOrder.MenuItemName = menuItem.ItemName;
+            newOrder.MenuItemAltName = menuItem.SeconfName;
+            newOrder.Quantity = (decimal)SmallKeyPad.SelectedNumber;
+            newOrder.IncreaseInventory = false;
+            newOrder.Locked = false;
+            newOrder.OrderStates = enOrderState.New;
+            newOrder.OrderSubStates = enOrderSubState.Normal;
+            newOrder.CreatingUserName = CalmeVia.Global.Settings.ThisUser.Name;
 
 
             if (portionModel == null)
@@ -1279,8 +1279,8 @@ namespace CalmeVia.POSModule
                     if (winPortionSelection.ShowDialog() == true)
                     {
                         portionModel = winPortionSelection.SelectedPortion;
-                        br.PortionName = portionModel.PortionName;
-                        br.PortionAltName = portionModel.PortionAltName;
+                        newOrder.PortionName = portionModel.PortionName;
+                        newOrder.PortionAltName = portionModel.PortionAltName;
                     }
                     else
                         return;
@@ -1288,63 +1288,63 @@ namespace CalmeVia.POSModule
                 else
                 {
                     portionModel = menuItem.menuItemPortions.FirstOrDefault();
-                    br.PortionName = "";
+                    newOrder.PortionName = "";
                 }
             }
             else
             {
                 if (menuItem.menuItemPortions.Count > 1)
                 {
-                    br.PortionName = portionModel.PortionName;
-                    br.PortionAltName = portionModel.PortionAltName;
+                    newOrder.PortionName = portionModel.PortionName;
+                    newOrder.PortionAltName = portionModel.PortionAltName;
                 }
                 else
-                    br.PortionName = "";
+                    newOrder.PortionName = "";
             }
-            br.PortionCount = (int)portionModel.Multiplier;
-            br.MenuItemPortionId = portionModel.Id;
+            newOrder.PortionCount = (int)portionModel.Multiplier;
+            newOrder.MenuItemPortionId = portionModel.Id;
             if (portionModel.ModifierGroupId1 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId1);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId1);
             }
             if (portionModel.ModifierGroupId2 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId2);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId2);
             }
             if (portionModel.ModifierGroupId3 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId3);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId3);
             }
             if (portionModel.ModifierGroupId4 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId4);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId4);
             }
             if (portionModel.ModifierGroupId5 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId5);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId5);
             }
             if (portionModel.ModifierGroupId6 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId6);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId6);
             }
             if (portionModel.ModifierGroupId7 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId7);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId7);
             }
             if (portionModel.ModifierGroupId8 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId8);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId8);
             }
             if (portionModel.ModifierGroupId9 > 0)
             {
-                AttachDefaultModifiers(br, portionModel.ModifierGroupId9);
+                AttachDefaultModifiers(newOrder, portionModel.ModifierGroupId9);
             }
 
 
-            br.OrderPrice = portionModel.Price;
-            TicketViewModel.TicketModel.Orders.Add(br);
+            newOrder.OrderPrice = portionModel.Price;
+            TicketViewModel.TicketModel.Orders.Add(newOrder);
 
-            TicketViewModel.SelectedOrder1 = br;
+            TicketViewModel.SelectedOrder1 = newOrder;
 
             TicketViewModel.TicketModel.TicketStates = enTicketState.NewOrders;
             TicketViewModel.TicketModel.LastOrderDate = DateTime.Now;
@@ -1653,9 +1653,7 @@ namespace CalmeVia.POSModule
 
             settleWindow = new SettleWindow(TicketViewModel);
             settleWindow.Owner = CalmeVia.Global.Windows.shellWindow;
-            bool? dialogSatus = settleWindow.ShowDialog();
-
-            if (dialogSatus == true && TicketViewModel.TicketModel.RemainingAmount == 0)
+            if (settleWindow.ShowDialog() == true && TicketViewModel.TicketModel.RemainingAmount == 0)
             {
                 CloseTicket();
             }

@@ -54,8 +54,7 @@ namespace CalmeVia.POSModule
             if (TicketViewModel.TicketModel.TicketTypeId < 1 && TicketViewModel.TicketModel.TicketType == null)
             {
                 var typeAsking = new TicketTypeSelectionWindow(TicketViewModel.TicketModel);
-                bool? dlgSatus = typeAsking.ShowDialog();
-                if (dlgSatus == true)
+                if (typeAsking.ShowDialog() == true)
                     TicketViewModel.TicketModel.TicketType = typeAsking.SelectedType;
 
                 if (TicketViewModel.TicketModel.TicketType == null)
@@ -190,9 +189,7 @@ namespace CalmeVia.POSModule
                         ConfirmPrintWindow winCnfPrint = new ConfirmPrintWindow();
                         winCnfPrint.Owner = CalmeVia.Global.Windows.shellWindow;
 
-                        bool? dialogSatus = winCnfPrint.ShowDialog();
-
-                        if (dialogSatus == true)
+                        if (winCnfPrint.ShowDialog() == true)
                             ActionToDo = winCnfPrint.DialogAction;
                     }
                     else

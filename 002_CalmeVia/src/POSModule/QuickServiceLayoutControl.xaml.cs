@@ -94,8 +94,8 @@ namespace CalmeVia.POSModule
                 if (_QsEntity == null) return;
                 // Only tickets that came from the outside source, with an IdFromSource, for this
                 // entity, its order source and this terminal are picked up.
-                var DataWithOrdersGroupedByOrderSource = db.TicketsList.Where(x => x.IsClosed == false && x.OrderSourceId == _QsEntity.OrderSourceId && x.EntityId == _QsEntity.Id && x.TerminalId == Settings.ThisTerminal.Id && x.IdFromSource != null).ToList();
-                foreach (var ticket in DataWithOrdersGroupedByOrderSource)
+                var apiTickets = db.TicketsList.Where(x => x.IsClosed == false && x.OrderSourceId == _QsEntity.OrderSourceId && x.EntityId == _QsEntity.Id && x.TerminalId == Settings.ThisTerminal.Id && x.IdFromSource != null).ToList();
+                foreach (var ticket in apiTickets)
                 {
                     bool found = false;
                     foreach (TabItem item in TabControlQuickServiceTickets.Items)
@@ -139,8 +139,8 @@ namespace CalmeVia.POSModule
             if (_QsEntity == null) return;
 
             // Every open ticket for this entity and terminal loads here, whatever its source.
-            var DataWithOrdersGroupedByOrderSource = db.TicketsList.Where(x => x.IsClosed == false && x.EntityId == _QsEntity.Id && x.TerminalId == Settings.ThisTerminal.Id).ToList();
-            foreach (var ticket in DataWithOrdersGroupedByOrderSource)
+            var openTickets = db.TicketsList.Where(x => x.IsClosed == false && x.EntityId == _QsEntity.Id && x.TerminalId == Settings.ThisTerminal.Id).ToList();
+            foreach (var ticket in openTickets)
             {
                 TabItem tabItem = new TabItem()
                 {

@@ -53,10 +53,10 @@ namespace CalmeVia.POSModule
                     // The exact type is compared, so a subclass of TicketBar would not be counted.
                     if (item.GetType()==typeof(TicketBar))
                     {
-                        TicketBar item1 = (TicketBar)item;
-                        if(item1!=null && item1.IsChecked)
+                        TicketBar ticketBar = (TicketBar)item;
+                        if(ticketBar!=null && ticketBar.IsChecked)
                         {
-                            selectedTickets.Add(item1._ticket);
+                            selectedTickets.Add(ticketBar._ticket);
                         }
                     }
                 }

@@ -953,7 +953,7 @@ namespace CalmeVia.POSModule
         /// modified; a null portion counts as fully modified. Group ids of zero or less are
         /// skipped.
         /// </summary>
-        public Boolean IsFullyModified1(MenuItemPortion menuItemPortion, List<OrderModifier> orderModifiers)
+        public Boolean IsFullyModified(MenuItemPortion menuItemPortion, List<OrderModifier> orderModifiers)
         {
             if (menuItemPortion == null)
             {
@@ -1642,9 +1642,7 @@ namespace CalmeVia.POSModule
                 {
                     List<OrderModifier> orderModifiers = new List<OrderModifier>();
 
-                    var OMs = SelectedOrdersList1.FirstOrDefault().OrderModifiers;
-
-                    foreach (OrderModifier orderModifier in OMs)
+                    foreach (OrderModifier orderModifier in SelectedOrdersList1.FirstOrDefault().OrderModifiers)
                     {
                         if (orderModifier.ChildOrdereModifiers != null)
                         {
