@@ -286,8 +286,8 @@ namespace CalmeVia.SetupModule
             Point current = e.GetPosition(Floor);
             // Offset from the start point, not per-event deltas, so snapping does not add up
             // rounding errors.
-            double x = Snap_(_startX + (current.X - _dragStart.X));
-            double y = Snap_(_startY + (current.Y - _dragStart.Y));
+            double x = SnapToGrid(_startX + (current.X - _dragStart.X));
+            double y = SnapToGrid(_startY + (current.Y - _dragStart.Y));
             // Keeps the whole table inside the 3000x2000 floor.
             x = Math.Max(0, Math.Min(x, Floor.Width - Selected.Width));
             y = Math.Max(0, Math.Min(y, Floor.Height - Selected.Height));
@@ -316,8 +316,8 @@ namespace CalmeVia.SetupModule
         {
             PlacedTable table = (PlacedTable)((FrameworkElement)sender).DataContext;
             // Resize does not clamp to the floor edge, so a table may extend past the floor.
-            double w = Math.Max(MinSize, Snap_(table.Width + e.HorizontalChange));
-            double h = Math.Max(MinSize, Snap_(table.Height + e.VerticalChange));
+            double w = Math.Max(MinSize, SnapToGrid(table.Width + e.HorizontalChange));
+            double h = Math.Max(MinSize, SnapToGrid(table.Height + e.VerticalChange));
             if (w != table.Width || h != table.Height)
             {
                 table.Width = w;
@@ -326,7 +326,7 @@ namespace CalmeVia.SetupModule
             }
         }
 
-        private static double Snap_(double v)
+        private static double SnapToGrid(double v)
         {
             return Math.Round(v / Snap) * Snap;
         }

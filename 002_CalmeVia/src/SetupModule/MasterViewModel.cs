@@ -224,8 +224,7 @@ namespace CalmeVia.SetupModule
                 _isLoaded = true;
 
                 // If the id is missing (e.g. deleted elsewhere) nothing is selected.
-                T toSelect = selectId.HasValue ? Items.FirstOrDefault(x => GetId(x) == selectId.Value) : null;
-                SelectedItem = toSelect;
+                SelectedItem = selectId.HasValue ? Items.FirstOrDefault(x => GetId(x) == selectId.Value) : null;
                 // Setting null when the field is already null is skipped by the setter, so
                 // notifications are raised here by hand.
                 if (SelectedItem == null)

@@ -78,11 +78,11 @@ namespace CalmeVia.SetupModule
 
             // TypeId 12 is looked up to get the row's Id, which is what the Account foreign key
             // stores.
-            var paymentAccountTypeId = Db.AccountTypesList
+            var accountTypeRowId = Db.AccountTypesList
                 .First(x => x.TypeId == PaymentAccountTypeId).Id;          // AccountType is keyed by "Id"
 
             if (item.Account == null) item.Account = new Account();        // new Account is untracked; the save picks it up
-            item.Account.AccountTypeId = paymentAccountTypeId;
+            item.Account.AccountTypeId = accountTypeRowId;
             // Code and name both follow the payment mode name, so renaming the mode renames its
             // account.
             item.Account.AccCode = item.Name;

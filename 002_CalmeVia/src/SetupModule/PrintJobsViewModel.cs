@@ -135,13 +135,13 @@ namespace CalmeVia.SetupModule
 
             // A saved line that the context still tracks is marked for deletion. Any other line is
             // detached so the context does not insert it on save.
-            if (map.Id > 0 && ((System.Data.Entity.DbContext)Db).Entry(map).State != System.Data.Entity.EntityState.Detached)
+            if (map.Id > 0 && Db.Entry(map).State != System.Data.Entity.EntityState.Detached)
             {
                 Db.PrintJobMapingsList.Remove(map);
             }
             else
             {
-                ((System.Data.Entity.DbContext)Db).Entry(map).State = System.Data.Entity.EntityState.Detached;
+                Db.Entry(map).State = System.Data.Entity.EntityState.Detached;
             }
         }
 

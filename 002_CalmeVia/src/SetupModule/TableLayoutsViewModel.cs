@@ -207,8 +207,8 @@ namespace CalmeVia.SetupModule
                 Db.TerminalEntityLayoutsList.Remove(link);
             // ToList copies the collection first, since removing positions changes
             // EntityLayoutDetails while it is walked.
-            foreach (var selection in item.EntityLayoutDetails.ToList())
-                Db.EntityLayoutItemsList.Remove(selection);
+            foreach (var position in item.EntityLayoutDetails.ToList())
+                Db.EntityLayoutItemsList.Remove(position);
             foreach (var e in Db.EntityList.Where(x => x.EntityLayoutId == id).ToList()) e.EntityLayoutId = null;
         }
 
@@ -235,8 +235,7 @@ namespace CalmeVia.SetupModule
                 return;
             }
 
-            var win = new LayoutDesignerWindow(item.Id) { Owner = SetupRules.ActiveWindow() };
-            win.ShowDialog();
+            new LayoutDesignerWindow(item.Id) { Owner = SetupRules.ActiveWindow() }.ShowDialog();
             // Reloads after the dialog closes so the placed count and positions reflect what the
             // designer saved.
             Load(item.Id);

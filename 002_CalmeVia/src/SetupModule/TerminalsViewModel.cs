@@ -119,8 +119,7 @@ namespace CalmeVia.SetupModule
             // Compares the trimmed name, as BeforeSave will store it, so " Bar" and "Bar" match.
             // A new terminal's Id is presumably 0, so it is checked against every stored row.
             var name = item.Name.Trim();
-            bool dupName = Db.TerminalsList.Any(x => x.Id != item.Id && x.Name == name);
-            if (dupName) return "Another terminal already uses this name.";
+            if (Db.TerminalsList.Any(x => x.Id != item.Id && x.Name == name)) return "Another terminal already uses this name.";
             // CreateNew falls back to 0 when no screen menu exists, which this rejects, so a
             // terminal cannot be saved until a menu is set up.
             if (item.screenManuId < 1) return "Select the screen menu this terminal uses.";

@@ -76,17 +76,17 @@ namespace CalmeVia.SetupModule
                     Write("Checking database...");
 
                     // Older databases still name the layout column DineInTableLayoutId.
-                    bool renamed = db.Database.SqlQuery<int>(
+                    bool hasOldColumn = db.Database.SqlQuery<int>(
                         "SELECT COUNT(*) FROM sys.columns WHERE object_id = OBJECT_ID('TblEntityLayoutItems') AND name = 'DineInTableLayoutId'")
                         .Single() > 0;
                     // Both names are probed, so an already renamed database, or one with both
                     // columns, is left as it is and the check can be repeated.
-                    bool ok = db.Database.SqlQuery<int>(
+                    bool hasNewColumn = db.Database.SqlQuery<int>(
                         "SELECT COUNT(*) FROM sys.columns WHERE object_id = OBJECT_ID('TblEntityLayoutItems') AND name = 'EntityLayoutId'")
                         .Single() > 0;
                     // sp_rename runs only when the old name exists and the new one does not; with
                     // both present nothing is renamed.
-                    if (renamed && !ok)
+                    if (hasOldColumn && !hasNewColumn)
                     {
                         db.Database.ExecuteSqlCommand(
                             "EXEC sp_rename 'TblEntityLayoutItems.DineInTableLayoutId', 'EntityLayoutId', 'COLUMN'");
