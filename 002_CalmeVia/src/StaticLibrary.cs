@@ -63,17 +63,17 @@ namespace CalmeVia
             string hour = hr.ToString();
             string minutes = min.ToString();
             string seconds=sec.ToString();
-            if (hour.ToString().Length == 1)
+            if (hour.Length == 1)
             {
                 hour = "0" + hour;
             }
 
-            if (minutes.ToString().Length == 1)
+            if (minutes.Length == 1)
             {
                 minutes = "0" + minutes;
             }
 
-            if (seconds.ToString().Length == 1)
+            if (seconds.Length == 1)
             {
                 seconds = "0" + seconds;
             }

@@ -205,7 +205,7 @@ namespace CalmeVia.CustomerModule
             var text = SearchText?.Trim() ?? "";
             // Uses the same digit-only test as Matches but with no minimum length, so even "5"
             // goes into the phone number field.
-            var startsWithDigit = text.Length > 0 && Digits(text).Length == text.Replace(" ", "").Replace("+", "").Replace("-", "").Length;
+            var isPhoneNumber = text.Length > 0 && Digits(text).Length == text.Replace(" ", "").Replace("+", "").Replace("-", "").Length;
 
             // Set through the field so the Selected setter does not open the old customer in the
             // editor.
@@ -215,8 +215,8 @@ namespace CalmeVia.CustomerModule
             Editing = new Client
             {
                 ClientType = enClientType.Customer,
-                Name = startsWithDigit ? "" : text,
-                ContactNumber = startsWithDigit ? text : "",
+                Name = isPhoneNumber ? "" : text,
+                ContactNumber = isPhoneNumber ? text : "",
             };
             Message = "";
         }

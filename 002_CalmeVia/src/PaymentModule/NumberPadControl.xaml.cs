@@ -72,10 +72,10 @@ namespace CalmeVia.PaymentModule
 
                 // An unparsable tendered label counts as 0. Each denomination press adds to the
                 // current amount: "12.50" plus a "20" key gives "32.50".
-                decimal.TryParse(MyViewModel.TenderedAmountLabel, out var tmp);
-                decimal.TryParse(key, out var key2);
+                decimal.TryParse(MyViewModel.TenderedAmountLabel, out var currentAmount);
+                decimal.TryParse(key, out var denomination);
 
-                decimal result = tmp + key2;
+                decimal result = currentAmount + denomination;
                 MyViewModel.TenderedAmountLabel = result.ToString("#,#0.00");
             }
         }

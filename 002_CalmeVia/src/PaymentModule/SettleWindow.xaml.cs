@@ -41,8 +41,7 @@ namespace CalmeVia.PaymentModule
             GridOrdersList.Children.Add(new OrdersListControl(_TicketviewModel));
 
             GridTicketTotal.Children.Clear();
-            TicketTotalControl ticketTotalControl = new TicketTotalControl(_TicketviewModel);
-            GridTicketTotal.Children.Add(ticketTotalControl);
+            GridTicketTotal.Children.Add(new TicketTotalControl(_TicketviewModel));
 
             GridTenderValue.Children.Clear();
             GridTenderValue.Children.Add(new TenderedValueControl(_TicketviewModel));

@@ -93,8 +93,7 @@ namespace CalmeVia.ProductModule
                     await db.SaveChangesAsync();
                     // The rows are read back untracked so that the new rows carry their database
                     // ids. Save matches edits by that id.
-                    var res = await db.ScreenMenuItemPortionsList.AsNoTracking().Include(x => x.menuItemPortion).Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync();
-                    screenMenuItemPortions = new ObservableCollection<ScreenMenuItemPortion>(res);
+                    screenMenuItemPortions = new ObservableCollection<ScreenMenuItemPortion>(await db.ScreenMenuItemPortionsList.AsNoTracking().Include(x => x.menuItemPortion).Where(x => x.ScreenMenuItemId == _ScreenMenuItemId).ToListAsync());
                 }
                 else
                 {

@@ -103,8 +103,8 @@ namespace CalmeVia.ReportModule
                         DateTime to = new DateTime(SelectedBusinessDateTo.DOB.Year, SelectedBusinessDateTo.DOB.Month, SelectedBusinessDateTo.DOB.Day, 23, 59, 59);
 
                         List<TranDetailReport> list = null;
-                        // The trailing 12 is passed through to GetTranDetailReport as given.
-                        list = actionReport.GetTranDetailReport(Settings.ThisBranch.Id, from, to, 12);
+                        // The MenuItemConsumption type is passed through to GetTranDetailReport as given.
+                        list = actionReport.GetTranDetailReport(Settings.ThisBranch.Id, from, to, (int)EvvaTra.Domain.Models.EnumTransType.MenuItemConsumption);
 
                         // The name "DataSetTranDetails" must match the dataset name defined in
                         // RVConsumptionReport.rdlc.

@@ -150,7 +150,7 @@ namespace CalmeVia.ReportModule
                         }).ToList();
 
                         //Card and Debit Payments
-                        var DebitNRBCardPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.CreditCard || x.PaymentMode.paymentModeType == enPaymentModeType.DebitCard);
+                        var CardPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.CreditCard || x.PaymentMode.paymentModeType == enPaymentModeType.DebitCard);
 
                         //Cash Payment
                         var CashPayments = GroupPayment.Where(x => x.PaymentMode.paymentModeType == enPaymentModeType.Cash);
@@ -167,7 +167,7 @@ namespace CalmeVia.ReportModule
                         // split sets but still appear in DataSetOrder.
                         ReportDataSource reportDataSourceVoidOrder = new ReportDataSource("DataSetVoidOrder", OrderList.Where(x => x.OrderSubStates == enOrderSubState.Void));
                         ReportDataSource reportDataSourceNormalOrder = new ReportDataSource("DataSetNormalOrder", OrderList.Where(x => x.OrderSubStates == enOrderSubState.Normal));
-                        ReportDataSource reportDataSourceCardPayment = new ReportDataSource("DataSetCardPayment", DebitNRBCardPayments);
+                        ReportDataSource reportDataSourceCardPayment = new ReportDataSource("DataSetCardPayment", CardPayments);
                         ReportDataSource reportDataSourceCashPayment = new ReportDataSource("DataSetCashPayment", CashPayments);
                         ReportDataSource reportDataSourceOtherPayment = new ReportDataSource("DataSetOtherPayment", OtherPayments);
 

@@ -154,8 +154,7 @@ namespace CalmeVia.ReportModule
                         // The path must be set after Reset. The data source name must match the
                         // dataset in RVPaymentDetail.rdlc.
                         this.RptViewer.LocalReport.ReportPath = ReportFiles.PathOf("RVPaymentDetail.rdlc");
-                        ReportDataSource rptDataSource = new Microsoft.Reporting.WinForms.ReportDataSource("DataSetPayment", list);
-                        this.RptViewer.LocalReport.DataSources.Add(rptDataSource);
+                        this.RptViewer.LocalReport.DataSources.Add(new Microsoft.Reporting.WinForms.ReportDataSource("DataSetPayment", list));
 
                         this.RptViewer.LocalReport.SetParameters(new Microsoft.Reporting.WinForms.ReportParameter("pCompanyName", Settings.ThisCompany == null ? "" : Settings.ThisCompany.Name));
 

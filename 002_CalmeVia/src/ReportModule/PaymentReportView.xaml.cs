@@ -145,8 +145,7 @@ namespace CalmeVia.ReportModule
 
                         // The dataset name must match the one in RVPayment.rdlc.
                         this.RptViewer.LocalReport.ReportPath = ReportFiles.PathOf("RVPayment.rdlc");
-                        ReportDataSource rptDataSource = new Microsoft.Reporting.WinForms.ReportDataSource("DataSetPayment", list);
-                        this.RptViewer.LocalReport.DataSources.Add(rptDataSource);
+                        this.RptViewer.LocalReport.DataSources.Add(new Microsoft.Reporting.WinForms.ReportDataSource("DataSetPayment", list));
 
                         this.RptViewer.LocalReport.SetParameters(new Microsoft.Reporting.WinForms.ReportParameter("pCompanyName", Settings.ThisCompany == null ? "" : Settings.ThisCompany.Name));
 

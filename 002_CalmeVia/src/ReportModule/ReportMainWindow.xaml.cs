@@ -30,9 +30,7 @@ namespace CalmeVia.ReportModule
             // with one view per report.
             foreach (var item in StandardReport.All)
             {
-                TabItem ti = new TabItem() { Header = item.Name, Content = new StandardReportView(item) };
-
-                this.ReportTabs.Items.Add(ti);
+                this.ReportTabs.Items.Add(new TabItem() { Header = item.Name, Content = new StandardReportView(item) });
             }
 
 

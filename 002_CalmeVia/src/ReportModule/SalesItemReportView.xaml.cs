@@ -165,13 +165,13 @@ namespace CalmeVia.ReportModule
                             }
                         }
 
-                        var tt = new List<Order>();
+                        var itemRows = new List<Order>();
                         // One row per name-and-portion key. Quantity and AmountWithTax are summed.
                         // For example, 2 × 30 and 1 × 30 give Quantity 3 and Amount 90. The other
                         // fields keep their defaults.
                         foreach (var item in ordersList.GroupBy(x => x.MenuItemName + " " + x.PortionName))
                         {
-                            tt.Add(new Order()
+                            itemRows.Add(new Order()
                             {
                                 MenuItemName = item.Key,
                                 Quantity = item.Sum(x => x.Quantity),
@@ -181,7 +181,7 @@ namespace CalmeVia.ReportModule
 
                         // This name must match the dataset name in RVSalesItem.rdlc, or rendering
                         // fails.
-                        ReportDataSource reportDataSource = new ReportDataSource("DataSetOrder", tt);
+                        ReportDataSource reportDataSource = new ReportDataSource("DataSetOrder", itemRows);
 
                         // The path must be set before SetParameters, because the parameters are
                         // checked against this report's definition.

@@ -53,13 +53,12 @@ namespace CalmeVia.ReportModule
 
 		public static List<ReportRow> BuildCategorySales(ReportData data)
 		{
-			var rows = data.NormalOrders
+			return data.NormalOrders
 				.GroupBy(o => NameOr(data.GroupNames, o.MenuItemGroupId, "(No group)"))
 				.Select(g => new ReportRow { Name = g.Key, Count = g.Sum(o => o.Quantity), Amount = g.Sum(o => o.AmountWithTax) })
 				.OrderByDescending(r => r.Amount)
 				.ThenBy(r => r.Name)
 				.ToList();
-			return rows;
 		}
 
 		/// <summary>Ticket count and sales per hour of the day, taken from the first order.</summary>
@@ -82,7 +81,7 @@ namespace CalmeVia.ReportModule
 			var ticketHour = normal
 				.GroupBy(o => o.TicketId)
 				.ToDictionary(g => g.Key, g => g.Min(o => o.CreatedDateTime).Hour);
-			var rows = normal
+			return normal
 				.GroupBy(o => o.CreatedDateTime.Hour)
 				.OrderBy(g => g.Key)
 				.Select(g => new ReportRow
@@ -92,7 +91,6 @@ namespace CalmeVia.ReportModule
 					Amount = g.Sum(o => o.AmountWithTax),
 				})
 				.ToList();
-			return rows;
 		}
 
 		/// <summary>Tickets served and sales per creating user, then the collections each cashier took.</summary>
@@ -189,7 +187,7 @@ namespace CalmeVia.ReportModule
 
 		public static List<ReportRow> BuildVoids(ReportData data)
 		{
-			var rows = data.VoidOrders
+			return data.VoidOrders
 				.GroupBy(o => Blank(o.VoidReason, "No reason given"))
 				.OrderBy(g => g.Key)
 				.SelectMany((reason, i) => reason
@@ -199,7 +197,6 @@ namespace CalmeVia.ReportModule
 						Count = g.Sum(o => o.Quantity), Amount = g.Sum(o => o.AmountWithTax) })
 					.OrderByDescending(r => r.Amount))
 				.ToList();
-			return rows;
 		}
 
 		/// <summary>Compliment use - by compliment and by ticket.</summary>
@@ -311,7 +308,7 @@ namespace CalmeVia.ReportModule
 
 		public static List<ReportRow> BuildDaySummary(ReportData data)
 		{
-			var rows = data.SaleTickets
+			return data.SaleTickets
 				.GroupBy(t => t.DOB.Date)
 				.OrderBy(g => g.Key)
 				.Select(g => new ReportRow
@@ -321,7 +318,6 @@ namespace CalmeVia.ReportModule
 					Amount = g.Sum(t => t.TotalWithTax),
 				})
 				.ToList();
-			return rows;
 		}
 
 		/// <summary>All eight reports, in list order.</summary>

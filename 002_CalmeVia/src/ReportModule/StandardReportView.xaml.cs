@@ -39,7 +39,7 @@ namespace CalmeVia.ReportModule
             this.DataContext = this;
 
 
-            RefreshCommand = new ActionCommand(new Action<object>(BtnRefresh_Click));
+            RefreshCommand = new ActionCommand(BtnRefresh_Click);
             RptViewer.ZoomMode = ZoomMode.FullPage;
         }
 

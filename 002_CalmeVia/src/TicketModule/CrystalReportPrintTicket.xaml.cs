@@ -68,22 +68,22 @@ namespace CalmeVia.TicketModule
                     throw new Exception("Invalid Orders!!!");
                 }
 
-                foreach (ObjTranDtlItem items in Receipts)
+                foreach (ObjTranDtlItem item in Receipts)
                 {
-                    if (items.ItemLocalName == null)
+                    if (item.ItemLocalName == null)
                     {
-                        items.ItemLocalName = "";
+                        item.ItemLocalName = "";
                     }
 
                     // When the local name differs, it goes under the item name on its own line, so
                     // the report shows both names. A null local name is turned into an empty
                     // string first so the comparison and concatenation work.
-                    items.ItemName = items.ItemName + (items.ItemLocalName == items.ItemName ? "" : "\n" + items.ItemLocalName);
+                    item.ItemName = item.ItemName + (item.ItemLocalName == item.ItemName ? "" : "\n" + item.ItemLocalName);
                 }
 
                 // The client is loaded only when there is a positive ClientId and the navigation
                 // property is empty, so a client that is already loaded is reused.
-                if ((ticket.ClientId != null) && ((int?)ticket.ClientId > 0) && (ticket.Client == null))
+                if ((ticket.ClientId != null) && (ticket.ClientId > 0) && (ticket.Client == null))
                 {
                     ticket.Client = db.ClientsList.Where(x => x.Id == ticket.ClientId).FirstOrDefault();
                 }
@@ -94,16 +94,16 @@ namespace CalmeVia.TicketModule
                     // The QR image goes in a folder named after the user who last modified the
                     // ticket, so each user has their own qrcode.png. That file is overwritten
                     // every time the report is loaded.
-                    string exePath = AppDomain.CurrentDomain.BaseDirectory + "\\" + ticket.LastModifiedUserName;
+                    string qrCodeFolder = AppDomain.CurrentDomain.BaseDirectory + "\\" + ticket.LastModifiedUserName;
 
                     // Ensure the directory exists (to avoid runtime errors)
-                    if (!Directory.Exists(exePath))
+                    if (!Directory.Exists(qrCodeFolder))
                     {
-                        Directory.CreateDirectory(exePath);
+                        Directory.CreateDirectory(qrCodeFolder);
                     }
 
                     // Combine directory and filename
-                    qrCodePath = exePath + @"\qrcode.png";
+                    qrCodePath = qrCodeFolder + @"\qrcode.png";
 
                     QRCoder.QRCodeGenerator qrGenerator = new QRCoder.QRCodeGenerator();
                     QRCoder.QRCodeData qrCodeData = qrGenerator.CreateQrCode(ticket.QrCode, QRCoder.QRCodeGenerator.ECCLevel.Q);

@@ -295,8 +295,8 @@ namespace CalmeVia.TicketModule
 
         // A tracked instance would make the register pick up the SAME attached object when it
         // re-reads the ticket -- two windows then mutate one instance, the register's own
-        // re-fetch merge fights the nested window's still-attached graph, and (the reported
-        // bug) a settle can resurrect a removed row. Hand every consumer its own fresh instance.
+        // re-fetch merge fights the nested window's still-attached graph, and
+        // a settle can resurrect a removed row. Hand every consumer its own fresh instance.
         private Ticket PlainTicket(int id)
         {
             return ((DbQuery<Ticket>)db.TicketsList).AsNoTracking().First(x => x.Id == id);

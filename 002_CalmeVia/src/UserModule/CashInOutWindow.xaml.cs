@@ -241,7 +241,7 @@ namespace CalmeVia.UserModule
                     // decimal.Parse throws on text such as "" or "1.2.3"; the catch below shows
                     // the message and the window stays open.
                     decimal amt = decimal.Parse(this.TxtAmount.Text);
-                    EvvaTra.Domain.Models.Settings.PaymentMode fmod = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentModeType.Cash).FirstOrDefault();
+                    EvvaTra.Domain.Models.Settings.PaymentMode cashPaymentMode = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentModeType.Cash).FirstOrDefault();
 
                     // A zero amount writes nothing and keeps the window open.
                     if (amt != 0)
@@ -256,7 +256,7 @@ namespace CalmeVia.UserModule
 
                         cash.BranchId = Global.Settings.ThisBranch.Id;
                         cash.TerminalId = Global.Settings.ThisTerminal.Id; ;
-                        cash.PaymentModeId = fmod.Id;
+                        cash.PaymentModeId = cashPaymentMode.Id;
                         // IncreaseValue and Value carry the sign: cash in 50 is stored as Amount
                         // 50, Value 50; cash out 50 as Amount 50, Value -50.
                         if (_CashFlow == enCashFlow.CashIn)
@@ -308,7 +308,7 @@ namespace CalmeVia.UserModule
         /// </summary>
         private void Deposit(decimal Amount)
         {
-            EvvaTra.Domain.Models.Settings.PaymentMode fmod = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentModeType.Cash).FirstOrDefault();
+            EvvaTra.Domain.Models.Settings.PaymentMode cashPaymentMode = db.PaymentModesList.Where(x => x.paymentModeType == enPaymentModeType.Cash).FirstOrDefault();
             CashBook cash = new CashBook();
             cash.CashFlow = enCashFlow.CashOut;
             cash.IsOpeningBank = false;
@@ -318,7 +318,7 @@ namespace CalmeVia.UserModule
             cash.Amount = Amount;
             cash.BranchId = Global.Settings.ThisBranch.Id;
             cash.TerminalId = Global.Settings.ThisTerminal.Id; ;
-            cash.PaymentModeId = fmod.Id;
+            cash.PaymentModeId = cashPaymentMode.Id;
             cash.IncreaseValue = -1;
             cash.Value = Amount * -1;
             cash.Note = "Deposit";

@@ -49,14 +49,14 @@ namespace CalmeVia.UserModule
             int nextshift;
             // Counts only closed shifts on this business date; the new shift number is one more
             // than the highest of them, starting at 1.
-            var currentExhanges = db.EmployeeClockInsList.Where(x => x.EmployeeId == __employee.Id && x.DOB >= dobFrom && x.DOB <= dobTo && x.ClockOut != null);
-            if (currentExhanges == null || currentExhanges.Count() < 1)
+            var closedShifts = db.EmployeeClockInsList.Where(x => x.EmployeeId == __employee.Id && x.DOB >= dobFrom && x.DOB <= dobTo && x.ClockOut != null);
+            if (closedShifts == null || closedShifts.Count() < 1)
             {
                 nextshift = 1;
             }
             else
             {
-                nextshift = currentExhanges.Max(x => x.ShiftId)+1;
+                nextshift = closedShifts.Max(x => x.ShiftId)+1;
             }
             // A zero starting float adds no cash book entry; any other amount is saved as the
             // opening bank for the new shift.

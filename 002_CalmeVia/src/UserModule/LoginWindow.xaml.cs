@@ -13,7 +13,7 @@ namespace CalmeVia.UserModule
     public partial class LoginWindow : UserControl
     {
         readonly DispatcherTimer timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 200) };
-        private static string EmptyString => "ENTER PIN";
+        private static string PinPlaceholder => "ENTER PIN";
         private Class_StringCipher ObjCipher = new Class_StringCipher();
         int BlinkCount = 0;
         DataContext db = new DataContext();
@@ -85,19 +85,19 @@ namespace CalmeVia.UserModule
             }
         }
 
-        private void UpdatePinTextBox(string _pinValue)
+        private void UpdatePinTextBox(string pinValue)
         {
-            if (_pinValue == "")
-                PinTextBox.Text = EmptyString;
-            else if (_pinValue == EmptyString)
-                PinTextBox.Text = _pinValue;
+            if (pinValue == "")
+                PinTextBox.Text = PinPlaceholder;
+            else if (pinValue == PinPlaceholder)
+                PinTextBox.Text = pinValue;
             else
-                PinTextBox.Text = "".PadLeft(_pinValue.Length, '¤');
+                PinTextBox.Text = "".PadLeft(pinValue.Length, '¤');
         }
 
         private bool CheckPinValue()
         {
-            if (_pinValue == EmptyString)
+            if (_pinValue == PinPlaceholder)
                 PinValue = "";
 
             return _pinValue.Length < 19;
@@ -154,7 +154,7 @@ namespace CalmeVia.UserModule
                     return true;
                 }
 
-                string str = PasswordString.Trim();
+                string loginKey = PasswordString.Trim();
                 Global.Settings.ThisUser = null;
                 Global.Settings.IsMasterLogged = false;
                 Global.Settings.CurrentUserName = "";
@@ -175,7 +175,7 @@ namespace CalmeVia.UserModule
                     if (emp.LoginPIN == null)
                         return false;
 
-                    if (emp.Code + ObjCipher.DecryptShort( emp.LoginPIN) == str)
+                    if (emp.Code + ObjCipher.DecryptShort( emp.LoginPIN) == loginKey)
                     {
                         if (!Global.Settings.IsMasterLogged && !StaticLibrary.IsAuthorized(emp.UserRoleId, "MainPOS", true))
                         {

@@ -133,7 +133,7 @@ namespace CalmeVia.Zatca
                             // simplified tickets. It is used only when the response says the
                             // invoice type is Standard.
                             string FileSavingPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZatcaDocuments", "Cleared", "Standard", "Invoice");
-                            SaveTicketResponse(ticket.Id, (int)ticket.TicketNumber, rspns, FileSavingPath);
+                            SaveTicketResponse(ticket.Id, ticket.TicketNumber, rspns, FileSavingPath);
                             return true;
                         }
                         else { throw new Exception("Error: " + rspns.ErrorMessage + "\n" + "Warning: " + rspns.WarningMessage); }
