@@ -54,8 +54,7 @@ namespace CalmeVia.POSModule
             if (TicketViewModel.TicketModel.TicketTypeId < 1 && TicketViewModel.TicketModel.TicketType == null)
             {
                 var typeAsking = new TicketTypeSelectionWindow(TicketViewModel.TicketModel);
-                bool? dlgSatus = typeAsking.ShowDialog();
-                if (dlgSatus == true)
+                if (typeAsking.ShowDialog() == true)
                     TicketViewModel.TicketModel.TicketType = typeAsking.SelectedType;
 
                 if (TicketViewModel.TicketModel.TicketType == null)
@@ -109,6 +108,11 @@ namespace CalmeVia.POSModule
                     {
                         _OnCloseTicketAction(true, TicketViewModel.TicketModel, this.QuickServiceOrderTab);
                     }
+                    else
+                    {
+                        TicketViewModel.RefreshScreen();
+                        return;
+                    }
                     TicketViewModel.RefreshScreen();
                 }
                 catch (Exception ex)
@@ -131,6 +135,8 @@ namespace CalmeVia.POSModule
                         TicketViewModel.RefreshScreen();
                         _OnCloseTicketAction(true, TicketViewModel.TicketModel, this.QuickServiceOrderTab);
                     }
+                    else
+                        return;
                 }
                 catch (Exception ex)
                 {
@@ -183,9 +189,7 @@ namespace CalmeVia.POSModule
                         ConfirmPrintWindow winCnfPrint = new ConfirmPrintWindow();
                         winCnfPrint.Owner = CalmeVia.Global.Windows.shellWindow;
 
-                        bool? dialogSatus = winCnfPrint.ShowDialog();
-
-                        if (dialogSatus == true)
+                        if (winCnfPrint.ShowDialog() == true)
                             ActionToDo = winCnfPrint.DialogAction;
                     }
                     else

@@ -115,10 +115,10 @@ namespace CalmeVia.ReportModule
                     if (SelectedBusinessDateFrom.DOB.Year > 2000)
                     {
 
-                        // The window runs from 00:00:01 on the From day to 23:59:59 on the To day.
-                        // For example, 05-Mar to 07-Mar covers 05-Mar 00:00:01 through 07-Mar
+                        // The window runs from 00:00:00 on the From day to 23:59:59 on the To day.
+                        // For example, 05-Mar to 07-Mar covers 05-Mar 00:00:00 through 07-Mar
                         // 23:59:59. To is not checked against From or for null.
-                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 0, 0, 1);
+                        DateTime FromDate = new DateTime(SelectedBusinessDateFrom.DOB.Year, SelectedBusinessDateFrom.DOB.Month, SelectedBusinessDateFrom.DOB.Day, 0, 0, 0);
                         DateTime ToDate = new DateTime(SelectedBusinessDateTo.DOB.Year, SelectedBusinessDateTo.DOB.Month, SelectedBusinessDateTo.DOB.Day, 23, 59, 59);
 
 
@@ -165,13 +165,13 @@ namespace CalmeVia.ReportModule
                             }
                         }
 
-                        var tt = new List<Order>();
+                        var itemRows = new List<Order>();
                         // One row per name-and-portion key. Quantity and AmountWithTax are summed.
                         // For example, 2 × 30 and 1 × 30 give Quantity 3 and Amount 90. The other
                         // fields keep their defaults.
                         foreach (var item in ordersList.GroupBy(x => x.MenuItemName + " " + x.PortionName))
                         {
-                            tt.Add(new Order()
+                            itemRows.Add(new Order()
                             {
                                 MenuItemName = item.Key,
                                 Quantity = item.Sum(x => x.Quantity),
@@ -181,7 +181,7 @@ namespace CalmeVia.ReportModule
 
                         // This name must match the dataset name in RVSalesItem.rdlc, or rendering
                         // fails.
-                        ReportDataSource reportDataSource = new ReportDataSource("DataSetOrder", tt);
+                        ReportDataSource reportDataSource = new ReportDataSource("DataSetOrder", itemRows);
 
                         // The path must be set before SetParameters, because the parameters are
                         // checked against this report's definition.

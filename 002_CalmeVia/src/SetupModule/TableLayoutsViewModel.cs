@@ -76,11 +76,16 @@ namespace CalmeVia.SetupModule
             set
             {
                 if (SelectedItem == null) return;
+                if (SelectedItem.RevenueCenterId != value)
+                {
+                    SelectedItem.QsEntityId = null;
+                    SelectedItem.DeliveryEntityId = null;
+                }
                 SelectedItem.RevenueCenterId = value;
                 OnPropertyChanged("SelectedRevenueCenterId");
                 // The entity list is filtered by revenue center, so a new center must reload it; a
-                // previously chosen entity from the old center stays in the item until BeforeSave
-                // or a new pick.
+                // previously chosen entity from the old center is dropped, so a new one must be
+                // picked.
                 LoadEntityChoices();
             }
         }
@@ -202,8 +207,8 @@ namespace CalmeVia.SetupModule
                 Db.TerminalEntityLayoutsList.Remove(link);
             // ToList copies the collection first, since removing positions changes
             // EntityLayoutDetails while it is walked.
-            foreach (var selection in item.EntityLayoutDetails.ToList())
-                Db.EntityLayoutItemsList.Remove(selection);
+            foreach (var position in item.EntityLayoutDetails.ToList())
+                Db.EntityLayoutItemsList.Remove(position);
             foreach (var e in Db.EntityList.Where(x => x.EntityLayoutId == id).ToList()) e.EntityLayoutId = null;
         }
 
@@ -230,8 +235,7 @@ namespace CalmeVia.SetupModule
                 return;
             }
 
-            var win = new LayoutDesignerWindow(item.Id) { Owner = SetupRules.ActiveWindow() };
-            win.ShowDialog();
+            new LayoutDesignerWindow(item.Id) { Owner = SetupRules.ActiveWindow() }.ShowDialog();
             // Reloads after the dialog closes so the placed count and positions reflect what the
             // designer saved.
             Load(item.Id);

@@ -249,7 +249,7 @@ namespace EvvaTra.Domain.Actions
                 if (newOrder.Note == null)
                     newOrder.Note = "";
 
-                foreach (OrderModifier om in newOrder.OrderModifiers)
+                foreach (OrderModifier om in newOrder.OrderModifiers.ToList())
                 {
                     om.Order = null;
                     om.OrderId = 0;
@@ -257,14 +257,17 @@ namespace EvvaTra.Domain.Actions
                     // Convert.ToInt32 rounds half to even, so an order quantity of 2.5 multiplies
                     // by 2 and 1.5 multiplies by 2. A quantity below 0.5 gives 0.
                     om.Quantity = om.Quantity * Convert.ToInt32(newOrder.Quantity);
-                    // A modifier whose scaled quantity is 0 or less is marked Deleted rather than
-                    // removed from the collection.
+                    // A modifier whose scaled quantity is 0 or less is removed from the
+                    // collection, so it is never saved.
                     if (om.Quantity < 1)
-                        db.Entry(om).State = EntityState.Deleted;
+                    {
+                        newOrder.OrderModifiers.Remove(om);
+                        continue;
+                    }
                     om.BranchId = ticket.BranchId;
 
                     if (om.ChildOrdereModifiers != null && om.ChildOrdereModifiers.Count() > 0)
-                        OptimizeNewOrderChildModifiers(ticket, newOrder, om.ChildOrdereModifiers.ToList());
+                        OptimizeNewOrderChildModifiers(ticket, newOrder, om.ChildOrdereModifiers);
 
                 }
             }
@@ -274,23 +277,26 @@ namespace EvvaTra.Domain.Actions
         /// quantity. Example: order quantity 2 with a child of quantity 1 gives a child quantity of
         /// 2. Child rows get a null OrderId, while top-level ones get 0.
         /// </summary>
-        private void OptimizeNewOrderChildModifiers(Ticket ticket, Order order, List<OrderModifier> ChilOrderModifiers)
+        private void OptimizeNewOrderChildModifiers(Ticket ticket, Order order, ICollection<OrderModifier> ChilOrderModifiers)
         {
             // This method is to Optimize new orders for adding in the previous order
-            foreach (OrderModifier om in ChilOrderModifiers)
+            foreach (OrderModifier om in ChilOrderModifiers.ToList())
             {
                 om.Order = null;
                 om.OrderId = null;
                 om.DOB = ticket.DOB;
                 om.Quantity = om.Quantity * Convert.ToInt32(order.Quantity);
                 if (om.Quantity < 1)
-                    db.Entry(om).State = EntityState.Deleted;
+                {
+                    ChilOrderModifiers.Remove(om);
+                    continue;
+                }
 
 
                 om.BranchId = ticket.BranchId;
 
                 if (om.ChildOrdereModifiers != null && om.ChildOrdereModifiers.Count() > 0)
-                    OptimizeNewOrderChildModifiers(ticket, order, om.ChildOrdereModifiers.ToList());
+                    OptimizeNewOrderChildModifiers(ticket, order, om.ChildOrdereModifiers);
 
             }
         }
@@ -353,7 +359,7 @@ namespace EvvaTra.Domain.Actions
             // dividing by zero.
             decimal share = srcQty == 0 ? 0 : quantity / srcQty;
 
-            Order o2 = new Order
+            Order part = new Order
             {
                 TicketId = source.TicketId,
                 BranchId = source.BranchId,
@@ -401,10 +407,10 @@ namespace EvvaTra.Domain.Actions
                 foreach (OrderModifier om in source.OrderModifiers.ToList())
                 {
                     OrderModifier clone = SplitModifier(om, share);
-                    o2.OrderModifiers.Add(clone);
+                    part.OrderModifiers.Add(clone);
                 }
             }
-            return o2;
+            return part;
         }
 
         /// <summary>
@@ -419,7 +425,7 @@ namespace EvvaTra.Domain.Actions
             if (splitQty > om.Quantity)
                 splitQty = om.Quantity;
 
-            OrderModifier neu = new OrderModifier
+            OrderModifier part = new OrderModifier
             {
                 ModifierGroupId = om.ModifierGroupId,
                 ModifierGroupItemId = om.ModifierGroupItemId,
@@ -441,10 +447,10 @@ namespace EvvaTra.Domain.Actions
             {
                 foreach (OrderModifier child in om.ChildOrdereModifiers.ToList())
                 {
-                    neu.ChildOrdereModifiers.Add(SplitModifier(child, share));
+                    part.ChildOrdereModifiers.Add(SplitModifier(child, share));
                 }
             }
-            return neu;
+            return part;
         }
 
         /// <summary>
@@ -488,17 +494,27 @@ namespace EvvaTra.Domain.Actions
                 // The ticket with the highest Id becomes the root.
                 int RootTicketId = checkedTickets.OrderBy(x => x.Id).Last().Id;
                 Ticket RootTicket = db.TicketsList.FirstOrDefault(x => x.Id == RootTicketId);
+                int localIdOffset = db.OrdersList.Where(x => x.TicketId == RootTicketId).Max(x => (int?)x.LocalId) ?? 0;
 
                 foreach (Ticket item in checkedTickets)
                 {
                     if (item.Id != RootTicketId)
                     {
                         Ticket ticket2Merg = db.TicketsList.FirstOrDefault(x => x.Id == item.Id);
+                        int mergedMaxLocalId = 0;
                         foreach (var order in db.OrdersList.Where(x => x.TicketId == ticket2Merg.Id))
                         {
                             order.TicketId = RootTicketId;
+                            mergedMaxLocalId = Math.Max(mergedMaxLocalId, order.LocalId);
+                            order.LocalId += localIdOffset;
                             db.Entry(order).State = EntityState.Modified;
                         }
+                        foreach (var compliment in ticket2Merg.TicketCompliments.ToList())
+                        {
+                            compliment.OrderLocalId += localIdOffset;
+                            RootTicket.TicketCompliments.Add(compliment);
+                        }
+                        localIdOffset += mergedMaxLocalId;
                         foreach (var payment in db.PaymentsList.Where(x => x.TicketId == ticket2Merg.Id))
                         {
                             payment.TicketId = RootTicketId;
@@ -579,6 +595,11 @@ namespace EvvaTra.Domain.Actions
             {
                 if (SaveTicket(destinationTicket, destinationTicket.BranchId, destinationTicket.TerminalId, UserId))
                 {
+                    if (destinationTicket.Id < 1)
+                    {
+                        db.TicketsList.Add(destinationTicket);
+                        db.SaveChanges();
+                    }
                     foreach (Order toMove in db.OrdersList.Where(x => orderIdsToMove.Contains(x.Id)))
                     {
                         toMove.TicketId = destinationTicket.Id;
@@ -737,14 +758,14 @@ namespace EvvaTra.Domain.Actions
 
                 decimal PaidAmount = TicketEntity.Payments.Sum(x => x.Amount);
 
-                TicketEntity.TotalPaid = 0;
+                TicketEntity.TotalPaid = PaidAmount;
                 TicketEntity.RemainingAmount = TicketEntity.TotalWithTax - PaidAmount;
                 if (TicketEntity.RemainingAmount == 0)
                 {
                     TicketEntity.IsClosed = true;
                     TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
-                else if (TicketEntity.TotalWithTax != TicketEntity.TotalPaid)
+                else if (PaidAmount > 0)
                 {
                     TicketEntity.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     TicketEntity.IsClosed = false;
@@ -759,9 +780,9 @@ namespace EvvaTra.Domain.Actions
                 TicketEntity.TicketNumberDOB = ActLib.NextTicketNumberDOB(TicketEntity.BranchId, TicketEntity.DOB);
                 TicketEntity.TicketFullNumber = TicketEntity.TicketNumber.ToString();
 
-                var Terminals = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
-                if (Terminals.Any())
-                    foreach (var item in Terminals)
+                var heldTickets = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
+                if (heldTickets.Any())
+                    foreach (var item in heldTickets)
                     {
                         item.CurrentTerminalId = 0;
                     }
@@ -858,7 +879,7 @@ namespace EvvaTra.Domain.Actions
                        int apiOrderId = 0)
         {
             DateTime now = DateTime.Now;
-            DbContextTransaction pdfTxn = null;
+            DbContextTransaction voucherTxn = null;
 
             try
             {
@@ -940,7 +961,7 @@ namespace EvvaTra.Domain.Actions
                     // The transaction returned here keeps the voucher lock until the Commit after
                     // SaveChanges, or until Dispose in finally. Moving the save outside that
                     // window would let two tills compute the same voucher number.
-                    pdfTxn = AssignVoucherNumber(ticket);
+                    voucherTxn = AssignVoucherNumber(ticket);
                 }
                 else
                 {
@@ -985,7 +1006,7 @@ namespace EvvaTra.Domain.Actions
                 // Commit only after the ticket row with its VchNo is saved. If SaveChanges throws,
                 // the finally block disposes the transaction instead, which rolls it back and
                 // releases the lock.
-                pdfTxn?.Commit();
+                voucherTxn?.Commit();
 
                 // A second save is needed because the ticket's Id only exists after the first
                 // SaveChanges.
@@ -1011,7 +1032,7 @@ namespace EvvaTra.Domain.Actions
             }
             finally
             {
-                pdfTxn?.Dispose();
+                voucherTxn?.Dispose();
             }
         }
 
@@ -1065,9 +1086,9 @@ namespace EvvaTra.Domain.Actions
                 ticket.IsClosed = TicketEntity.IsClosed;
                 ticket.IsLocked = false;
 
-                var Terminals = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
-                if (Terminals.Any())
-                    foreach (var item in Terminals)
+                var heldTickets = db.TicketsList.Where(x => x.CurrentTerminalId == TicketEntity.CurrentTerminalId);
+                if (heldTickets.Any())
+                    foreach (var item in heldTickets)
                     {
                         item.CurrentTerminalId = 0;
                     }
@@ -1147,19 +1168,19 @@ namespace EvvaTra.Domain.Actions
                 if (exist_comp != null && exist_comp.Count >= 1 || submitted_comp != null && submitted_comp.Count >= 1)
                 {
                     List<TicketCompliment> RemComps = new List<TicketCompliment>();
-                    foreach (TicketCompliment submitted_comp_item in exist_comp)
+                    foreach (TicketCompliment exist_comp_item in exist_comp)
                     {
                         try
                         {
                             TicketCompliment existance =
-                                submitted_comp.FirstOrDefault(x => x.OrderLocalId == submitted_comp_item.OrderLocalId && x.ComplimentId == submitted_comp_item.ComplimentId);
+                                submitted_comp.FirstOrDefault(x => x.OrderLocalId == exist_comp_item.OrderLocalId && x.ComplimentId == exist_comp_item.ComplimentId);
                             if (existance == null)
-                                RemComps.Add(submitted_comp_item);
+                                RemComps.Add(exist_comp_item);
                             else
                             {
-                                submitted_comp_item.AppliedQty = existance.AppliedQty;
-                                submitted_comp_item.AppliedAmount = existance.AppliedAmount;
-                                db.Entry(submitted_comp_item).State = EntityState.Modified;
+                                exist_comp_item.AppliedQty = existance.AppliedQty;
+                                exist_comp_item.AppliedAmount = existance.AppliedAmount;
+                                db.Entry(exist_comp_item).State = EntityState.Modified;
                             }
 
                         }
@@ -1208,7 +1229,7 @@ namespace EvvaTra.Domain.Actions
                     ticket.IsClosed = true;
                     ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.FullyPaid;
                 }
-                else if (ticket.TotalWithTax != ticket.TotalPaid)
+                else if (ticket.TotalPaid > 0)
                 {
                     ticket.TicketPaymentStates = MyEnums.enTicketPaymentState.PartiallyPaid;
                     ticket.IsClosed = false;
@@ -1219,7 +1240,7 @@ namespace EvvaTra.Domain.Actions
                     ticket.IsClosed = false;
                 }
 
-                GenerateQrCode(TicketEntity);
+                GenerateQrCode(ticket);
 
                 try
                 {
@@ -1259,7 +1280,7 @@ namespace EvvaTra.Domain.Actions
         /// </summary>
         public bool ModifyTicket(Ticket ticketEntity, int userId)
         {
-            DbContextTransaction pdfTxn = null;
+            DbContextTransaction voucherTxn = null;
             try
             {
                 // STEP 1: Read the authoritative ticket (with collections needed for logic)
@@ -1427,7 +1448,7 @@ namespace EvvaTra.Domain.Actions
                 {
                     if (ticket.VchNo < 1)
                     {
-                        pdfTxn = AssignVoucherNumber(ticket);
+                        voucherTxn = AssignVoucherNumber(ticket);
                     }
                 }
                 else if (ticket.IsClosed)
@@ -1440,7 +1461,7 @@ namespace EvvaTra.Domain.Actions
 
                 // FINAL SAVE
                 db.SaveChanges();
-                pdfTxn?.Commit();
+                voucherTxn?.Commit();
 
                 // Entity flags
                 UpdateTableStatus(ticketEntity.EntityId);
@@ -1453,7 +1474,7 @@ namespace EvvaTra.Domain.Actions
             }
             finally
             {
-                pdfTxn?.Dispose();
+                voucherTxn?.Dispose();
             }
         }
 
@@ -1534,7 +1555,7 @@ namespace EvvaTra.Domain.Actions
                    })
                 .ToBase64();
 
-            ticket.QrCode = qrCodeText.ToString();
+            ticket.QrCode = qrCodeText;
         }
 
         /// <summary>
@@ -1793,11 +1814,9 @@ namespace EvvaTra.Domain.Actions
         }
         private void GetOrderModifierPriceTotal(List<OrderModifier> orderModifiers)
         {
-            decimal price = 0;
             foreach (OrderModifier om in orderModifiers)
             {
-                price = om.Price;
-                OrderModifierPriceTotal += price;
+                OrderModifierPriceTotal += om.Price;
                 if (om.ChildOrdereModifiers != null)
                     GetOrderModifierPriceTotal(om.ChildOrdereModifiers.ToList());
             }
