@@ -1169,6 +1169,15 @@ namespace CalmeVia.POSModule
         }
 
         /// <summary>
+        /// True when a compliment with an amount is applied to the line, keyed by its LocalId.
+        /// </summary>
+        private bool HasAppliedCompliment(Order order)
+        {
+            return TicketModel.TicketCompliments != null &&
+                   TicketModel.TicketCompliments.Any(x => x.OrderLocalId == order.LocalId && x.AppliedAmount > 0);
+        }
+
+        /// <summary>
         /// Changes only the first selected order's quantity, never below 1. RefreshScreen
         /// recalculates the totals.
         /// </summary>
@@ -1182,8 +1191,7 @@ namespace CalmeVia.POSModule
                 }
                 // A compliment keeps the quantity and amount it was applied with, so a comped line
                 // is not lowered under it.
-                if (Increase < 0 && TicketModel.TicketCompliments != null &&
-                    TicketModel.TicketCompliments.Any(x => x.OrderLocalId == SelectedOrdersList1.FirstOrDefault().LocalId && x.AppliedAmount > 0))
+                if (Increase < 0 && HasAppliedCompliment(SelectedOrdersList1.FirstOrDefault()))
                 {
                     MyMessageBox.MyStopMessage("This line has a compliment applied.\nCancel the compliment first to lower its quantity...", "");
                     return;
@@ -1243,8 +1251,7 @@ namespace CalmeVia.POSModule
                     }
                     if (voidQty < order.Quantity)
                     {
-                        if (TicketModel.TicketCompliments != null &&
-                            TicketModel.TicketCompliments.Any(x => x.OrderLocalId == order.LocalId && x.AppliedAmount > 0))
+                        if (HasAppliedCompliment(order))
                         {
                             MyMessageBox.MyStopMessage("This line has a compliment applied.\nCancel the compliment first to cancel part of it, or cancel the whole line...", "");
                             return;
@@ -1336,8 +1343,7 @@ namespace CalmeVia.POSModule
                     {
                         // block quantity void if compliment applied to this line —
                         // partial-line void of a comped line corrupts TicketCompliment data
-                        if (TicketModel.TicketCompliments != null &&
-                            TicketModel.TicketCompliments.Any(x => x.OrderLocalId == line.LocalId && x.AppliedAmount > 0))
+                        if (HasAppliedCompliment(line))
                         {
                             MyMessageBox.MyStopMessage("This line has a compliment applied.\nCancel the compliment first to void part of it, or void the whole line...", "");
                             return;
