@@ -300,7 +300,7 @@ namespace EvvaTra.Printing
 
                     // The cell alignment follows the grid column's default style: MiddleLeft
                     // becomes Near, MiddleRight becomes Far, and anything else is centred.
-                    PrintStringInRectangle(ev, row.Cells[column.Index].Value.ToString(), font, Color.Black, printX, Print_Y, printColWidth[column.Index], row.Height,lineAlignment, StringAlignment.Near);
+                    PrintStringInRectangle(ev, Convert.ToString(row.Cells[column.Index].Value), font, Color.Black, printX, Print_Y, printColWidth[column.Index], row.Height,lineAlignment, StringAlignment.Near);
                     printX += printColWidth[column.Index];
                 }
                 Print_Y += row.Height;
@@ -464,7 +464,7 @@ namespace EvvaTra.Printing
             int leftMargin = LeftMargin;
             int rightMargin = RightMargin;
 
-            SerialPort spForPrinting = new SerialPort();
+            using SerialPort spForPrinting = new SerialPort();
 
             spForPrinting.PortName = printer.PortName;
             spForPrinting.BaudRate = printer.PortBaudRate;
@@ -474,7 +474,8 @@ namespace EvvaTra.Printing
             spForPrinting.StopBits = (StopBits) Enum.Parse(typeof (StopBits), printer.PortStopBits);
             spForPrinting.Parity = (Parity)Enum.Parse(typeof(Parity), printer.PortParityBits);
             // A write that blocks for more than 500 ms throws TimeoutException, which
-            // PrintFromBuffer rethrows to the caller.
+            // PrintFromBuffer rethrows to the caller; the port is still closed as this method
+            // ends.
             spForPrinting.WriteTimeout = 500;
             spForPrinting.Open();
 
@@ -770,7 +771,7 @@ namespace EvvaTra.Printing
             bool SearchFormatLines = false;
             foreach (var Line in Lines)
             {
-                if (!string.IsNullOrEmpty(Line))
+                if (!string.IsNullOrEmpty(Line) && (Line != "\r"))
                 {
                     if (!SearchFormatLines)
                     {
@@ -1040,10 +1041,10 @@ namespace EvvaTra.Printing
                     {
                         ln2 = Fline;
                     }
-                    // The "- " prefix is written into the child's stored text, so it counts toward
-                    // the ItemLettersCount limit.
-                    modifier.OrderModifierText = "- " + modifier.OrderModifierText;
-                    ln2 = ln2.Trim().Replace("{NAME}", modifier.OrderModifierText.Length > ItemLettersCount ? modifier.OrderModifierText.Substring(0, ItemLettersCount) : modifier.OrderModifierText);
+                    // The "- " prefix counts toward the ItemLettersCount limit. It is added to the
+                    // printed name only; the child's stored text stays as it is.
+                    string childText = "- " + modifier.OrderModifierText;
+                    ln2 = ln2.Trim().Replace("{NAME}", childText.Length > ItemLettersCount ? childText.Substring(0, ItemLettersCount) : childText);
                     ln2 = ln2.Trim().Replace("{ALT_NAME}", modifier.OrderModifierLocalText.Length > ItemLettersCount ? modifier.OrderModifierLocalText.Substring(0, ItemLettersCount) : modifier.OrderModifierLocalText);
                     if (modifier.Price <= 0m)
                     {
@@ -1113,9 +1114,9 @@ namespace EvvaTra.Printing
                 }
                 else if ((TagLine.Trim().Length >= 5) && ((TagLine.Trim().Substring(0, 5) == "<IMG>") || (TagLine.Trim().Substring(0, 5) == "<img>")))
                 {
-                    // The image path is everything after "<IMG>", without trimming. A missing file
-                    // ends the line quietly.
-                    string Img = TagLine.Substring(5);
+                    // The image path is everything after "<IMG>" on the trimmed line, so a line end
+                    // such as "\r" is not part of it. A missing file ends the line quietly.
+                    string Img = TagLine.Trim().Substring(5);
                     try
                     {
                         if (!System.IO.File.Exists(Img)) return;
