@@ -136,8 +136,8 @@ namespace CalmeVia.UserModule
             else
             {
                 // Replaces a leading zero instead of appending: "0" then "5" gives "5", not "05".
-                // "0." is left alone so "0." then "5" gives "0.5".
-                if (decimal.Parse(TxtAmount.Text) == 0 && TxtAmount.Text != "0.")
+                // "0." and "0.0" are left alone so "0." then "5" gives "0.5".
+                if (TxtAmount.Text == "0")
                 {
                     TxtAmount.Text = e.Value;
                     return;
@@ -155,7 +155,7 @@ namespace CalmeVia.UserModule
 
         /// <summary>
         /// Lets only digits and "." through from typing; this does not stop several dots, and
-        /// decimal.Parse in confirm then throws.
+        /// confirm then refuses the amount.
         /// </summary>
         private void Amount_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
@@ -199,7 +199,11 @@ namespace CalmeVia.UserModule
                     return;
                 }
 
-                decimal depoAmt = decimal.Parse(this.TxtAmount.Text);
+                if (!decimal.TryParse(this.TxtAmount.Text, out decimal depoAmt))
+                {
+                    MyMessageBox.MyStopMessage("Enter a valid amount.");
+                    return;
+                }
                 if (depoAmt <= 0) return;
 
                 // Depositing less than the cash on hand needs manager approval; an equal or larger
