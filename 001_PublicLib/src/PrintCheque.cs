@@ -31,7 +31,7 @@ namespace Public_Lib
         private Int32 ChequeDate_MM { get; set; }
         private Int32 ChequeDate_YY { get; set; }
         private string ChequeDateFormat { get; set; }
-        private Int32 ChequeAmount { get; set; }
+        private decimal ChequeAmount { get; set; }
         private string ChequeClientName { get; set; }
         private string ChequeClientName_ar { get; set; }
         private string ChequeNote { get; set; }
@@ -241,17 +241,17 @@ namespace Public_Lib
                                         // When the currency is preprinted, the symbol of the
                                         // current UI culture's region leads the figure; otherwise
                                         // stars on both sides fill the space. An amount of 1500
-                                        // prints as "**1500**".
+                                        // prints as "**1500**", and 1500.5 as "**1500.5**".
                                         if (PreprintCurrency == 1)
                                         {
                                             //INDICATES CURRENCY IS PREPRINTED
                                             return new RegionInfo(Thread.CurrentThread.CurrentUICulture.LCID).ISOCurrencySymbol + " " +
-                                                ChequeAmount.ToString() +
+                                                ChequeAmount.ToString("0.##") +
                                                 "**";
                                         }
                                         else
                                         {
-                                            return "**" + ChequeAmount.ToString() + "**";
+                                            return "**" + ChequeAmount.ToString("0.##") + "**";
                                         }
                                     default:
                                         break;
@@ -416,9 +416,8 @@ namespace Public_Lib
                     ChequeDate_MM = Convert.ToInt32(oTable.Rows[0]["ChqDate_MM"]);
                     ChequeDate_YY = Convert.ToInt32(oTable.Rows[0]["ChqDate_YY"]);
                     ChequeDateFormat = Convert.ToString(oTable.Rows[0]["ChqDateFormat"]);
-                    // The amount is held as a whole number. Convert.ToInt32 rounds a fractional
-                    // value to the nearest even integer, so 12.5 becomes 12.
-                    ChequeAmount = Convert.ToInt32(oTable.Rows[0]["ChqAmount"]);
+                    // The amount keeps its fraction, so 12.5 stays 12.5 in figures and words.
+                    ChequeAmount = Convert.ToDecimal(oTable.Rows[0]["ChqAmount"]);
                     ChequeClientName = Convert.ToString(oTable.Rows[0]["CLIENT_NAME"]);
                     ChequeClientName_ar = Convert.ToString(oTable.Rows[0]["SECOND_NAME"]);
                     ChequeNote = Convert.ToString(oTable.Rows[0]["Note"]);
