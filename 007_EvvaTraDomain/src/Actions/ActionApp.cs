@@ -154,14 +154,15 @@ namespace EvvaTra.Domain.Actions
                 // and none has that name, this is null and reading ConsoleUserRole.Id throws,
                 // which OptimizeDB turns into a plain Exception.
                 var ConsoleUserRole = ConsoleUserRolesList.FirstOrDefault(x => x.Name == "Admin");
-                // Default account with console access and a starting PIN. The PIN is stored in the
-                // form produced by cipher.EncryptShort, so any check against LoginPIN must compare
-                // values in that same form.
+                // Default account with console access. Its starting PIN is random and known to no
+                // one, so the account is used only after a PIN is set for it in Setup. The PIN is
+                // stored in the form produced by cipher.EncryptShort, so any check against
+                // LoginPIN must compare values in that same form.
                 EmployeesList.Add(new Employee
                 {
                     IsActive = true,AllowConsoleAccess=true, Name = "WebAdmin", Address = "NA", Code = "WA",
                     UserRoleId = UserRole.Id,ConsoleUserRoleId=ConsoleUserRole.Id,IsUser=true,
-                    LoginPIN=cipher.EncryptShort("1234"),
+                    LoginPIN=cipher.EncryptShort(Guid.NewGuid().ToString("N")),
                 });
             }
             #endregion
