@@ -622,8 +622,8 @@ namespace EvvaTra.Domain.Actions
         /// <summary>
         /// Uses its own context, so nothing tracked by this instance is saved with it. It creates a
         /// new open ticket on the destination table with the source's header. Totals come from the
-        /// moved lines' stored amounts. The source is closed as empty when no other lines remain on
-        /// it.
+        /// moved lines' stored amounts, and the same amounts come off the source's totals. The
+        /// source is closed as empty when no other lines remain on it.
         /// </summary>
         public bool MoveOrdersToAnotherTable(int DestinationTableId,
                                       List<Order> OrdersToMove,
@@ -682,10 +682,23 @@ namespace EvvaTra.Domain.Actions
                 dest.TotalWithTax = moved.Sum(x => x.AmountWithTax);
                 // This query reads stored TicketIds, so the lines being moved are excluded by id
                 // rather than by their pending change.
+                var source = ctx.TicketsList.FirstOrDefault(x => x.Id == sourceTicket.Id);
                 if (!ctx.OrdersList.Any(o => o.TicketId == sourceTicket.Id &&
                                              !sourceOrderIds.Contains(o.Id)))
                 {
-                    CloseEmptyTicket(ctx.TicketsList.FirstOrDefault(x => x.Id == sourceTicket.Id));
+                    CloseEmptyTicket(source);
+                }
+                else
+                {
+                    // The lines left behind keep the source open; the moved lines' amounts leave
+                    // its totals.
+                    source.TotalAmount -= dest.TotalAmount;
+                    source.TotalDiscount -= dest.TotalDiscount;
+                    source.TotalAfterDiscount -= dest.TotalAfterDiscount;
+                    source.TotalTax -= dest.TotalTax;
+                    source.TotalWithoutTax -= dest.TotalWithoutTax;
+                    source.TotalWithTax -= dest.TotalWithTax;
+                    source.RemainingAmount = source.TotalWithTax - source.TotalPaid;
                 }
 
                 try { ctx.SaveChanges(); }
