@@ -495,7 +495,7 @@ namespace EvvaTra.Printing
                     {
                         spForPrinting.Write(Environment.NewLine);
                     }
-                    spForPrinting.Write(buff.PrintString1);
+                    spForPrinting.Write(buff.PrintString1 ?? "");
                     i = i + 1;
                 }
                 spForPrinting.Close();
