@@ -294,8 +294,9 @@ namespace CalmeVia.POSModule
         }
 
         /// <summary>
-        /// Moves the selected orders to another table's ticket, then drops them from the ticket on
-        /// screen and recalculates its totals. An empty or null list does nothing.
+        /// Moves the selected orders to another table's ticket, then drops them and their
+        /// compliments from the ticket on screen and recalculates its totals. An empty or null
+        /// list does nothing.
         /// </summary>
         void MoveOrders(List<Order> MovingOrders)
         {
@@ -323,9 +324,16 @@ namespace CalmeVia.POSModule
                         // Orders are matched by Id rather than by reference, because the moved
                         // instances may not be the same objects as those in TicketModel.Orders.
                         var movedIds = MovingOrders.Select(o => o.Id).ToList();
+                        var movedLocalIds = TicketViewModel.TicketModel.Orders.Where(o => movedIds.Contains(o.Id)).Select(o => o.LocalId).ToList();
                         foreach (var ord in TicketViewModel.TicketModel.Orders.Where(o => movedIds.Contains(o.Id)).ToList())
                         {
                             TicketViewModel.TicketModel.Orders.Remove(ord);
+                        }
+                        // Their compliments moved with them, so the save below must not put them
+                        // back on this ticket.
+                        foreach (var comp in TicketViewModel.TicketModel.TicketCompliments.Where(c => movedLocalIds.Contains(c.OrderLocalId)).ToList())
+                        {
+                            TicketViewModel.TicketModel.TicketCompliments.Remove(comp);
                         }
                         actionTickets.CalculateTotals(TicketViewModel.TicketModel);
                         CalmeVia.Common.MyMessageBox.MyInformation("Orders moved.\nTicket will close now...", "");

@@ -673,6 +673,13 @@ namespace EvvaTra.Domain.Actions
                     o.Ticket = dest;
                     ctx.Entry(o).State = EntityState.Modified;
                 }
+                // A moved line's compliments go with it; they are matched by its LocalId, which
+                // the line keeps.
+                var movedLocalIds = moved.Select(x => x.LocalId).ToList();
+                foreach (var compliment in ctx.TicketComplimentsList.Where(c => c.TicketId == sourceTicket.Id && movedLocalIds.Contains(c.OrderLocalId)).ToList())
+                {
+                    compliment.Ticket = dest;
+                }
 
                 dest.TotalAmount = moved.Sum(x => x.Amount);
                 dest.TotalDiscount = moved.Sum(x => x.Discount);
