@@ -324,8 +324,9 @@ namespace CalmeVia.POSModule
                         // Orders are matched by Id rather than by reference, because the moved
                         // instances may not be the same objects as those in TicketModel.Orders.
                         var movedIds = MovingOrders.Select(o => o.Id).ToList();
-                        var movedLocalIds = TicketViewModel.TicketModel.Orders.Where(o => movedIds.Contains(o.Id)).Select(o => o.LocalId).ToList();
-                        foreach (var ord in TicketViewModel.TicketModel.Orders.Where(o => movedIds.Contains(o.Id)).ToList())
+                        var movedOrders = TicketViewModel.TicketModel.Orders.Where(o => movedIds.Contains(o.Id)).ToList();
+                        var movedLocalIds = movedOrders.Select(o => o.LocalId).ToList();
+                        foreach (var ord in movedOrders)
                         {
                             TicketViewModel.TicketModel.Orders.Remove(ord);
                         }

@@ -687,9 +687,9 @@ namespace EvvaTra.Domain.Actions
                 dest.TotalTax = moved.Sum(x => x.Tax);
                 dest.TotalWithoutTax = moved.Sum(x => x.AmountWithoutTax);
                 dest.TotalWithTax = moved.Sum(x => x.AmountWithTax);
+                var source = ctx.TicketsList.FirstOrDefault(x => x.Id == sourceTicket.Id);
                 // This query reads stored TicketIds, so the lines being moved are excluded by id
                 // rather than by their pending change.
-                var source = ctx.TicketsList.FirstOrDefault(x => x.Id == sourceTicket.Id);
                 if (!ctx.OrdersList.Any(o => o.TicketId == sourceTicket.Id &&
                                              !sourceOrderIds.Contains(o.Id)))
                 {
